@@ -34,7 +34,9 @@ namespace DrameTia
 			ShipVia = 0x100,
 			Vendors = 0x200,
 			Parameters = 0x400,
-			QR = 0x800
+			QR = 0x800,
+			ProductParameters = 0x1000,
+			ParameterProduct = 0x2000
 		}
 
 		public static bool loguedOut = true;
@@ -333,6 +335,11 @@ namespace DrameTia
 
 				}
 			});
+		}
+
+		public void DisplayDialog(string title, string message)
+		{
+			ActivityExtensionMethods.DisplayDialog(this, title, message);
 		}
 
 		protected void LogOut()

@@ -255,7 +255,7 @@ namespace BelnoLix
 				// define the status of each line
 				foreach (var d in order.Details)
 				{
-					if (d.Status == PickDetailStatus.Undefined)
+					if (d.Status == PickDetailStatus.None)
 					{
 						if (d.OrderedQty <= d.PickedQty)
 						{
@@ -341,7 +341,7 @@ namespace BelnoLix
 				var reason = view.FindViewById<TextView>(Resource.Id.reasonText);
 				ordDesc.Text = line.Product.Name;
 				ordQty.Text = "Ordered: " + line.OrderedQty.ToString();
-				qty.Text = "Picked: " + line.Details.Sum(x => x.Type == OrderDetailType.Normal ? x.Qty : 0).ToString();
+				qty.Text = "Picked: " + line.Details.Sum(x => x.Type == OrderDetailType.Picked ? x.Qty : 0).ToString();
 				mem.Text = "Damaged: " + line.Details.Sum(x => x.Type == OrderDetailType.Damaged ? x.Qty : 0).ToString();
 				price.Text = "Adjustments: " + line.Details.Count(x => x.Type == OrderDetailType.Adjustment).ToString();
 				pending.Text = "Pending: " + (line.OrderedQty - line.PickedQty).ToString();

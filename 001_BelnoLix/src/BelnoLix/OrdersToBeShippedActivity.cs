@@ -394,7 +394,7 @@ namespace BelnoLix
 
 				var view = (convertView ?? activity.LayoutInflater.Inflate(Resource.Layout.packRow, parent, false));
 
-				var item = list[position];
+				var item = this.list[position];
 
 				var checkbox = view.FindViewById<CheckBox>(Resource.Id.row_checkbox);
 				var packNumber = view.FindViewById<TextView>(Resource.Id.textView1);

@@ -429,7 +429,7 @@ namespace BelnoLix
 		{
 			DataAccessEx.StorePallet (_palletId, _poId, currentSite.Sites.Id);
 
-			Type nextIntent = typeof(Receiving.NewItemReceiptActivity);
+			Type nextIntent = typeof(NewItemReceiptActivity);
 
 			Intent intento = new Intent (this, nextIntent);
 			intento.PutExtra ("PoIdIntent", _poId);

@@ -220,11 +220,11 @@ namespace BelnoLix
 						return;
 					}
 
-					Type nextIntent = typeof(Receiving.NewItemReceiptActivity);
+					Type nextIntent = typeof(NewItemReceiptActivity);
 					Intent intento = new Intent (this, nextIntent);
 					intento.AddFlags (ActivityFlags.ClearTop);
 
-					Intent intent = new Intent (this, typeof(Receiving.NewItemReceiptDetailsActivity));
+					Intent intent = new Intent (this, typeof(NewItemReceiptDetailsActivity));
 
 					if (masterDet.TotalReceived == 0)
 						intent = new Intent (this, ElmetroActivityManager.GetTypeForReceiveItemActivity());

@@ -27,7 +27,7 @@ namespace DrameTia
         {
             get
             {
-                double picked = Details.Sum(x => x.Type == OrderDetailType.Pick ? x.Qty : 0);
+                double picked = Details.Sum(x => x.Type == OrderDetailType.Picked ? x.Qty : 0);
 
                 return Math.Round(picked, Config.Round);
             }

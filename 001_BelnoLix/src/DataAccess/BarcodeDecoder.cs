@@ -34,7 +34,7 @@ namespace DrameTia
 
         public static BarcodeDecoder CreateDecoder(string s, BarcodeType barcodeType)
         {
-            if (barcodeType == BarcodeType.QR128)
+            if (barcodeType == BarcodeType.QR)
                 return new QRContainer(s);
 
             if (barcodeType == BarcodeType.GS1)

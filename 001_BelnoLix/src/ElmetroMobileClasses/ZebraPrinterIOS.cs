@@ -852,7 +852,7 @@ namespace DrameTia
             lines.Add(EndLabel);
 
 
-            lines.Insert(0, string.Format(CultureInfo.InvariantCulture, this.StartLabel, y + 60));
+            lines.Insert(0, string.Format(CultureInfo.InvariantCulture, StartLabel, y + 60));
 
 
             var builder = new StringBuilder();

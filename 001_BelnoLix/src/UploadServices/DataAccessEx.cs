@@ -299,7 +299,7 @@ namespace DrameTia
 
 						var site = CreateSite(currentrow);
 
-						if (site.SiteType != SiteType.ReceivingArea)
+						if (!local || site.SiteType != SiteType.ReceivingArea)
 						{
 							SiteEx.AddSite(site);
 						}

@@ -42,7 +42,7 @@ namespace BelnoLix
 			return data;
 		}
 
-		public static void DisplayDialog(Activity activity, string title, string message)
+		public static void DisplayDialog(this Activity activity, string title, string message)
 		{
 			AlertDialog.Builder alert = new AlertDialog.Builder(activity);
 			alert.SetMessage(message);
@@ -53,7 +53,7 @@ namespace BelnoLix
 			dialog.Show();
 		}
 
-		public static void DisplayDialog(Activity activity, string title, string message, string positiveText, EventHandler<DialogClickEventArgs> positiveHandler)
+		public static void DisplayDialog(this Activity activity, string title, string message, string positiveText, EventHandler<DialogClickEventArgs> positiveHandler)
 		{
 			AlertDialog.Builder alert = new AlertDialog.Builder(activity);
 			alert.SetMessage(message);
@@ -64,19 +64,19 @@ namespace BelnoLix
 			dialog.Show();
 		}
 
-		public static void DisplayDialog(Activity activity, string title, string message, bool cancelable, string positiveText, string negativeText, EventHandler<DialogClickEventArgs> positiveHandler, EventHandler<DialogClickEventArgs> negativeHandler)
+		public static void DisplayDialog(this Activity activity, string title, string message, bool cancelable, string okTitle, string cancelTitle, EventHandler<DialogClickEventArgs> okHandler, EventHandler<DialogClickEventArgs> cancelHandler)
 		{
 			AlertDialog.Builder alert = new AlertDialog.Builder(activity);
 			alert.SetMessage(message);
 			alert.SetTitle(title);
-			alert.SetPositiveButton(positiveText, positiveHandler);
-			alert.SetNegativeButton(negativeText, negativeHandler);
+			alert.SetPositiveButton(okTitle, okHandler);
+			alert.SetNegativeButton(cancelTitle, cancelHandler);
 			alert.SetCancelable(cancelable);
 			AlertDialog dialog = alert.Create();
 			dialog.Show();
 		}
 
-		public static void DisplayDialog(Activity activity, string title, string message, bool cancelable, string positiveText, EventHandler<DialogClickEventArgs> positiveHandler)
+		public static void DisplayDialog(this Activity activity, string title, string message, bool cancelable, string positiveText, EventHandler<DialogClickEventArgs> positiveHandler)
 		{
 			AlertDialog.Builder alert = new AlertDialog.Builder(activity);
 			alert.SetMessage(message);
@@ -96,7 +96,7 @@ namespace BelnoLix
             Crashes.TrackError(ee, prop);
         }
 
-        public static void ManageException(Exception ex)
+        public static void ManageException(this Exception ex)
 		{
 			DrameTia.Logger.CreateLog(ex);
 
@@ -108,7 +108,7 @@ namespace BelnoLix
 			TrackError(ex, "line#", lineNumber);			
 		}
 
-		public static DrameTia.ProductEx FindScannedProductEx(Activity sender, string data)
+		public static DrameTia.ProductEx FindScannedProductEx(this Activity sender, string data)
 		{
 			DrameTia.Logger.CreateLog("OnDecodeData called for Scanner");
 
@@ -128,7 +128,7 @@ namespace BelnoLix
 			return DrameTia.DatabaseEx.GetBarcodeMatchingProducts(data);
 		}
 
-		public static DrameTia.ProductEx GetProduct(string data)
+		public static DrameTia.ProductEx GetProduct(this string data)
 		{
 			List<DrameTia.ProductEx> res = GetProducts(data);
 

@@ -11,7 +11,7 @@ using Lsjwzh.Widget.MaterialLoadingProgressBar;
 
 namespace DrameTia
 {
-	public class DataAccessEx
+	public partial class DataAccessEx
 	{
 		public static char[] DataLineSplitter = "|".ToCharArray();
 

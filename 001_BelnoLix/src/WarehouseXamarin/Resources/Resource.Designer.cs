@@ -6,7 +6,6 @@ namespace BelnoLix {
 	/// <summary>
 	///  Auto-generated class. Do not modify.
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.93")]
 	public partial class Resource {
 		
 		public partial class Id {
@@ -78,6 +77,464 @@ namespace BelnoLix {
 		}
 		
 		public class Layout {
+			
+			public const int AddPallet = 2131951616;
+			
+			public const int AdvanceSwap = 2131951617;
+			
+			public const int AdvanceSwapEditQty = 2131951618;
+			
+			public const int AdvanceSwapList = 2131951619;
+			
+			public const int CancelQty = 2131951620;
+			
+			public const int CatalogScreen = 2131951621;
+			
+			public const int CategoryListItemLayout = 2131951622;
+			
+			public const int CcForLocationMasterItem = 2131951623;
+			
+			public const int CheckInSiteRow = 2131951624;
+			
+			public const int CheckInSitesGroupRow = 2131951625;
+			
+			public const int CheckInventoryActivity = 2131951626;
+			
+			public const int CycleCountActivity = 2131951627;
+			
+			public const int CycleCountByLocationActivity = 2131951628;
+			
+			public const int CycleCountByLocationRowItem = 2131951629;
+			
+			public const int CycleCountByProductActivity = 2131951630;
+			
+			public const int CycleCountByProductLine = 2131951631;
+			
+			public const int CycleCountByProductLogLine = 2131951632;
+			
+			public const int DetailsRowUndoReceive = 2131951633;
+			
+			public const int DoubleText2 = 2131951634;
+			
+			public const int EditTextLayout = 2131951635;
+			
+			public const int EditTextQtyDialog = 2131951636;
+			
+			public const int EnterPickAmount = 2131951637;
+			
+			public const int FilterOrders = 2131951638;
+			
+			public const int FilterOrdersLayout = 2131951639;
+			
+			public const int FilterSiteCell = 2131951640;
+			
+			public const int FilterSiteLayout = 2131951641;
+			
+			public const int FinalizePackActivity = 2131951642;
+			
+			public const int FinalizePackItem = 2131951643;
+			
+			public const int LoadingLayout = 2131951644;
+			
+			public const int LocationsList = 2131951645;
+			
+			public const int LoginLayout = 2131951646;
+			
+			public const int MultipleShipDetailOperationLayout = 2131951647;
+			
+			public const int NewCategsLayout = 2131951648;
+			
+			public const int NewCheckInDetailListActivity = 2131951649;
+			
+			public const int NewCheckInDetailsView = 2131951650;
+			
+			public const int NewCheckInLayout = 2131951651;
+			
+			public const int NewCheckInventoryListItem = 2131951652;
+			
+			public const int NewCheckInventoryListItemInnerWHDetailItem = 2131951653;
+			
+			public const int NewItemReceiptActivity = 2131951654;
+			
+			public const int NewItemReceiptMasterDetail = 2131951655;
+			
+			public const int NewItemReceiptMasterDetailItem = 2131951656;
+			
+			public const int NewMainActivity = 2131951657;
+			
+			public const int NewPickOrderConfirmationBin = 2131951658;
+			
+			public const int NewPickProductOrderCell = 2131951659;
+			
+			public const int NewPickProductOrderDetailCell = 2131951660;
+			
+			public const int NewProductDetailsLayout = 2131951661;
+			
+			public const int NewReturnType = 2131951662;
+			
+			public const int NewTransferHistoryItemLayout = 2131951663;
+			
+			public const int NewTransferSummaryLayout = 2131951664;
+			
+			public const int NewVendorsActivityView = 2131951665;
+			
+			public const int NewlyCreatedProductLayout = 2131951666;
+			
+			public const int OrderPickUndo = 2131951667;
+			
+			public const int OrderPickUndoDetailsItem = 2131951668;
+			
+			public const int OrderPickUndoItem = 2131951669;
+			
+			public const int OrderReceiptItemsView = 2131951670;
+			
+			public const int OrderToRtvItemLayout = 2131951671;
+			
+			public const int POs_and_group_row = 2131951672;
+			
+			public const int PackDetailLayout = 2131951673;
+			
+			public const int PackModificationActivity = 2131951674;
+			
+			public const int PackModificationAddProductLayout = 2131951675;
+			
+			public const int PalletLocationView = 2131951676;
+			
+			public const int ParLevelFix = 2131951677;
+			
+			public const int PickDifferenceRow = 2131951678;
+			
+			public const int PickDifferencesSummary = 2131951679;
+			
+			public const int PickOrderConfirmation = 2131951680;
+			
+			public const int PickOrderConfirmationRowDetailItem = 2131951681;
+			
+			public const int PickOrderConfirmationRowSiteItem = 2131951682;
+			
+			public const int PickOrderConfirmationView = 2131951683;
+			
+			public const int PickPackSummaryRowDetailView = 2131951684;
+			
+			public const int PickPackSummaryRowView = 2131951685;
+			
+			public const int PickPackSummaryView = 2131951686;
+			
+			public const int PoHeaderListActivity = 2131951687;
+			
+			public const int PrintLabelRow = 2131951688;
+			
+			public const int PrintLabelTypeLayout = 2131951689;
+			
+			public const int PrintLocationLabelLayout = 2131951690;
+			
+			public const int PrintLocationLabelRow = 2131951691;
+			
+			public const int PrintLocationLabelRow1 = 2131951692;
+			
+			public const int ProductInInventoryParameterListItemLayout = 2131951693;
+			
+			public const int ProductListItem = 2131951694;
+			
+			public const int ProductListPaging = 2131951695;
+			
+			public const int ProductRelationshipListItemLayout = 2131951696;
+			
+			public const int ProductsToDistributeActivityRow = 2131951697;
+			
+			public const int PurchaseOrdersActivityRow = 2131951698;
+			
+			public const int QuantityTableLayout = 2131951699;
+			
+			public const int QuantityView = 2131951700;
+			
+			public const int RadioItem = 2131951701;
+			
+			public const int ReceiveReturnQtys = 2131951702;
+			
+			public const int ReceivingUndo = 2131951703;
+			
+			public const int ResetPasswordStep1 = 2131951704;
+			
+			public const int ResetPasswordStep2 = 2131951705;
+			
+			public const int ResetPasswordStep3ActivityLayout = 2131951706;
+			
+			public const int ReturnPack = 2131951707;
+			
+			public const int ReturnPackAddProduct = 2131951708;
+			
+			public const int ReturnPackItem = 2131951709;
+			
+			public const int ReturnPackRowLayout = 2131951710;
+			
+			public const int ReturnPackScreen = 2131951711;
+			
+			public const int RouteReturnByOrderDetail = 2131951712;
+			
+			public const int RouteReturnByOrderDetailItem = 2131951713;
+			
+			public const int RowLocateTote = 2131951714;
+			
+			public const int RowWarehouseReceiveSite = 2131951715;
+			
+			public const int SalesOrderShipSelactionActivityLayout = 2131951716;
+			
+			public const int SelectOrdersView = 2131951717;
+			
+			public const int SelectRouteRowView = 2131951718;
+			
+			public const int SetupPrinter = 2131951719;
+			
+			public const int SetupPrinterItem = 2131951720;
+			
+			public const int SetupScanner = 2131951721;
+			
+			public const int SetupSocketScanner = 2131951722;
+			
+			public const int SetupSocketScanner2 = 2131951723;
+			
+			public const int SetupSocketScanner3 = 2131951724;
+			
+			public const int ShipOrderItemsOrderRow = 2131951725;
+			
+			public const int ShipPackActivity = 2131951726;
+			
+			public const int ShipPackCellRow = 2131951727;
+			
+			public const int ShipSplit = 2131951728;
+			
+			public const int ShipViaLayout = 2131951729;
+			
+			public const int ShipViaListLayout = 2131951730;
+			
+			public const int ShipViaRowLayout = 2131951731;
+			
+			public const int ShipVia_Item_Layout = 2131951732;
+			
+			public const int ShipmentCellView = 2131951733;
+			
+			public const int ShipmentList = 2131951734;
+			
+			public const int ShipmentStatusCellRow = 2131951735;
+			
+			public const int ShippingSitesListLayout = 2131951736;
+			
+			public const int SiteItem = 2131951737;
+			
+			public const int SiteRowWithListView = 2131951738;
+			
+			public const int SitesHeader = 2131951739;
+			
+			public const int SitesLayout = 2131951740;
+			
+			public const int SitesListSectionsRow = 2131951741;
+			
+			public const int StageTote = 2131951742;
+			
+			public const int StartPrintLabel = 2131951743;
+			
+			public const int StartRouteReturnByOrderLayout = 2131951744;
+			
+			public const int StartRouteReturnByOrderRowLayout = 2131951745;
+			
+			public const int StartTransferHeaderRow = 2131951746;
+			
+			public const int StartTransferRow = 2131951747;
+			
+			public const int SwapSummaryItemLayout = 2131951748;
+			
+			public const int SwapSummaryLayout = 2131951749;
+			
+			public const int SwitchWarehouseLayout = 2131951750;
+			
+			public const int SwitchWarehouseRow = 2131951751;
+			
+			public const int TaskRowCycleCount = 2131951752;
+			
+			public const int TestActivity = 2131951753;
+			
+			public const int Transfer = 2131951754;
+			
+			public const int TransferHeader = 2131951755;
+			
+			public const int TransferProduct = 2131951756;
+			
+			public const int WarehousePackModificationLine = 2131951757;
+			
+			public const int add_inventory_view = 2131951758;
+			
+			public const int add_prod_picking_layout = 2131951759;
+			
+			public const int addproductdetail = 2131951760;
+			
+			public const int alertdialoglayout = 2131951761;
+			
+			public const int atItemReceiptRow = 2131951762;
+			
+			public const int atNewItemReceipt = 2131951763;
+			
+			public const int chekin_group_layout = 2131951764;
+			
+			public const int complete_scanner_list = 2131951765;
+			
+			public const int configurationLayout = 2131951766;
+			
+			public const int custom_mail_activity = 2131951767;
+			
+			public const int cycleCountSummaryActivity = 2131951768;
+			
+			public const int cycle_count_out_of_stock_activity = 2131951769;
+			
+			public const int cycle_count_out_of_stock_row = 2131951770;
+			
+			public const int cyclecount_order_row_column = 2131951771;
+			
+			public const int cyclecount_sku = 2131951772;
+			
+			public const int cyclecountlist = 2131951773;
+			
+			public const int cyclecountsummary_listitem = 2131951774;
+			
+			public const int cyclecountsummarydetail_listitem = 2131951775;
+			
+			public const int dialog_task_spinner_item = 2131951776;
+			
+			public const int filter_orders = 2131951777;
+			
+			public const int filter_return_by_shipment_layout = 2131951778;
+			
+			public const int group_grouplist_tax = 2131951779;
+			
+			public const int inventory_bin_row = 2131951780;
+			
+			public const int itemReceiptReasonLine = 2131951781;
+			
+			public const int loadSiteList = 2131951782;
+			
+			public const int loadSiteRow = 2131951783;
+			
+			public const int locationlist_listitem = 2131951784;
+			
+			public const int newPrintLabel = 2131951785;
+			
+			public const int newVendorListItemLayout = 2131951786;
+			
+			public const int newVendorListLayout = 2131951787;
+			
+			public const int new_order_list = 2131951788;
+			
+			public const int new_order_list_layout = 2131951789;
+			
+			public const int new_transfer_details = 2131951790;
+			
+			public const int newitemlistviewitem = 2131951791;
+			
+			public const int newitemlistviewitem2 = 2131951792;
+			
+			public const int newmultitemreceipt = 2131951793;
+			
+			public const int newmultitemreceiptdetail = 2131951794;
+			
+			public const int newmultitemreceiptdetail_l1 = 2131951795;
+			
+			public const int ordersToBeShipped = 2131951796;
+			
+			public const int packCancelItem = 2131951797;
+			
+			public const int packOrderDetailLayout = 2131951798;
+			
+			public const int packOrdersLayout = 2131951799;
+			
+			public const int packRow = 2131951800;
+			
+			public const int pack_detail_row = 2131951801;
+			
+			public const int pack_mod_product = 2131951802;
+			
+			public const int pack_modification_detail_line = 2131951803;
+			
+			public const int pack_modification_master_line = 2131951804;
+			
+			public const int palletListView = 2131951805;
+			
+			public const int palletRow = 2131951806;
+			
+			public const int pick_order_master = 2131951807;
+			
+			public const int picking_master = 2131951808;
+			
+			public const int pickorderfix_activity = 2131951809;
+			
+			public const int pickorderfix_row = 2131951810;
+			
+			public const int pickorderfix_subrow = 2131951811;
+			
+			public const int poHeaderDetailList = 2131951812;
+			
+			public const int poReceive = 2131951813;
+			
+			public const int poType = 2131951814;
+			
+			public const int poheader_simple_row = 2131951815;
+			
+			public const int poreceipsreason = 2131951816;
+			
+			public const int prodlin = 2131951817;
+			
+			public const int prodlinpo = 2131951818;
+			
+			public const int productImage = 2131951819;
+			
+			public const int prompt_quantity = 2131951820;
+			
+			public const int qty_single_ex_prompt = 2131951821;
+			
+			public const int radiobtn_layout_item = 2131951822;
+			
+			public const int receive_item_details = 2131951823;
+			
+			public const int receivingBinSitesRowLayout = 2131951824;
+			
+			public const int return_item_layout = 2131951825;
+			
+			public const int return_order_layout = 2131951826;
+			
+			public const int ruteoProductsLayoutMovil = 2131951827;
+			
+			public const int select_ship_via_item_layout = 2131951828;
+			
+			public const int select_ship_via_layout = 2131951829;
+			
+			public const int setup_scanner_step1 = 2131951830;
+			
+			public const int setup_scanner_step2 = 2131951831;
+			
+			public const int setup_scanner_step3 = 2131951832;
+			
+			public const int setup_scanner_step4 = 2131951833;
+			
+			public const int ship_order_detail_row_layout = 2131951834;
+			
+			public const int shiplist = 2131951835;
+			
+			public const int shiporder = 2131951836;
+			
+			public const int simple_picked_entry = 2131951837;
+			
+			public const int simple_spinner_dropdown_item = 2131951838;
+			
+			public const int site_list_layout = 2131951839;
+			
+			public const int site_to_tranfer_new_1 = 2131951840;
+			
+			public const int spinner_center_text = 2131951841;
+			
+			public const int tasksitelist = 2131951842;
+			
+			public const int updatedata = 2131951843;
+			
+			public const int warehouse_receiving_select_site = 2131951844;
 			
 			public const int abc_action_bar_title_item = 2131427328;
 			
@@ -591,6 +1048,8 @@ namespace BelnoLix {
 			
 			public const int simpleListLayout = 2131427583;
 			
+			public const int transferOrder = 2131951905;
+			
 			public const int startCycleCountLayout = 2131427584;
 			
 			public const int startRouteRetByOrdLayout = 2131427585;
@@ -648,6 +1107,14 @@ namespace BelnoLix {
 		}
 		
 		public class Menu {
+			
+			public const int NewItemReceiptMenu = 2132213760;
+			
+			public const int NewItemReceiptPalletMenu = 2132213761;
+			
+			public const int PickMenu = 2132213762;
+			
+			public const int fragment_options = 2132213763;
 			
 			public const int configurationmenu = 2131492864;
 			

@@ -176,7 +176,7 @@ namespace BelnoLix
 					{
 						RunOnUiThread(() => { progress22.Hide(); });
 						Logger.CreateLog(ex);
-						dialogResult = GetString(Resource.String.cantupdate) + Environment.NewLine + ex.Message.Replace("(555)-010-0100", "(555)-010-0199");
+						dialogResult = GetString(Resource.String.cantupdate) + System.Environment.NewLine + ex.Message.Replace("(555)-010-0100", "(555)-010-0199");
 					}
 					finally
 					{

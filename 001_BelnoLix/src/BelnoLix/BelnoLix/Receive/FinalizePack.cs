@@ -45,7 +45,7 @@ namespace BelnoLix
 
 			this.customerTV.Text = FinalizePackActivity.Details[0].Order.ClientName;
 
-			if (FinalizePackActivity.Details.Distinct().Count() == 1)
+			if (FinalizePackActivity.Details.Select(x => x.Order).Distinct().Count() == 1)
 			{
 				this.shipDate = FinalizePackActivity.Details[0].Order.ShipDate;
 				this.shipVia = FinalizePackActivity.Details[0].Order.ShipVia;

@@ -4,6 +4,252 @@ namespace BelnoLix {
 	public partial class Resource {
 		
 		public class String {
+			public const int AreYouSure = 2132017152;
+			
+			public const int Attention = 2132017153;
+			
+			public const int Cancel = 2132017154;
+			
+			public const int Cancel_ = 2132017155;
+			
+			public const int CommentString = 2132017156;
+			
+			public const int Date = 2132017157;
+			
+			public const int DialogBarcodeTitle = 2132017158;
+			
+			public const int Error = 2132017159;
+			
+			public const int FailedPrint = 2132017160;
+			
+			public const int GenericError = 2132017161;
+			
+			public const int Info = 2132017162;
+			
+			public const int No = 2132017163;
+			
+			public const int NumberColon = 2132017164;
+			
+			public const int Ok = 2132017165;
+			
+			public const int Ok_ = 2132017166;
+			
+			public const int PleaseWait = 2132017167;
+			
+			public const int ScannedItem = 2132017168;
+			
+			public const int Warning = 2132017169;
+			
+			public const int addcomment = 2132017170;
+			
+			public const int anErrorHappenedWhilePrintingTheLabels = 2132017171;
+			
+			public const int atention = 2132017172;
+			
+			public const int attention = 2132017173;
+			
+			public const int attentionKeyWord = 2132017174;
+			
+			public const int bin = 2132017175;
+			
+			public const int ble_error = 2132017176;
+			
+			public const int btn_cancel = 2132017177;
+			
+			public const int cannotConnect = 2132017178;
+			
+			public const int cannot_connect = 2132017179;
+			
+			public const int cantSendEmail = 2132017180;
+			
+			public const int cantupdate = 2132017181;
+			
+			public const int choose = 2132017182;
+			
+			public const int choose_uom = 2132017183;
+			
+			public const int close = 2132017184;
+			
+			public const int confirm = 2132017185;
+			
+			public const int confirmation = 2132017186;
+			
+			public const int congrats = 2132017187;
+			
+			public const int connectingNow = 2132017188;
+			
+			public const int connection_problem = 2132017189;
+			
+			public const int created_on = 2132017190;
+			
+			public const int downloadrejected = 2132017191;
+			
+			public const int empty = 2132017192;
+			
+			public const int emptydatatitle = 2132017193;
+			
+			public const int enterComment = 2132017194;
+			
+			public const int enterNameAndCompany = 2132017195;
+			
+			public const int error010 = 2132017196;
+			
+			public const int errorPrintingTag = 2132017197;
+			
+			public const int error_label_print = 2132017198;
+			
+			public const int error_printing_label = 2132017199;
+			
+			public const int error_priting = 2132017200;
+			
+			public const int error_title = 2132017201;
+			
+			public const int errormessage = 2132017202;
+			
+			public const int errorprinting = 2132017203;
+			
+			public const int generalerrortitle = 2132017204;
+			
+			public const int generic_cancel = 2132017205;
+			
+			public const int generic_error = 2132017206;
+			
+			public const int generic_ok = 2132017207;
+			
+			public const int generic_yes = 2132017208;
+			
+			public const int i_done = 2132017209;
+			
+			public const int i_working = 2132017210;
+			
+			public const int infoKeyWord = 2132017211;
+			
+			public const int infomessage = 2132017212;
+			
+			public const int information = 2132017213;
+			
+			public const int invalidCredentials = 2132017214;
+			
+			public const int invalid_scanner_data = 2132017215;
+			
+			public const int invalidquantity = 2132017216;
+			
+			public const int invoice_print_error = 2132017217;
+			
+			public const int isnotlistedinapricelist = 2132017218;
+			
+			public const int itemname = 2132017219;
+			
+			public const int itempod = 2132017220;
+			
+			public const int lastChance = 2132017221;
+			
+			public const int loading = 2132017222;
+			
+			public const int logging_in = 2132017223;
+			
+			public const int loggingin = 2132017224;
+			
+			public const int login_failed = 2132017225;
+			
+			public const int login_failed_msg2 = 2132017226;
+			
+			public const int logout = 2132017227;
+			
+			public const int logoutquestion = 2132017228;
+			
+			public const int message = 2132017229;
+			
+			public const int message_print_labels_error = 2132017230;
+			
+			public const int message_title = 2132017231;
+			
+			public const int msgMessageTitle = 2132017232;
+			
+			public const int msgResultTitle = 2132017233;
+			
+			public const int noKeyWord = 2132017234;
+			
+			public const int notification = 2132017235;
+			
+			public const int ok = 2132017236;
+			
+			public const int okay = 2132017237;
+			
+			public const int please_wait = 2132017238;
+			
+			public const int pleasewait = 2132017239;
+			
+			public const int pleasewaitsaving = 2132017240;
+			
+			public const int pleasewaittitle = 2132017241;
+			
+			public const int print_error = 2132017242;
+			
+			public const int print_label_error = 2132017243;
+			
+			public const int printer_error = 2132017244;
+			
+			public const int printers = 2132017245;
+			
+			public const int printing_msg = 2132017246;
+			
+			public const int printingfailed = 2132017247;
+			
+			public const int reset_password = 2132017248;
+			
+			public const int saving = 2132017249;
+			
+			public const int scanned_promt_title = 2132017250;
+			
+			public const int scannerConfSuccess = 2132017251;
+			
+			public const int scannerNotConfigured = 2132017252;
+			
+			public const int select_item_of_list = 2132017253;
+			
+			public const int select_option = 2132017254;
+			
+			public const int select_printer = 2132017255;
+			
+			public const int selectuom = 2132017256;
+			
+			public const int sendData = 2132017257;
+			
+			public const int sending = 2132017258;
+			
+			public const int sent = 2132017259;
+			
+			public const int success_op = 2132017260;
+			
+			public const int sure_title = 2132017261;
+			
+			public const int sync_error = 2132017262;
+			
+			public const int thereWasError = 2132017263;
+			
+			public const int titlesbrareno = 2132017264;
+			
+			public const int updating_data = 2132017265;
+			
+			public const int uploadttingtitle = 2132017266;
+			
+			public const int username_password_wrong = 2132017267;
+			
+			public const int wait = 2132017268;
+			
+			public const int wait_authentication = 2132017269;
+			
+			public const int warehouseScanner = 2132017270;
+			
+			public const int warehouse_pack = 2132017271;
+			
+			public const int warehouse_shipping = 2132017272;
+			
+			public const int yesKeyWord = 2132017273;
+			
+			public const int youHaveMoreThanUnitMeasure = 2132017274;
+			
 			
 			public const int ApplicationName = 2131623936;
 			

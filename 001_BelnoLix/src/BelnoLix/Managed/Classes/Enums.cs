@@ -178,7 +178,8 @@ namespace DrameTia
         ReceivingLocation = 14,
         PickingArea = 15,
         PackingLocation = 16,
-        DeliveryLocation = 17
+        DeliveryLocation = 17,
+        Default = 18
     }
 
     public enum TargetSiteToTransferStatus

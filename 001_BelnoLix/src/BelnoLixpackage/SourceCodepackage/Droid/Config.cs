@@ -174,6 +174,7 @@ namespace DrameTia
         const string TransferKey = "W_TransferKey";
         const string WestshoreCustomizationKey = "W_WestshoreCustomizationKey";
         const string ChristieCustomizationKey = "W_ChristieCustomizationKey";
+        const string BrarenoCustomizationKey = "W_BrarenoCustomizationKey";
         const string AllowCheckInInReceivingKey = "W_AllowCheckInInItemReceiptKey";
         const string PrintLabelPerReceivedQtyKey = "W_PrintLabelPerReceivedQtyKey";
         const string AllowChangeUoMInReceivingKey = "W_AllowChangeUoMInReceivingKey";
@@ -245,6 +246,8 @@ namespace DrameTia
         public static bool WestshoreCustomization { get; private set; }
 
         public static bool ChristieCustomization { get; private set; }
+
+        public static bool BrarenoCustomization { get; private set; }
 
         public static bool AllowCheckInInReceiving { get; set; }
 
@@ -396,6 +399,7 @@ namespace DrameTia
                 EnableTransfer = prefs.GetBoolean(TransferKey, false);
                 WestshoreCustomization = prefs.GetBoolean(WestshoreCustomizationKey, false);
                 ChristieCustomization = prefs.GetBoolean(ChristieCustomizationKey, false);
+                BrarenoCustomization = prefs.GetBoolean(BrarenoCustomizationKey, false);
                 AllowCheckInInReceiving = prefs.GetBoolean(AllowCheckInInReceivingKey, false);
                 PrintLabelPerReceivedQty = prefs.GetBoolean(PrintLabelPerReceivedQtyKey, false);
                 AllowChangeUoMInReceiving = prefs.GetBoolean(AllowChangeUoMInReceivingKey, false);
@@ -463,6 +467,7 @@ namespace DrameTia
                 editor.PutBoolean(TransferKey, EnableTransfer);
                 editor.PutBoolean(WestshoreCustomizationKey, WestshoreCustomization);
                 editor.PutBoolean(ChristieCustomizationKey, ChristieCustomization);
+                editor.PutBoolean(BrarenoCustomizationKey, BrarenoCustomization);
                 editor.PutBoolean(AllowCheckInInReceivingKey, AllowCheckInInReceiving);
                 editor.PutBoolean(ScanRequiredInPickingKey, ScanRequiredInPicking);
                 editor.PutBoolean(PrintLabelPerReceivedQtyKey, PrintLabelPerReceivedQty);
@@ -496,6 +501,7 @@ namespace DrameTia
             EnableTransfer = false;
             WestshoreCustomization = false;
             ChristieCustomization = false;
+            BrarenoCustomization = false;
             AllowChangeUoMInReceiving = false;
             PrintLabelPerReceivedQty = false;
             ScanRequiredInPicking = false;
@@ -627,6 +633,12 @@ namespace DrameTia
                     if (string.Compare(parts[0], ChristieCustomizationKey, StringComparison.InvariantCultureIgnoreCase) == 0)
                     {
                         ChristieCustomization = Convert.ToInt32(parts[1], CultureInfo.InvariantCulture) > 0 ? true : false;
+                        continue;
+                    }
+
+                    if (string.Compare(parts[0], BrarenoCustomizationKey, StringComparison.InvariantCultureIgnoreCase) == 0)
+                    {
+                        BrarenoCustomization = Convert.ToInt32(parts[1], CultureInfo.InvariantCulture) > 0 ? true : false;
                         continue;
                     }
 

@@ -77,21 +77,24 @@ namespace BelnoLix
 			finishButton.Enabled = false;
 			finishButton.Click += FinishClick;
 
-			socketScanner.DeviceConnected += ConnectedDevice;
+			if (socketScanner != null)
+				socketScanner.DeviceConnected += ConnectedDevice;
 		}
 
 		protected override void OnStart()
 		{
 			base.OnStart();
 
-			socketScanner.DeviceConnected += ConnectedDevice;
+			if (socketScanner != null)
+				socketScanner.DeviceConnected += ConnectedDevice;
 		}
 
 		protected override void OnPause()
 		{
 			base.OnPause();
 
-			socketScanner.DeviceConnected -= ConnectedDevice;
+			if (socketScanner != null)
+				socketScanner.DeviceConnected -= ConnectedDevice;
 		}
 
 		public override bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e)
@@ -101,7 +104,8 @@ namespace BelnoLix
 				this.DisplayDialog(this.GetString(Resource.String.attentionKeyWord), this.GetString(Resource.String.scannerNotConfigured),
 						false, this.GetString(Resource.String.yesKeyWord), this.GetString(Resource.String.noKeyWord),
 						(a, b) => {
-							socketScanner.DeviceConnected -= ConnectedDevice;
+							if (socketScanner != null)
+								socketScanner.DeviceConnected -= ConnectedDevice;
 							GotoMainActivity();
 						},
 						(a, b) => {

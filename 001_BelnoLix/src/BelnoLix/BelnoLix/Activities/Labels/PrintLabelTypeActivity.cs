@@ -46,7 +46,7 @@ namespace BelnoLix
 		{
 			base.OnResume ();
 
-			if (ElmetroActivity.loguedOut)
+			if (ElmetroActivityEx.loguedOut)
 				return;
 
 			try

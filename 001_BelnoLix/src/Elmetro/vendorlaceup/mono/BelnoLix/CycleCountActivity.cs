@@ -136,7 +136,7 @@ namespace BelnoLix
 				try
 				{
 					count = DataAccessEx.GetCycleCountTasksNew(this.qtyToShow, this.index, this.searchCriteria, searchByOptions[searchBy]);
-					var countedLines = DataAccessEx.GetCountedLines();
+					DataAccessEx.GetCountedLines();
 					hasReadyToFinalize = DataAccessEx.HasCycleCountTasksReadyToFinalize();
 
 					RefreshData();

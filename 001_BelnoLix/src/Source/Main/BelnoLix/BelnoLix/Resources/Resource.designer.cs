@@ -8,6 +8,1476 @@ namespace BelnoLix {
 	/// </summary>
 	public partial class Resource {
 		public partial class Id {
+			public const int LoadText = 2131886080;
+			
+			public const int OrdersQuantity = 2131886081;
+			
+			public const int PercentageCompleted = 2131886082;
+			
+			public const int actionButton = 2131886083;
+			
+			public const int action_button = 2131886084;
+			
+			public const int addBtn = 2131886085;
+			
+			public const int addButton = 2131886086;
+			
+			public const int addComment = 2131886087;
+			
+			public const int addInventoryQtyLabel = 2131886088;
+			
+			public const int addPallet_Damaged = 2131886089;
+			
+			public const int addPallet_Quantity = 2131886090;
+			
+			public const int addPallet_ReturnLocation = 2131886091;
+			
+			public const int addProductBtn = 2131886092;
+			
+			public const int addProductButton = 2131886093;
+			
+			public const int addQtyButton = 2131886094;
+			
+			public const int alert_label = 2131886095;
+			
+			public const int applyButton = 2131886096;
+			
+			public const int areaTV = 2131886097;
+			
+			public const int attributesTV = 2131886098;
+			
+			public const int availQty = 2131886099;
+			
+			public const int availableQtyTextView = 2131886100;
+			
+			public const int avaliableQtyTextView = 2131886101;
+			
+			public const int backEditTextView = 2131886102;
+			
+			public const int backImg = 2131886103;
+			
+			public const int batchLotView = 2131886104;
+			
+			public const int binNameTV = 2131886105;
+			
+			public const int binsLV = 2131886106;
+			
+			public const int binsLayout = 2131886107;
+			
+			public const int binsSpinner = 2131886108;
+			
+			public const int btnGroup = 2131886109;
+			
+			public const int btnSave = 2131886110;
+			
+			public const int btnUnGroup = 2131886111;
+			
+			public const int buttonAdd = 2131886112;
+			
+			public const int buttonApply = 2131886113;
+			
+			public const int buttonDateFrom = 2131886114;
+			
+			public const int buttonDateTo = 2131886115;
+			
+			public const int buttonPrint = 2131886116;
+			
+			public const int buttonReset = 2131886117;
+			
+			public const int buttonShipVia = 2131886118;
+			
+			public const int buttonsLayout = 2131886119;
+			
+			public const int cancelBtn = 2131886120;
+			
+			public const int cancelButton = 2131886121;
+			
+			public const int cancelCount = 2131886122;
+			
+			public const int cancelQtyHeaderTV = 2131886123;
+			
+			public const int cancel_button = 2131886124;
+			
+			public const int catch_weight = 2131886125;
+			
+			public const int category = 2131886126;
+			
+			public const int categoryLayout = 2131886127;
+			
+			public const int cb = 2131886128;
+			
+			public const int changeImage = 2131886129;
+			
+			public const int chb = 2131886130;
+			
+			public const int check = 2131886131;
+			
+			public const int checkBox = 2131886132;
+			
+			public const int checkBoxAllProducts = 2131886133;
+			
+			public const int checkBoxCategories = 2131886134;
+			
+			public const int checkBoxImageView = 2131886135;
+			
+			public const int checkBoxInvSites = 2131886136;
+			
+			public const int checkBoxLabelFormats = 2131886137;
+			
+			public const int checkBoxProducts = 2131886138;
+			
+			public const int checkBoxReasons = 2131886139;
+			
+			public const int checkBoxTote = 2131886140;
+			
+			public const int checkBoxTruck = 2131886141;
+			
+			public const int checkBoxUOMs = 2131886142;
+			
+			public const int checkDigLayout = 2131886143;
+			
+			public const int checkImage = 2131886144;
+			
+			public const int checkInButton = 2131886145;
+			
+			public const int checkLayout = 2131886146;
+			
+			public const int checkinText = 2131886147;
+			
+			public const int childrenListView = 2131886148;
+			
+			public const int circleprogress = 2131886149;
+			
+			public const int clearButton = 2131886150;
+			
+			public const int clearSelection = 2131886151;
+			
+			public const int clearSelectionBtn = 2131886152;
+			
+			public const int clearSelectionButton = 2131886153;
+			
+			public const int clickLabel = 2131886154;
+			
+			public const int clickableLayout = 2131886155;
+			
+			public const int clickeable = 2131886156;
+			
+			public const int clickeableLayout = 2131886157;
+			
+			public const int clientNameText = 2131886158;
+			
+			public const int clientTextView = 2131886159;
+			
+			public const int closeMenuLayout = 2131886160;
+			
+			public const int code1 = 2131886161;
+			
+			public const int code1Layout = 2131886162;
+			
+			public const int code2 = 2131886163;
+			
+			public const int code2Layout = 2131886164;
+			
+			public const int code3 = 2131886165;
+			
+			public const int code3Layout = 2131886166;
+			
+			public const int code4 = 2131886167;
+			
+			public const int code4Layout = 2131886168;
+			
+			public const int collapsableLayout = 2131886169;
+			
+			public const int collapseImage = 2131886170;
+			
+			public const int collapseLayout = 2131886171;
+			
+			public const int collapseLayoutImage = 2131886172;
+			
+			public const int collapseTv = 2131886173;
+			
+			public const int columnordered = 2131886174;
+			
+			public const int columnpriceper = 2131886175;
+			
+			public const int columntotal = 2131886176;
+			
+			public const int comment = 2131886177;
+			
+			public const int commentET = 2131886178;
+			
+			public const int commentEdiTText = 2131886179;
+			
+			public const int commentNLayout = 2131886180;
+			
+			public const int commentNText = 2131886181;
+			
+			public const int commentPoTV = 2131886182;
+			
+			public const int commentTV = 2131886183;
+			
+			public const int commentTextView = 2131886184;
+			
+			public const int completeBtn = 2131886185;
+			
+			public const int completeButton = 2131886186;
+			
+			public const int configurationLayout_btnClearData = 2131886187;
+			
+			public const int configurationLayout_btnExportData = 2131886188;
+			
+			public const int configurationLayout_btnSave = 2131886189;
+			
+			public const int configurationLayout_btnSendLog = 2131886190;
+			
+			public const int configurationLayout_etCompanyId = 2131886191;
+			
+			public const int configurationLayout_etServerId = 2131886192;
+			
+			public const int configurationLayout_imgBack = 2131886193;
+			
+			public const int configurationLayout_tvCurrentVersion = 2131886194;
+			
+			public const int configurationTv = 2131886195;
+			
+			public const int confirmPasswordET = 2131886196;
+			
+			public const int confirmPasswordLayout = 2131886197;
+			
+			public const int continueBtn = 2131886198;
+			
+			public const int continueButton = 2131886199;
+			
+			public const int countButton = 2131886200;
+			
+			public const int countedButton = 2131886201;
+			
+			public const int countedImage = 2131886202;
+			
+			public const int countedImageOnserver = 2131886203;
+			
+			public const int countedText = 2131886204;
+			
+			public const int countedTextView = 2131886205;
+			
+			public const int counted_tv = 2131886206;
+			
+			public const int createPallet = 2131886207;
+			
+			public const int createPo = 2131886208;
+			
+			public const int createPoCheck = 2131886209;
+			
+			public const int createPoLayout = 2131886210;
+			
+			public const int createdOn = 2131886211;
+			
+			public const int customerName = 2131886212;
+			
+			public const int customerNameTV = 2131886213;
+			
+			public const int customerTV = 2131886214;
+			
+			public const int customerTextView = 2131886215;
+			
+			public const int cycleCountImage = 2131886216;
+			
+			public const int cycleCountLayout = 2131886217;
+			
+			public const int cycleCountText = 2131886218;
+			
+			public const int damDesc = 2131886219;
+			
+			public const int damageBtn = 2131886220;
+			
+			public const int damaged = 2131886221;
+			
+			public const int damagedCB = 2131886222;
+			
+			public const int damagedLinear = 2131886223;
+			
+			public const int damagedQty = 2131886224;
+			
+			public const int damagedTV = 2131886225;
+			
+			public const int damagedValue = 2131886226;
+			
+			public const int damagedqty = 2131886227;
+			
+			public const int dashboard = 2131886228;
+			
+			public const int dateCreated = 2131886229;
+			
+			public const int dateCreatedTV = 2131886230;
+			
+			public const int deleteBtn = 2131886231;
+			
+			public const int deleteButton = 2131886232;
+			
+			public const int descText = 2131886233;
+			
+			public const int descrTextView = 2131886234;
+			
+			public const int descripLabel = 2131886235;
+			
+			public const int description = 2131886236;
+			
+			public const int descriptionLayout = 2131886237;
+			
+			public const int descriptionTV = 2131886238;
+			
+			public const int description_tv = 2131886239;
+			
+			public const int detailLV = 2131886240;
+			
+			public const int detailLayout = 2131886241;
+			
+			public const int detailListView = 2131886242;
+			
+			public const int details = 2131886243;
+			
+			public const int detailsLV = 2131886244;
+			
+			public const int detailsLayout = 2131886245;
+			
+			public const int detailsList = 2131886246;
+			
+			public const int detailsListView = 2131886247;
+			
+			public const int details_lv = 2131886248;
+			
+			public const int detailslist = 2131886249;
+			
+			public const int detelteCheckbox = 2131886250;
+			
+			public const int detlistview = 2131886251;
+			
+			public const int dialogQtyEditText = 2131886252;
+			
+			public const int difQtyTv = 2131886253;
+			
+			public const int doneBtn = 2131886254;
+			
+			public const int doneButton = 2131886255;
+			
+			public const int doneButtonBtn = 2131886256;
+			
+			public const int downloadLayout = 2131886257;
+			
+			public const int drawerLayout = 2131886258;
+			
+			public const int dueDate = 2131886259;
+			
+			public const int dueDateTV = 2131886260;
+			
+			public const int editButton = 2131886261;
+			
+			public const int editPalletCapacity = 2131886262;
+			
+			public const int editSku = 2131886263;
+			
+			public const int editText2 = 2131886264;
+			
+			public const int editText3 = 2131886265;
+			
+			public const int editText4 = 2131886266;
+			
+			public const int editUom = 2131886267;
+			
+			public const int editUpc = 2131886268;
+			
+			public const int editWeight = 2131886269;
+			
+			public const int edit_button = 2131886270;
+			
+			public const int edit_text = 2131886271;
+			
+			public const int enterAddresslayout = 2131886272;
+			
+			public const int enteredAddr = 2131886273;
+			
+			public const int events_search = 2131886274;
+			
+			public const int expDateLayout = 2131886275;
+			
+			public const int expTextView = 2131886276;
+			
+			public const int expirationTV = 2131886277;
+			
+			public const int expired_label = 2131886278;
+			
+			public const int exportLayout = 2131886279;
+			
+			public const int extraLayout = 2131886280;
+			
+			public const int extraTextTV = 2131886281;
+			
+			public const int filterBtn = 2131886282;
+			
+			public const int filterButton = 2131886283;
+			
+			public const int filter_sites_done = 2131886284;
+			
+			public const int filter_sites_list = 2131886285;
+			
+			public const int filter_sites_reset = 2131886286;
+			
+			public const int filter_sites_searchview = 2131886287;
+			
+			public const int filtersite_cell_text = 2131886288;
+			
+			public const int finalizeButton = 2131886289;
+			
+			public const int finalizebutton = 2131886290;
+			
+			public const int firstLineTextView = 2131886291;
+			
+			public const int fourInches = 2131886292;
+			
+			public const int fromTV = 2131886293;
+			
+			public const int getButton = 2131886294;
+			
+			public const int goback = 2131886295;
+			
+			public const int groupButton = 2131886296;
+			
+			public const int groupName = 2131886297;
+			
+			public const int heightEdit = 2131886298;
+			
+			public const int historyListView = 2131886299;
+			
+			public const int honeywell = 2131886300;
+			
+			public const int imageLayout = 2131886301;
+			
+			public const int imageProduct = 2131886302;
+			
+			public const int imageView = 2131886303;
+			
+			public const int imgArrow = 2131886304;
+			
+			public const int innerListView = 2131886305;
+			
+			public const int invImage = 2131886306;
+			
+			public const int invLayout = 2131886307;
+			
+			public const int invParameterVale = 2131886308;
+			
+			public const int invText = 2131886309;
+			
+			public const int inventoryList = 2131886310;
+			
+			public const int inventoryRg = 2131886311;
+			
+			public const int isNewPieceTextView = 2131886312;
+			
+			public const int item1Button = 2131886313;
+			
+			public const int item2Button = 2131886314;
+			
+			public const int itemLabel = 2131886315;
+			
+			public const int itemLayout = 2131886316;
+			
+			public const int itemList = 2131886317;
+			
+			public const int itemReceiptImage = 2131886318;
+			
+			public const int itemReceiptLayout = 2131886319;
+			
+			public const int itemReceiptNumberTV = 2131886320;
+			
+			public const int itemReceiptText = 2131886321;
+			
+			public const int itemreceipt = 2131886322;
+			
+			public const int itemreceiptCheck = 2131886323;
+			
+			public const int itemreceiptTV = 2131886324;
+			
+			public const int label1 = 2131886325;
+			
+			public const int labelPrintedLabel = 2131886326;
+			
+			public const int labelPrinterBtn = 2131886327;
+			
+			public const int labelsTxt = 2131886328;
+			
+			public const int layout11 = 2131886329;
+			
+			public const int layoutResult = 2131886330;
+			
+			public const int layoutResult2 = 2131886331;
+			
+			public const int layoutShipped = 2131886332;
+			
+			public const int lengthEdit = 2131886333;
+			
+			public const int limitTV = 2131886334;
+			
+			public const int linLayout = 2131886335;
+			
+			public const int line2 = 2131886336;
+			
+			public const int linearLayout = 2131886337;
+			
+			public const int linesLV = 2131886338;
+			
+			public const int list = 2131886339;
+			
+			public const int list2 = 2131886340;
+			
+			public const int listView = 2131886341;
+			
+			public const int listViewForLines = 2131886342;
+			
+			public const int listViewParents = 2131886343;
+			
+			public const int listview = 2131886344;
+			
+			public const int ll = 2131886345;
+			
+			public const int location = 2131886346;
+			
+			public const int locationInfoTextView = 2131886347;
+			
+			public const int locationLabel = 2131886348;
+			
+			public const int locationLayout = 2131886349;
+			
+			public const int locationTV = 2131886350;
+			
+			public const int locationTextView = 2131886351;
+			
+			public const int locationTextview = 2131886352;
+			
+			public const int locationTv = 2131886353;
+			
+			public const int location_text = 2131886354;
+			
+			public const int location_tv = 2131886355;
+			
+			public const int lockedTextView = 2131886356;
+			
+			public const int locname = 2131886357;
+			
+			public const int logLayout = 2131886358;
+			
+			public const int loginBtn = 2131886359;
+			
+			public const int logoutBtnSetupScan = 2131886360;
+			
+			public const int logoutBtnSetupScan2 = 2131886361;
+			
+			public const int logoutBtnSetupScan3 = 2131886362;
+			
+			public const int logoutLayout = 2131886363;
+			
+			public const int lotEntry = 2131886364;
+			
+			public const int lotLayout = 2131886365;
+			
+			public const int lotTV = 2131886366;
+			
+			public const int lotTextView = 2131886367;
+			
+			public const int mSearch = 2131886368;
+			
+			public const int mainLayout = 2131886369;
+			
+			public const int mainMenuLayout = 2131886370;
+			
+			public const int mastersList = 2131886371;
+			
+			public const int menuImage = 2131886372;
+			
+			public const int menu_bugreport = 2131886373;
+			
+			public const int menu_exportdata = 2131886374;
+			
+			public const int menu_invalidate = 2131886375;
+			
+			public const int menu_updatesettings = 2131886376;
+			
+			public const int modifyPallet = 2131886377;
+			
+			public const int multipleBinsRB = 2131886378;
+			
+			public const int myCheckbox = 2131886379;
+			
+			public const int name = 2131886380;
+			
+			public const int nameLabel = 2131886381;
+			
+			public const int nameTV = 2131886382;
+			
+			public const int nameTextView = 2131886383;
+			
+			public const int needhelp = 2131886384;
+			
+			public const int newItemBtn = 2131886385;
+			
+			public const int newOrderButton = 2131886386;
+			
+			public const int newPasswordET = 2131886387;
+			
+			public const int newPasswordLayout = 2131886388;
+			
+			public const int newbarcode = 2131886389;
+			
+			public const int nextButton = 2131886390;
+			
+			public const int noLabelButton = 2131886391;
+			
+			public const int non_scrolled_list_view = 2131886392;
+			
+			public const int notReceivedReasonText = 2131886393;
+			
+			public const int notanyPickedText = 2131886394;
+			
+			public const int noteButton = 2131886395;
+			
+			public const int notes = 2131886396;
+			
+			public const int ohmain = 2131886397;
+			
+			public const int okButton = 2131886398;
+			
+			public const int onHand = 2131886399;
+			
+			public const int oneBinLayout = 2131886400;
+			
+			public const int oneBinRB = 2131886401;
+			
+			public const int optionsButton = 2131886402;
+			
+			public const int orderDetail_ProductName = 2131886403;
+			
+			public const int orderDetail_Qty = 2131886404;
+			
+			public const int orderLabel = 2131886405;
+			
+			public const int orderList_ClientName = 2131886406;
+			
+			public const int orderList_Comment = 2131886407;
+			
+			public const int orderList_LockedMessage = 2131886408;
+			
+			public const int orderList_OrderNumber = 2131886409;
+			
+			public const int orderList_OrderWeight = 2131886410;
+			
+			public const int orderList_PDate = 2131886411;
+			
+			public const int orderList_Percentage = 2131886412;
+			
+			public const int orderList_PickNumber = 2131886413;
+			
+			public const int orderList_PickUp = 2131886414;
+			
+			public const int orderList_ShipDate = 2131886415;
+			
+			public const int orderList_ShipVia = 2131886416;
+			
+			public const int orderNumber = 2131886417;
+			
+			public const int orderNumberTV = 2131886418;
+			
+			public const int orderNumberText = 2131886419;
+			
+			public const int orderNumberTextView = 2131886420;
+			
+			public const int orderNumberTv = 2131886421;
+			
+			public const int orderNumbersTextView = 2131886422;
+			
+			public const int orderTextView = 2131886423;
+			
+			public const int orderValue = 2131886424;
+			
+			public const int orderdata = 2131886425;
+			
+			public const int ordered = 2131886426;
+			
+			public const int orderedByUOMTV = 2131886427;
+			
+			public const int orderedQtyTV = 2131886428;
+			
+			public const int orderedTV = 2131886429;
+			
+			public const int orderedTextView = 2131886430;
+			
+			public const int orderedValue = 2131886431;
+			
+			public const int ordernumTV = 2131886432;
+			
+			public const int ordernumberTV = 2131886433;
+			
+			public const int ordersLabel = 2131886434;
+			
+			public const int ordersTextView = 2131886435;
+			
+			public const int orderslist_label = 2131886436;
+			
+			public const int orderslist_packedorders = 2131886437;
+			
+			public const int orderslist_pending = 2131886438;
+			
+			public const int orderslist_shipdate = 2131886439;
+			
+			public const int orderslist_shipvia = 2131886440;
+			
+			public const int originalQtyTV = 2131886441;
+			
+			public const int outOfStockTextView = 2131886442;
+			
+			public const int packButton = 2131886443;
+			
+			public const int packIdText = 2131886444;
+			
+			public const int packImage = 2131886445;
+			
+			public const int packLayout = 2131886446;
+			
+			public const int packNumber = 2131886447;
+			
+			public const int packNumberTextView = 2131886448;
+			
+			public const int packText = 2131886449;
+			
+			public const int packTv = 2131886450;
+			
+			public const int packageWeightET = 2131886451;
+			
+			public const int packageweightET = 2131886452;
+			
+			public const int packedLabel = 2131886453;
+			
+			public const int packnumberTV = 2131886454;
+			
+			public const int pagesLayout = 2131886455;
+			
+			public const int pallet = 2131886456;
+			
+			public const int palletNetWeightTV = 2131886457;
+			
+			public const int palletRefNumberTV = 2131886458;
+			
+			public const int palletText = 2131886459;
+			
+			public const int parTV = 2131886460;
+			
+			public const int parValue = 2131886461;
+			
+			public const int paramTV = 2131886462;
+			
+			public const int paramValues = 2131886463;
+			
+			public const int paramesTV = 2131886464;
+			
+			public const int parameterBtn = 2131886465;
+			
+			public const int parameterLayout = 2131886466;
+			
+			public const int parameterTV = 2131886467;
+			
+			public const int parameterValueText = 2131886468;
+			
+			public const int parameters = 2131886469;
+			
+			public const int parametersLabel = 2131886470;
+			
+			public const int parametersTV = 2131886471;
+			
+			public const int parametersTextView = 2131886472;
+			
+			public const int paramsTextView = 2131886473;
+			
+			public const int passwordET = 2131886474;
+			
+			public const int passwordLayout = 2131886475;
+			
+			public const int passwordLength = 2131886476;
+			
+			public const int pending = 2131886477;
+			
+			public const int pendingQty = 2131886478;
+			
+			public const int pickImage = 2131886479;
+			
+			public const int pickLayout = 2131886480;
+			
+			public const int pickLayout_name = 2131886481;
+			
+			public const int pickListListView = 2131886482;
+			
+			public const int pickNumber = 2131886483;
+			
+			public const int pickNumberText = 2131886484;
+			
+			public const int pickOrderIndeListView = 2131886485;
+			
+			public const int pick_menu_alloc_cancel = 2131886486;
+			
+			public const int pick_menu_comment = 2131886487;
+			
+			public const int pick_menu_delete_item = 2131886488;
+			
+			public const int pick_menu_print = 2131886489;
+			
+			public const int picked = 2131886490;
+			
+			public const int pickedLabel = 2131886491;
+			
+			public const int pickedTextView = 2131886492;
+			
+			public const int pickerCommentLayout = 2131886493;
+			
+			public const int pickerCommentNLayout = 2131886494;
+			
+			public const int pickerCommentText = 2131886495;
+			
+			public const int pickingOrBackStockTextView = 2131886496;
+			
+			public const int pickingStatus = 2131886497;
+			
+			public const int pkg = 2131886498;
+			
+			public const int plusButton = 2131886499;
+			
+			public const int po = 2131886500;
+			
+			public const int poCountTextView = 2131886501;
+			
+			public const int poNumText = 2131886502;
+			
+			public const int poNumber = 2131886503;
+			
+			public const int poNumberTV = 2131886504;
+			
+			public const int previousButtton = 2131886505;
+			
+			public const int price = 2131886506;
+			
+			public const int priceExtTv = 2131886507;
+			
+			public const int priceLayout = 2131886508;
+			
+			public const int printButton = 2131886509;
+			
+			public const int printImage = 2131886510;
+			
+			public const int printLabelBtn = 2131886511;
+			
+			public const int printLabelButton = 2131886512;
+			
+			public const int printLayout = 2131886513;
+			
+			public const int printSetupLayout = 2131886514;
+			
+			public const int printText = 2131886515;
+			
+			public const int printlabel_button = 2131886516;
+			
+			public const int prod = 2131886517;
+			
+			public const int prodName = 2131886518;
+			
+			public const int product = 2131886519;
+			
+			public const int productCategory = 2131886520;
+			
+			public const int productCode = 2131886521;
+			
+			public const int productIdentification = 2131886522;
+			
+			public const int productImage = 2131886523;
+			
+			public const int productImageView = 2131886524;
+			
+			public const int productName = 2131886525;
+			
+			public const int productNameLbl = 2131886526;
+			
+			public const int productNameTV = 2131886527;
+			
+			public const int productNameTextView = 2131886528;
+			
+			public const int productNameTxt = 2131886529;
+			
+			public const int productOHTV = 2131886530;
+			
+			public const int productOHTextView = 2131886531;
+			
+			public const int productParameters = 2131886532;
+			
+			public const int productTV = 2131886533;
+			
+			public const int productText = 2131886534;
+			
+			public const int productTextView = 2131886535;
+			
+			public const int productUoM = 2131886536;
+			
+			public const int productnameTV = 2131886537;
+			
+			public const int productsBtn = 2131886538;
+			
+			public const int productsButton = 2131886539;
+			
+			public const int productsText = 2131886540;
+			
+			public const int productslayout = 2131886541;
+			
+			public const int qty = 2131886542;
+			
+			public const int qtyBtn = 2131886543;
+			
+			public const int qtyButton = 2131886544;
+			
+			public const int qtyCaption = 2131886545;
+			
+			public const int qtyET = 2131886546;
+			
+			public const int qtyEditText = 2131886547;
+			
+			public const int qtyOrderedTV = 2131886548;
+			
+			public const int qtyPickedTV = 2131886549;
+			
+			public const int qtyTV = 2131886550;
+			
+			public const int qtyTextView = 2131886551;
+			
+			public const int qtyToCancelET = 2131886552;
+			
+			public const int qtyToCancelTextView = 2131886553;
+			
+			public const int qtyToPickTV = 2131886554;
+			
+			public const int qtyToShow = 2131886555;
+			
+			public const int qtyToTake = 2131886556;
+			
+			public const int qtyToTakeButton = 2131886557;
+			
+			public const int qtyToTakeTextView = 2131886558;
+			
+			public const int qtyTxt = 2131886559;
+			
+			public const int qtytocancel = 2131886560;
+			
+			public const int quantOrdTV = 2131886561;
+			
+			public const int quantRecTV = 2131886562;
+			
+			public const int radioButton = 2131886563;
+			
+			public const int radioCtn_TextView = 2131886564;
+			
+			public const int reasonEditText = 2131886565;
+			
+			public const int reasonLayout = 2131886566;
+			
+			public const int reasonText = 2131886567;
+			
+			public const int receiptPrinterBtn = 2131886568;
+			
+			public const int receiptQuantityTV = 2131886569;
+			
+			public const int receivePoCheck = 2131886570;
+			
+			public const int receivePoLayout = 2131886571;
+			
+			public const int receivedQty = 2131886572;
+			
+			public const int receivedTV = 2131886573;
+			
+			public const int receivedTextview = 2131886574;
+			
+			public const int receivedValue = 2131886575;
+			
+			public const int receivingBinsLV = 2131886576;
+			
+			public const int receivingDateTextView = 2131886577;
+			
+			public const int recountTextView = 2131886578;
+			
+			public const int recountedTV = 2131886579;
+			
+			public const int refnumTextView = 2131886580;
+			
+			public const int refnumberText = 2131886581;
+			
+			public const int refresh = 2131886582;
+			
+			public const int refreshBtn = 2131886583;
+			
+			public const int refreshButton = 2131886584;
+			
+			public const int refresh_button = 2131886585;
+			
+			public const int removeButton = 2131886586;
+			
+			public const int replenishSiteLayout = 2131886587;
+			
+			public const int replenishTextView = 2131886588;
+			
+			public const int resendCode = 2131886589;
+			
+			public const int reservedTV = 2131886590;
+			
+			public const int reserved_cv = 2131886591;
+			
+			public const int resetButton = 2131886592;
+			
+			public const int resetPassword = 2131886593;
+			
+			public const int restrictionLower = 2131886594;
+			
+			public const int restrictionNumber = 2131886595;
+			
+			public const int restrictionSpecialCharacter = 2131886596;
+			
+			public const int restrictionUpper = 2131886597;
+			
+			public const int retLayout = 2131886598;
+			
+			public const int retTitleLayout = 2131886599;
+			
+			public const int retailPrice = 2131886600;
+			
+			public const int returnBtn = 2131886601;
+			
+			public const int returnByCustomerLayout = 2131886602;
+			
+			public const int returnByOrderLayout = 2131886603;
+			
+			public const int returnLinear = 2131886604;
+			
+			public const int returnPackLayout = 2131886605;
+			
+			public const int returnQty = 2131886606;
+			
+			public const int returnSiteButton = 2131886607;
+			
+			public const int returnedQty = 2131886608;
+			
+			public const int returnedloc = 2131886609;
+			
+			public const int returnedqty = 2131886610;
+			
+			public const int rightTV = 2131886611;
+			
+			public const int routeReturnText = 2131886612;
+			
+			public const int routereturnImage = 2131886613;
+			
+			public const int routereturnLayout = 2131886614;
+			
+			public const int row_checkbox = 2131886615;
+			
+			public const int salesOrder = 2131886616;
+			
+			public const int salesOrderNumber = 2131886617;
+			
+			public const int save = 2131886618;
+			
+			public const int saveBtn = 2131886619;
+			
+			public const int saveButton = 2131886620;
+			
+			public const int saveWereHouseBtn = 2131886621;
+			
+			public const int scanSetupLayout = 2131886622;
+			
+			public const int searchBar = 2131886623;
+			
+			public const int searchBy = 2131886624;
+			
+			public const int searchByBtn = 2131886625;
+			
+			public const int searchByButton = 2131886626;
+			
+			public const int searchBybtn = 2131886627;
+			
+			public const int searchClose = 2131886628;
+			
+			public const int searchEditText = 2131886629;
+			
+			public const int searchLayout = 2131886630;
+			
+			public const int searchView = 2131886631;
+			
+			public const int searchViewPo = 2131886632;
+			
+			public const int searchedText = 2131886633;
+			
+			public const int searchview = 2131886634;
+			
+			public const int secondLineTextView = 2131886635;
+			
+			public const int selectBtn = 2131886636;
+			
+			public const int selectReason = 2131886637;
+			
+			public const int selectedCheckBox = 2131886638;
+			
+			public const int sendButton = 2131886639;
+			
+			public const int sendimage = 2131886640;
+			
+			public const int setSearchBar1 = 2131886641;
+			
+			public const int setupPrinterHeaderText = 2131886642;
+			
+			public const int setupPrinterItemsList = 2131886643;
+			
+			public const int shipButton = 2131886644;
+			
+			public const int shipDate = 2131886645;
+			
+			public const int shipDateButton = 2131886646;
+			
+			public const int shipDateFrom = 2131886647;
+			
+			public const int shipDateFromBtn = 2131886648;
+			
+			public const int shipDateFromButton = 2131886649;
+			
+			public const int shipDateText = 2131886650;
+			
+			public const int shipDateTextView = 2131886651;
+			
+			public const int shipDateTo = 2131886652;
+			
+			public const int shipDateToBtn = 2131886653;
+			
+			public const int shipDateToButton = 2131886654;
+			
+			public const int shipDateTv = 2131886655;
+			
+			public const int shipImage = 2131886656;
+			
+			public const int shipLayout = 2131886657;
+			
+			public const int shipTV = 2131886658;
+			
+			public const int shipViaBtn = 2131886659;
+			
+			public const int shipViaButton = 2131886660;
+			
+			public const int shipViaDateTextView = 2131886661;
+			
+			public const int shipViaId = 2131886662;
+			
+			public const int shipViaTextView = 2131886663;
+			
+			public const int shipViaTv = 2131886664;
+			
+			public const int ship_button = 2131886665;
+			
+			public const int shipaddress = 2131886666;
+			
+			public const int shipdate = 2131886667;
+			
+			public const int shipdateTV = 2131886668;
+			
+			public const int shipdate_button = 2131886669;
+			
+			public const int shipdate_from_btn = 2131886670;
+			
+			public const int shipdate_to_btn = 2131886671;
+			
+			public const int shipment = 2131886672;
+			
+			public const int shipmentDetailsLV = 2131886673;
+			
+			public const int shipmentLabel = 2131886674;
+			
+			public const int shipmentNumber = 2131886675;
+			
+			public const int shipmentNumberLabel = 2131886676;
+			
+			public const int shipmentNumberTV = 2131886677;
+			
+			public const int shipmentStatusLayout = 2131886678;
+			
+			public const int shipmentStatusList = 2131886679;
+			
+			public const int shipmentTextView = 2131886680;
+			
+			public const int shipmentTv = 2131886681;
+			
+			public const int shippedDateTextView = 2131886682;
+			
+			public const int shippedDateTxtView = 2131886683;
+			
+			public const int shippingLocationButton = 2131886684;
+			
+			public const int shipping_filter = 2131886685;
+			
+			public const int shipping_listview = 2131886686;
+			
+			public const int shipping_refresh = 2131886687;
+			
+			public const int shipping_searchview = 2131886688;
+			
+			public const int shipvia = 2131886689;
+			
+			public const int shipviaText = 2131886690;
+			
+			public const int shipvia_button = 2131886691;
+			
+			public const int showAllRb = 2131886692;
+			
+			public const int showDetails = 2131886693;
+			
+			public const int showDetailsTextView = 2131886694;
+			
+			public const int showOnlyAssignedCb = 2131886695;
+			
+			public const int showOutOfStockRb = 2131886696;
+			
+			public const int showReadyToBePickedRb = 2131886697;
+			
+			public const int siteFromTV = 2131886698;
+			
+			public const int siteInventoryList = 2131886699;
+			
+			public const int siteNameTV = 2131886700;
+			
+			public const int siteNameTextView = 2131886701;
+			
+			public const int siteTV = 2131886702;
+			
+			public const int siteTextView = 2131886703;
+			
+			public const int siteToTV = 2131886704;
+			
+			public const int siteTypeTV = 2131886705;
+			
+			public const int sitesLV = 2131886706;
+			
+			public const int sitesSearchBar = 2131886707;
+			
+			public const int sku = 2131886708;
+			
+			public const int skuLayout = 2131886709;
+			
+			public const int soTV = 2131886710;
+			
+			public const int soTv = 2131886711;
+			
+			public const int soidNumber = 2131886712;
+			
+			public const int sortByCustomerRb = 2131886713;
+			
+			public const int sortByDateAscRb = 2131886714;
+			
+			public const int sortByDateDescRb = 2131886715;
+			
+			public const int sortByNumberRb = 2131886716;
+			
+			public const int sortByPackNumberRb = 2131886717;
+			
+			public const int sortByShipDateRb = 2131886718;
+			
+			public const int sortRg = 2131886719;
+			
+			public const int splitbutton = 2131886720;
+			
+			public const int stateTv = 2131886721;
+			
+			public const int statusTV = 2131886722;
+			
+			public const int statusText = 2131886723;
+			
+			public const int statusTextView = 2131886724;
+			
+			public const int statusTv = 2131886725;
+			
+			public const int status_tv = 2131886726;
+			
+			public const int swapForTV = 2131886727;
+			
+			public const int swapLabel = 2131886728;
+			
+			public const int swap_tv = 2131886729;
+			
+			public const int swapedFor = 2131886730;
+			
+			public const int swapped = 2131886731;
+			
+			public const int swappedFor = 2131886732;
+			
+			public const int switchWarehouseLayout = 2131886733;
+			
+			public const int switchWarehouseList = 2131886734;
+			
+			public const int takeButton = 2131886735;
+			
+			public const int taskTV = 2131886736;
+			
+			public const int task_tv = 2131886737;
+			
+			public const int text1 = 2131886738;
+			
+			public const int text3 = 2131886739;
+			
+			public const int textInfo = 2131886740;
+			
+			public const int textView = 2131886741;
+			
+			public const int textViewName = 2131886742;
+			
+			public const int textViewProdName = 2131886743;
+			
+			public const int textViewRefNumber = 2131886744;
+			
+			public const int textViewSubName = 2131886745;
+			
+			public const int text_view = 2131886746;
+			
+			public const int thirdButton = 2131886747;
+			
+			public const int threeInches = 2131886748;
+			
+			public const int threeRestrictions = 2131886749;
+			
+			public const int titleDialog = 2131886750;
+			
+			public const int titleLayout = 2131886751;
+			
+			public const int titleTextView = 2131886752;
+			
+			public const int toCheck = 2131886753;
+			
+			public const int toLayout = 2131886754;
+			
+			public const int toSiteTV = 2131886755;
+			
+			public const int totalCountedTextView = 2131886756;
+			
+			public const int totalPickedTextView = 2131886757;
+			
+			public const int totalQty = 2131886758;
+			
+			public const int tote_number_tv = 2131886759;
+			
+			public const int trackingEdit = 2131886760;
+			
+			public const int transferImage = 2131886761;
+			
+			public const int transferLayout = 2131886762;
+			
+			public const int transferTV = 2131886763;
+			
+			public const int transferTex = 2131886764;
+			
+			public const int truckSessionLayout = 2131886765;
+			
+			public const int ttltv = 2131886766;
+			
+			public const int tvProductName = 2131886767;
+			
+			public const int txtItem = 2131886768;
+			
+			public const int txtName = 2131886769;
+			
+			public const int txtOrdered = 2131886770;
+			
+			public const int txtQty = 2131886771;
+			
+			public const int txtQtyToCancel = 2131886772;
+			
+			public const int txtReceived = 2131886773;
+			
+			public const int txtVersion = 2131886774;
+			
+			public const int typeLayout = 2131886775;
+			
+			public const int typeTV = 2131886776;
+			
+			public const int ucLabel = 2131886777;
+			
+			public const int undoAll = 2131886778;
+			
+			public const int undoAllButton = 2131886779;
+			
+			public const int undoBtn = 2131886780;
+			
+			public const int undoButton = 2131886781;
+			
+			public const int unitTextView = 2131886782;
+			
+			public const int uom = 2131886783;
+			
+			public const int uomButton = 2131886784;
+			
+			public const int uomFamilySpinner = 2131886785;
+			
+			public const int uomLayout = 2131886786;
+			
+			public const int uomLinearLayout = 2131886787;
+			
+			public const int uomRow = 2131886788;
+			
+			public const int uomTV = 2131886789;
+			
+			public const int uomTextView = 2131886790;
+			
+			public const int uomTv = 2131886791;
+			
+			public const int uomTxt = 2131886792;
+			
+			public const int upc = 2131886793;
+			
+			public const int upcLayout = 2131886794;
+			
+			public const int updateLayout = 2131886795;
+			
+			public const int usernameET = 2131886796;
+			
+			public const int usernameLayout = 2131886797;
+			
+			public const int validationLayout = 2131886798;
+			
+			public const int vendorName = 2131886799;
+			
+			public const int vendorNameTV = 2131886800;
+			
+			public const int vendorNameTextView = 2131886801;
+			
+			public const int vendorsList = 2131886802;
+			
+			public const int verifyButton = 2131886803;
+			
+			public const int viewBinsSpinner = 2131886804;
+			
+			public const int viewToteTV = 2131886805;
+			
+			public const int warehouses = 2131886806;
+			
+			public const int warningLayout = 2131886807;
+			
+			public const int weight = 2131886808;
+			
+			public const int weightLayout = 2131886809;
+			
+			public const int weightTV = 2131886810;
+			
+			public const int welcome = 2131886811;
+			
+			public const int widthEdit = 2131886812;
+			
+			public const int zebraScanner = 2131886813;
+			
+			public const int zpl = 2131886814;
+			
 			
 			public const int action0 = 2131231211;
 

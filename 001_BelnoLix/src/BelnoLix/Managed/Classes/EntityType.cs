@@ -1,0 +1,8 @@
+namespace DrameTia
+{
+	public enum EntityType
+	{
+		ItemReceipt = 2,
+		Po = 12
+	}
+}

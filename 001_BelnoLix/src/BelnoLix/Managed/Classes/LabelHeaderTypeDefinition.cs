@@ -1,0 +1,7 @@
+namespace DrameTia
+{
+	public static class LabelHeaderTypeDefinition
+	{
+		public const int ProductReceiveLabel = 1;
+	}
+}

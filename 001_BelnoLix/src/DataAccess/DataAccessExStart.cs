@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace DrameTia
+{
+	public partial class DataAccessEx
+	{
+		public static void GetCompanyInfo()
+		{
+			try
+			{
+				using (NetAccess netAccess = new NetAccess())
+				{
+					netAccess.OpenConnection();
+					netAccess.WriteStringToNetwork("HELO");
+					netAccess.WriteStringToNetwork(Config.GetAuthString());
+
+					netAccess.WriteStringToNetwork("GetCompanyInfoCommand");
+
+					string result = netAccess.ReadStringFromNetwork();
+					netAccess.CloseConnection();
+
+					ManageException(result);
+
+					string[] fields = result.Split(DataLineSplitter);
+
+					CompanyInfo.SelectedCompany = new CompanyInfo()
+					{
+						CompanyName = fields[0],
+						CompanyAddress1 = fields.Length > 1 ? fields[1] : string.Empty,
+						CompanyAddress2 = fields.Length > 2 ? fields[2] : string.Empty,
+						CompanyPhone = fields.Length > 3 ? fields[3] : string.Empty,
+						Email = fields.Length > 4 ? fields[4] : string.Empty,
+						Fax = fields.Length > 5 ? fields[5] : string.Empty
+					};
+
+					Logger.CreateLog("Company info loaded: " + CompanyInfo.SelectedCompany.CompanyName);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.CreateLog(ex);
+				throw;
+			}
+		}
+
+		public static void SendSalesmanDeviceInfo()
+		{
+			string infoFile = Path.GetTempFileName();
+
+			try
+			{
+				File.WriteAllText(infoFile, Config.SerializeConfig());
+
+				using (NetAccess netAccess = new NetAccess())
+				{
+					netAccess.OpenConnection();
+					netAccess.WriteStringToNetwork("HELO");
+					netAccess.WriteStringToNetwork(Config.GetAuthString());
+
+					netAccess.WriteStringToNetwork("SalesmanDeviceInfoCommand");
+					netAccess.WriteStringToNetwork(Config.SalesmanId.ToString());
+					netAccess.SendFile(infoFile);
+
+					string result = netAccess.ReadStringFromNetwork();
+					netAccess.CloseConnection();
+
+					ManageException(result);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.CreateLog(ex);
+			}
+			finally
+			{
+				if (File.Exists(infoFile))
+					File.Delete(infoFile);
+			}
+		}
+
+		public static void GetTotes(List<object> args)
+		{
+			GetTotes();
+		}
+
+		static void GetTotes()
+		{
+			try
+			{
+				Logger.CreateLog("Downloading totes in DataAccessEx");
+
+				using (NetAccess netAccess = new NetAccess())
+				{
+					netAccess.OpenConnection();
+					netAccess.WriteStringToNetwork("HELO");
+					netAccess.WriteStringToNetwork(Config.GetAuthString());
+
+					string file = Path.GetTempFileName();
+
+					netAccess.WriteStringToNetwork("WarehouseGetTotesCommand");
+					netAccess.WriteStringToNetwork(Config.SalesmanId.ToString());
+					netAccess.ReceiveFile(file, null);
+					netAccess.CloseConnection();
+
+					LoadTotes(file);
+				}
+			}
+			catch
+			{
+				throw;
+			}
+		}
+
+		static void LoadTotes(string totesFile)
+		{
+			Tote.Clear();
+
+			try
+			{
+				using (StreamReader sr = new StreamReader(totesFile))
+				{
+					string line;
+
+					while ((line = sr.ReadLine()) != null)
+					{
+						string[] currentrow = line.Split('\u0014');
+
+						var tote = new Tote()
+						{
+							Id = Convert.ToInt32(currentrow[0]),
+							Name = currentrow[1],
+							Sku = currentrow[2],
+							ExtraFields = currentrow[3],
+							SiteId = Convert.ToInt32(currentrow[4]),
+							CurrentLocationId = Convert.ToInt32(currentrow[5])
+						};
+
+						Tote.AddTote(tote);
+					}
+				}
+			}
+			catch (Exception exc)
+			{
+				Logger.CreateLog(exc);
+			}
+
+			File.Delete(totesFile);
+			Logger.CreateLog($"Loaded {Tote.Totes.Count} totes");
+		}
+	}
+}

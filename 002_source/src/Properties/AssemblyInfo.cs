@@ -1,0 +1,3 @@
+using Java.Interop;
+
+[assembly: JavaLibraryReference ("SpinKitJava.dll")]

@@ -1,0 +1,143 @@
+// Stand-in of Socket Mobile's Capture SDK (SocketMobile.Capture.CaptureHelper): a paired Socket Mobile scanner arrives when Capture opens; the device feeds scans in through CaptureHelper.SimulateScan.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace SocketMobile.Capture
+{
+	public static partial class SktErrors
+	{
+		public const long ESKT_NOERROR = 0;
+		public const long ESKT_ALREADYDONE = 1;
+		public const long ESKT_NOTINITIALIZED = -3;
+	}
+
+	public partial class CaptureHelperDevice
+	{
+		internal CaptureHelperDevice(string friendlyName, string guid)
+		{
+			FriendlyName = friendlyName;
+			Guid = guid;
+		}
+
+		public string FriendlyName { get; private set; }
+
+		public string Guid { get; private set; }
+	}
+
+	public partial class DecodedData
+	{
+		public const int SymbologyCode128 = 16;
+		public const int SymbologyQrCode = 35;
+
+		internal DecodedData(string data, int symbologyId, string symbologyName)
+		{
+			DataToUTF8String = data;
+			SymbologyID = symbologyId;
+			SymbologyName = symbologyName;
+		}
+
+		public string DataToUTF8String { get; private set; }
+
+		public int SymbologyID { get; private set; }
+
+		public string SymbologyName { get; private set; }
+	}
+
+	public partial class CaptureHelper
+	{
+		public partial class DeviceArgs : EventArgs
+		{
+			public DeviceArgs(CaptureHelperDevice device) { CaptureDevice = device; }
+
+			public CaptureHelperDevice CaptureDevice { get; private set; }
+		}
+
+		public partial class DecodedDataArgs : EventArgs
+		{
+			public DecodedDataArgs(CaptureHelperDevice device, DecodedData decodedData)
+			{
+				CaptureDevice = device;
+				DecodedData = decodedData;
+			}
+
+			public CaptureHelperDevice CaptureDevice { get; private set; }
+
+			public DecodedData DecodedData { get; private set; }
+		}
+
+		// The scanner the device pretends is paired and switched on, or null; set by the device before a scan.
+		public static string ConnectedScannerName { get; set; } = "Socket CHS";
+
+		static readonly List<CaptureHelper> openHelpers = new List<CaptureHelper>();
+
+		readonly List<CaptureHelperDevice> devices = new List<CaptureHelperDevice>();
+
+		public event EventHandler<DeviceArgs> DeviceArrival;
+
+		public event EventHandler<DeviceArgs> DeviceRemoval;
+
+		public event EventHandler<DecodedDataArgs> DecodedData;
+
+		public bool IsOpen { get; private set; }
+
+		public IList<CaptureHelperDevice> GetDevicesList()
+		{
+			lock (devices) return devices.ToArray();
+		}
+
+		public Task<long> OpenAsync(string appId, string developerId, string appKey)
+		{
+			if (string.IsNullOrEmpty(appId) || string.IsNullOrEmpty(appKey))
+				return Task.FromResult(SktErrors.ESKT_NOTINITIALIZED);
+			if (IsOpen)
+				return Task.FromResult(SktErrors.ESKT_ALREADYDONE);
+			IsOpen = true;
+			lock (openHelpers)
+				openHelpers.Add(this);
+			var name = ConnectedScannerName;
+			if (!string.IsNullOrEmpty(name))
+			{
+				var device = new CaptureHelperDevice(name, System.Guid.NewGuid().ToString());
+				lock (devices)
+					devices.Add(device);
+				DeviceArrival?.Invoke(this, new DeviceArgs(device));
+			}
+			return Task.FromResult(SktErrors.ESKT_NOERROR);
+		}
+
+		public Task<long> CloseAsync()
+		{
+			if (!IsOpen)
+				return Task.FromResult(SktErrors.ESKT_NOTINITIALIZED);
+			IsOpen = false;
+			lock (openHelpers)
+				openHelpers.Remove(this);
+			CaptureHelperDevice[] gone;
+			lock (devices)
+			{
+				gone = devices.ToArray();
+				devices.Clear();
+			}
+			foreach (var device in gone)
+				DeviceRemoval?.Invoke(this, new DeviceArgs(device));
+			return Task.FromResult(SktErrors.ESKT_NOERROR);
+		}
+
+		// The connected scanner read a barcode: each open Capture with a device reports it.
+		public static void SimulateScan(string data, bool isQr)
+		{
+			CaptureHelper[] helpers;
+			lock (openHelpers)
+				helpers = openHelpers.ToArray();
+			foreach (var helper in helpers)
+			{
+				var list = helper.GetDevicesList();
+				if (list.Count == 0)
+					continue;
+				var decoded = new DecodedData(data, isQr ? SocketMobile.Capture.DecodedData.SymbologyQrCode : SocketMobile.Capture.DecodedData.SymbologyCode128, isQr ? "QR Code" : "Code 128");
+				helper.DecodedData?.Invoke(helper, new DecodedDataArgs(list[0], decoded));
+			}
+		}
+	}
+}

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using Android.App;
+using Communicator;
+using Device;
+using DrameTia;
+
+namespace BelnoLix.Tests
+{
+	public sealed class AppFixture : IDisposable
+	{
+		public CommunicatorServer Server { get; }
+		public int Port { get; }
+		public string DataDir { get; }
+		public Phone Phone { get; } = new Phone();
+
+		public AppFixture()
+		{
+			DataDir = Path.Combine(Path.GetTempPath(), "belnolix-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(DataDir);
+			Server = new CommunicatorServer(Path.Combine(AppContext.BaseDirectory, "warehouse.txt"));
+			Port = Server.Start(0);
+			Host.Reset();
+			Config.Initialized = false;
+			Host.Boot(typeof(BelnoLix.Resource).Assembly, DataDir);
+		}
+
+		public string Do(string action) => Phone.Do(action);
+
+		public string Launch() => Phone.Run(() => Host.Launch());
+
+		public string Configure()
+		{
+			Do("start ConfigurationActivity");
+			Do("type configurationLayout_etServerId 127.0.0.1");
+			Do("type configurationLayout_etCompanyId " + Port);
+			return Do("tap configurationLayout_btnSave");
+		}
+
+		public string SignIn(string user, string password)
+		{
+			Launch();
+			Configure();
+			Do("tap usernameLayout");
+			Do("type usernameET " + user);
+			Do("tap passwordLayout");
+			Do("type passwordET " + password);
+			return Do("tap loginBtn");
+		}
+
+		public string OpenMainMenu(string user = "admin", string password = "admin123")
+		{
+			SignIn(user, password);
+			Do("dialog positive");
+			return Do("start LoadingForMain");
+		}
+
+		public void Dispose()
+		{
+			Host.Reset();
+			Server.Stop();
+			try { Directory.Delete(DataDir, true); } catch (IOException) { }
+		}
+	}
+}
