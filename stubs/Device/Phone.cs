@@ -29,7 +29,13 @@ namespace Device
 			}
 			try
 			{
+				var deadline = DateTime.Now.AddMilliseconds(SettleTimeoutMs * 4);
 				Host.Settle(SettleTimeoutMs);
+				while (IsLoading() && DateTime.Now < deadline)
+				{
+					System.Threading.Thread.Sleep(50);
+					Host.Settle(SettleTimeoutMs);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -37,6 +43,12 @@ namespace Device
 			}
 			var screen = Draw();
 			return error == null ? screen : error + Environment.NewLine + screen;
+		}
+
+		static bool IsLoading()
+		{
+			var retry = (Host.Top as BelnoLix.LoadingActivity)?.FindViewById(Host.IdOf("goback"));
+			return retry != null && retry.Visibility != ViewStates.Visible && !Host.Top.IsFinishing;
 		}
 
 		public string Do(string line)
@@ -259,6 +271,13 @@ namespace Device
 		{
 			if (view == null || view.Visibility != ViewStates.Visible)
 				yield break;
+			if (view is AbsListView list)
+			{
+				foreach (var row in list.LayoutRows())
+					foreach (var t in Texts(row))
+						yield return t;
+				yield break;
+			}
 			if (view is CompoundButton cb)
 				yield return (cb.Checked ? "[x] " : "[ ] ") + cb.Text;
 			else if (view is TextView tv && !string.IsNullOrEmpty(tv.Text))

@@ -86,6 +86,41 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void Scan_WorkerTellsQrAndGs1FromPlainCodes()
+		{
+			using (var app = new AppFixture())
+			{
+				app.Launch();
+				UseScanner(ScannerToUse.DatawedgeHoneywell);
+				object plain = null, structured = null;
+				var worker = new HoneywellWorker();
+				worker.HandleData += (sender, e) => plain = sender;
+				worker.HandleDataQR += (sender, e) => structured = sender;
+				worker.OpenBarcodeReader();
+
+				Device.Scanner.Scan("0123456789012");
+				Assert.Equal("0123456789012", plain);
+				Assert.Null(structured);
+
+				Device.Scanner.Scan("bin=A-01-02|siteid=12|");
+				var qr = Assert.IsType<QRContainer>(structured);
+				Assert.True(qr.IsBin);
+
+				Device.Scanner.Scan("(01)09506000134352(10)LOT42");
+				Assert.Equal("LOT42", Assert.IsType<GS1Decoder>(structured).Lot);
+
+				Device.Scanner.Scan("qr:no key here");
+				Assert.False(Assert.IsType<QRContainer>(structured).IsValid);
+
+				plain = null;
+				worker.IsWorking = true;
+				Device.Scanner.Scan("999");
+				Assert.Null(plain);
+				worker.CloseBarcodeReader();
+			}
+		}
+
+		[Fact]
 		public void SetupScanner_ChoiceIsSavedAndSurvivesRestart()
 		{
 			using (var app = new AppFixture())

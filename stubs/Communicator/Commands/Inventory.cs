@@ -25,7 +25,7 @@ namespace Communicator
 			int qtyToShow = CommandContext.Int(CommandContext.Field(fields, qtyIndex));
 			int index = CommandContext.Int(CommandContext.Field(fields, indexIndex));
 
-			var page = rows.Skip(Math.Max(0, index));
+			var page = rows.Skip(Math.Max(0, index) * Math.Max(0, qtyToShow));
 			return (qtyToShow > 0 ? page.Take(qtyToShow) : page).ToList();
 		}
 

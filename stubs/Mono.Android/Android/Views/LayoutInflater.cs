@@ -153,6 +153,9 @@ namespace Android.Views
 					}
 					return null;
 				}
+				if (Android.App.Host.App != null)
+					foreach (var reference in Android.App.Host.App.GetReferencedAssemblies())
+						try { Assembly.Load(reference); } catch (System.IO.IOException) { }
 				var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 				foreach (var a in assemblies)
 				{

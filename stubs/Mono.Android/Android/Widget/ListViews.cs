@@ -301,7 +301,27 @@ namespace Android.Widget
 				SetItemChecked(position, ChoiceMode == ChoiceMode.Single || !IsItemChecked(position));
 			if (row != null && row.HasOnClickListeners)
 				return row.PerformClick();
-			return PerformItemClick(row, position, adapter.GetItemId(position));
+			if (PerformItemClick(row, position, adapter.GetItemId(position)))
+				return true;
+			var inner = FirstClickable(row as ViewGroup);
+			return inner != null && inner.PerformClick();
+		}
+
+		// The view a tap on a row without its own handler lands on: its first descendant that listens for clicks.
+		static View FirstClickable(ViewGroup group)
+		{
+			if (group == null)
+				return null;
+			for (int i = 0; i < group.ChildCount; i++)
+			{
+				var child = group.GetChildAt(i);
+				if (child.HasOnClickListeners && child.Visibility == ViewStates.Visible)
+					return child;
+				var inner = FirstClickable(child as ViewGroup);
+				if (inner != null)
+					return inner;
+			}
+			return null;
 		}
 
 		// A long press on row N.

@@ -37,7 +37,13 @@ namespace Java.IO
 			if (closed)
 				return;
 			closed = true;
-			writer.Dispose();
+			try
+			{
+				writer.Dispose();
+			}
+			catch (System.ObjectDisposedException)
+			{
+			}
 		}
 	}
 
@@ -85,7 +91,7 @@ namespace Java.IO
 			if (closed)
 				return;
 			closed = true;
-			Flush();
+			FlushBuffer();
 			output.Close();
 		}
 	}

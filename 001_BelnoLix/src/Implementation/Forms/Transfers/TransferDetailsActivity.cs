@@ -701,7 +701,7 @@ namespace BelnoLix
 								{
 									transfer.SiteTo = site.Site;
 									transfer.Save();
-									ContinueSending();
+									StartActivity(new Intent(this, typeof(NewTransferSummaryActivity)));
 								}, (a, b) =>
 								{
 
@@ -711,7 +711,7 @@ namespace BelnoLix
 							{
 								transfer.SiteTo = site.Site;
 								transfer.Save();
-								ContinueSending();
+								StartActivity(new Intent(this, typeof(NewTransferSummaryActivity)));
 							}
 						}
 					});
