@@ -492,12 +492,16 @@ namespace DrameTia
 			}
 		}
 
-		// file: detailId^qtyToTake lines; returns the id of the new pack holding the taken items
+		// file: detailId^qtyToTake lines; returns the id of the new pack holding the taken items, which is then the pack in memory
 		public static string SplitPackedItems(ShipOrder order, string fileName)
 		{
 			try
 			{
-				return PackCommand("SplitPackedItemsCommand", Config.SalesmanId + "|" + order.PackId, fileName);
+				var newPackId = PackCommand("SplitPackedItemsCommand", Config.SalesmanId + "|" + order.PackId, fileName);
+
+				GetPack(Convert.ToInt32(newPackId));
+
+				return newPackId;
 			}
 			catch (Exception ex)
 			{
