@@ -67,6 +67,8 @@ namespace Device
 					return Run(() => Type(Find(arg), rest));
 				case "check":
 					return Run(() => Check(Find(arg)));
+				case "ime":
+					return Run(() => ImeAction(Find(arg)));
 				case "item":
 					return Run(() => Item(Find(arg), int.Parse(rest), false));
 				case "longitem":
@@ -80,10 +82,18 @@ namespace Device
 				case "scan":
 					return Run(() => Scanner.Scan(line.Substring(5).Trim()));
 				case "start":
-					return Run(() => Host.Start(arg, Extras(rest)));
+					return Run(() => Start(arg, Extras(rest)));
 				default:
 					return "error: unknown action " + verb;
 			}
+		}
+
+		// Past sign-in: once a sign-in has stored the user, starting the main flow continues the session as LoginActivity.ContinueSignIn does.
+		static void Start(string activity, IDictionary<string, string> extras)
+		{
+			if ((activity == "LoadingForMain" || activity == "NewMainActivity") && DrameTia.Config.SalesmanId != 0)
+				DrameTia.ElmetroActivityEx.loguedOut = false;
+			Host.Start(activity, extras);
 		}
 
 		static IDictionary<string, string> Extras(string rest)
@@ -98,8 +108,23 @@ namespace Device
 			return extras;
 		}
 
+		// "ID/i/j": child j of child i of the view ID, for views the app builds in code without an id.
 		public static View Find(string idName)
 		{
+			var path = idName.Split('/');
+			if (path.Length > 1)
+			{
+				View parent = Find(path[0]);
+				for (int i = 1; i < path.Length; i++)
+				{
+					var group = parent as ViewGroup;
+					int index = int.Parse(path[i]);
+					if (group == null || index < 0 || index >= group.ChildCount)
+						throw new InvalidOperationException("no view " + idName + " on the screen");
+					parent = group.GetChildAt(index);
+				}
+				return parent;
+			}
 			int id = Host.IdOf(idName);
 			var dialog = Host.TopDialog as AlertDialog;
 			View view = dialog?.ContentView?.FindViewById(id);
@@ -122,6 +147,14 @@ namespace Device
 			var tv = view as TextView ?? throw new InvalidOperationException(Host.NameOfId(view.Id) + " takes no text");
 			tv.RequestFocus();
 			tv.Text = text;
+		}
+
+		// The soft keyboard's action key (Search, Done, Go...) pressed in an entry: the action its android:imeOptions asks for.
+		static void ImeAction(View view)
+		{
+			var tv = view as TextView ?? throw new InvalidOperationException(Host.NameOfId(view.Id) + " takes no text");
+			var action = tv.ImeOptions == Android.Views.InputMethods.ImeAction.Unspecified ? Android.Views.InputMethods.ImeAction.Done : tv.ImeOptions;
+			tv.OnEditorAction(action);
 		}
 
 		static void Check(View view)

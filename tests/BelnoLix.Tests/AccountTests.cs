@@ -19,6 +19,30 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void ResetPasswordAtSignInChangesThePassword()
+		{
+			using (var app = new AppFixture())
+			{
+				var screen = app.SignIn("resetme", "pass");
+				Assert.IsType<ResetPasswordStep2Activity>(Host.Top);
+				Assert.Contains("resetme@elmetro.example", screen);
+
+				screen = TypeCode(app, CodeOf(app, "resetme"));
+				Assert.True(Host.Top is ResetPasswordStep3Activit, screen);
+				app.Do("tap newPasswordLayout");
+				app.Do("type newPasswordET NewPass#2026");
+				app.Do("tap confirmPasswordLayout");
+				app.Do("type confirmPasswordET NewPass#2026");
+				app.Do("tap saveButton");
+
+				Assert.IsType<NewMainActivity>(Host.Top);
+				var user = app.Server.State["users"].Find("username", "resetme");
+				Assert.Equal("NewPass#2026", user["password"]);
+				Assert.False(user.Bool("resetpassword"));
+			}
+		}
+
+		[Fact]
 		public void WrongCodeAndMismatchedPasswordsAreRefused()
 		{
 			using (var app = new AppFixture())
@@ -40,6 +64,26 @@ namespace BelnoLix.Tests
 
 				Assert.Contains("message: Those passwords do not match.", screen);
 				Assert.Equal("pass", app.Server.State["users"].Find("username", "resetme")["password"]);
+			}
+		}
+
+		[Fact]
+		public void SwitchWarehouseServesTheChosenWarehouse()
+		{
+			using (var app = new AppFixture())
+			{
+				var main = app.OpenMainMenu();
+				Assert.True(Host.Top is NewMainActivity, main);
+				var screen = app.Do("tap switchWarehouseLayout");
+				Assert.True(screen.Contains("Main Warehouse"), screen);
+				Assert.Contains("North Warehouse", screen);
+
+				app.Do("item switchWarehouseList 1");
+				app.Do("tap saveWereHouseBtn");
+
+				Assert.IsType<NewMainActivity>(Host.Top);
+				Assert.Equal(2, app.Server.State["users"].ById(1).Int("currentwarehouse"));
+				Assert.True(WarehouseAssignedToUser.List.Single(x => x.Id == 2).CurrentWarehouse);
 			}
 		}
 

@@ -23,6 +23,9 @@ namespace BelnoLix.Tests
 			Host.Reset();
 			Config.Initialized = false;
 			Host.Boot(typeof(BelnoLix.Resource).Assembly, DataDir);
+			typeof(Config).GetField("codebase", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+				.SetValue(null, System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments));
+			ElmetroActivityEx.loguedOut = true;
 		}
 
 		public string Do(string action) => Phone.Do(action);

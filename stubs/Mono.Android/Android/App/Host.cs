@@ -87,6 +87,16 @@ namespace Android.App
 				delayed.Clear();
 				dialogs.Clear();
 			}
+			for (int i = stack.Count - 1; i >= 0; i--)
+			{
+				try
+				{
+					Destroy(stack[i]);
+				}
+				catch (Exception)
+				{
+				}
+			}
 			stack.Clear();
 			Toasts.Clear();
 			SystemIntents.Clear();

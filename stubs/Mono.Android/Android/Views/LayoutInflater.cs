@@ -236,6 +236,20 @@ namespace Android.Views
 			string tag = AndroidXml.Attr(element, "tag");
 			if (tag != null)
 				view.Tag = new Java.Lang.String(AppResources.ResolveText(tag));
+			string imeOptions = AndroidXml.Attr(element, "imeOptions");
+			if (imeOptions != null)
+				SetProperty(view, "ImeOptions", ParseImeAction(imeOptions));
+		}
+
+		// android:imeOptions: the action part ("actionSearch", "actionDone"...) of a value that may carry flags too.
+		static Android.Views.InputMethods.ImeAction ParseImeAction(string value)
+		{
+			foreach (var part in value.Split('|'))
+			{
+				if (part.StartsWith("action") && Enum.TryParse(part.Substring(6), true, out Android.Views.InputMethods.ImeAction action))
+					return action;
+			}
+			return Android.Views.InputMethods.ImeAction.Unspecified;
 		}
 
 		// Android's own list item layouts (android.R.layout.*), as their XML would build them.

@@ -8,6 +8,7 @@ namespace Android.Widget
 	public partial class SearchView : LinearLayout
 	{
 		string query = string.Empty;
+		string oldQuery;
 		bool iconified;
 		IOnQueryTextListener listener;
 
@@ -58,13 +59,15 @@ namespace Android.Widget
 
 		public void SetOnQueryTextListener(IOnQueryTextListener l) { listener = l; }
 
-		// Sets the text of the query field; a change runs QueryTextChange, and submit runs QueryTextSubmit for a non-empty query.
+		// Sets the text of the query field; a change runs QueryTextChange (the first setting always does, as Android starts without
+		// a previous query), and submit runs QueryTextSubmit for a non-empty query.
 		public void SetQuery(string newQuery, bool submit)
 		{
 			newQuery = newQuery ?? string.Empty;
-			if (newQuery != query)
+			if (newQuery != query || oldQuery == null)
 			{
 				query = newQuery;
+				oldQuery = newQuery;
 				bool handled = listener != null && listener.OnQueryTextChange(query);
 				QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(handled, query));
 			}
