@@ -62,7 +62,7 @@ namespace Device
 				case "screen":
 					return Run(() => { });
 				case "tap":
-					return Run(() => Find(arg).PerformClick());
+					return Run(() => Tap(Find(arg)));
 				case "type":
 					return Run(() => Type(Find(arg), rest));
 				case "check":
@@ -135,6 +135,25 @@ namespace Device
 			if (view == null)
 				throw new InvalidOperationException("no view " + idName + " on the screen");
 			return view;
+		}
+
+		// A touch lands on the view, or on the nearest parent that listens for clicks; inside a list row, on the row.
+		static void Tap(View view)
+		{
+			for (var target = view; target != null; target = target.Parent as View)
+			{
+				if (target.HasOnClickListeners)
+				{
+					target.PerformClick();
+					return;
+				}
+				if (target.Parent is AbsListView list)
+				{
+					list.ClickRow(list.IndexOfChild(target));
+					return;
+				}
+			}
+			view.PerformClick();
 		}
 
 		static void Type(View view, string text)

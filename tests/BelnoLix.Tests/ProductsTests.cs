@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Android.App;
 using Android.Views;
 using Android.Widget;
@@ -9,28 +7,10 @@ using Xunit;
 
 namespace BelnoLix.Tests
 {
-	public class ProductsTests : IDisposable
+	public class ProductsTests
 	{
 		const string OrangeJuiceUpc = "012345678905";
 		const string PotatoChipsUpc = "012345678929";
-
-		// The app keeps its screen states in a file of the process' data folder: each test starts and ends without them.
-		public ProductsTests()
-		{
-			ClearActivityStates();
-		}
-
-		public void Dispose()
-		{
-			ClearActivityStates();
-		}
-
-		static void ClearActivityStates()
-		{
-			if (File.Exists(DrameTia.Config.ActivitiesStatePath))
-				File.Delete(DrameTia.Config.ActivitiesStatePath);
-			DrameTia.ActivityState.States.Clear();
-		}
 
 		static AlertDialog TopAlert()
 		{
@@ -124,10 +104,13 @@ namespace BelnoLix.Tests
 				Assert.Equal(500, product.Int("palletsize"));
 				Assert.Equal("BEV-OJ-1L", product["sku"]);
 
-				ClearActivityStates();
-				app.Do("start LoadingForMain");
-				app.Do("tap productslayout");
-				app.Do("item listView 1");
+				// Download again; the app reopens the screens it had open when it keeps their states.
+				screen = app.Do("start LoadingForMain");
+				if (!screen.Contains("NewProductsActivity"))
+				{
+					app.Do("tap productslayout");
+					app.Do("item listView 1");
+				}
 				screen = app.Do("longitem listView 0");
 				Assert.Contains("TextView upc \"012345678999\"", screen);
 			}
@@ -163,6 +146,9 @@ namespace BelnoLix.Tests
 				Assert.Contains("NewProductImageActivity", screen);
 				var image = (ImageView)Host.Top.FindViewById(Host.IdOf("productImage"));
 				Assert.EndsWith("orange-juice.png", image.ImageUri.Path);
+
+				screen = app.Do("key Back");
+				Assert.Contains("NewEditProductActivity", screen);
 			}
 		}
 
