@@ -126,10 +126,7 @@ namespace Device
 				return parent;
 			}
 			int id = Host.IdOf(idName);
-			var dialog = Host.TopDialog as AlertDialog;
-			View view = dialog?.ContentView?.FindViewById(id);
-			if (view == null && Host.TopDialog != null)
-				view = Host.TopDialog.FindViewById(id);
+			View view = Host.TopDialog?.FindViewById(id);
 			if (view == null && Host.Top != null)
 				view = Host.Top.FindViewById(id);
 			if (view == null)
@@ -273,12 +270,8 @@ namespace Device
 						sb.AppendLine("  button " + b.Item2 + ": " + text);
 				}
 			}
-			else
-			{
-				var root = dialog.FindViewById(-1) ?? null;
-				if (dialog.ContentView != null)
-					DrawView(sb, dialog.ContentView, 1);
-			}
+			else if (dialog.ContentView != null)
+				DrawView(sb, dialog.ContentView, 1);
 		}
 
 		static void DrawView(StringBuilder sb, View view, int depth)

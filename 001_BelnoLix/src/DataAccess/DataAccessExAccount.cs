@@ -71,7 +71,7 @@ namespace DrameTia
 				if (File.Exists(Config.LogFile))
 					File.Copy(Config.LogFile, logFile, true);
 
-				SendFileToServer("SendLogFileCommand", subject, logFile);
+				SendCommand("SendLogFileCommand", Config.SalesmanId + "|" + subject, logFile);
 			}
 			finally
 			{
@@ -88,33 +88,12 @@ namespace DrameTia
 				File.Delete(zipFile);
 				ZipFile.CreateFromDirectory(Config.DataPath, zipFile);
 
-				SendFileToServer("SendDataFileCommand", subject, zipFile);
+				SendCommand("SendDataFileCommand", Config.SalesmanId + "|" + subject, zipFile);
 			}
 			finally
 			{
 				File.Delete(zipFile);
 			}
-		}
-
-		static void SendFileToServer(string command, string subject, string file)
-		{
-			using (NetAccess netAccess = new NetAccess())
-			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + subject);
-				netAccess.SendFile(file);
-
-				string result = netAccess.ReadStringFromNetwork();
-				netAccess.CloseConnection();
-
-				ManageException(result);
-			}
-
-			Logger.CreateLog(command + " sent");
 		}
 	}
 }

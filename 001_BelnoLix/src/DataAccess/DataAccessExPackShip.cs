@@ -19,35 +19,12 @@ namespace DrameTia
 			return double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out result) ? result : 0;
 		}
 
-		static string PackCommand(string command, string data, string fileName)
-		{
-			using (NetAccess netAccess = new NetAccess())
-			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(data);
-
-				if (fileName != null)
-					netAccess.SendFile(fileName);
-
-				string result = netAccess.ReadStringFromNetwork();
-				netAccess.CloseConnection();
-
-				ManageException(result);
-
-				return result;
-			}
-		}
-
-		// Same as PackCommand, for the screens that only expect WarehouseException
+		// Same as SendCommand, for the screens that only expect WarehouseException
 		static string PackModificationCommand(string command, string data, string fileName = null)
 		{
 			try
 			{
-				return PackCommand(command, data, fileName);
+				return SendCommand(command, data, fileName);
 			}
 			catch (WarehouseException ex)
 			{
@@ -58,28 +35,6 @@ namespace DrameTia
 			{
 				Logger.CreateLog(ex);
 				throw new WarehouseException(WarehouseExceptionType.Error, "Error processing request.");
-			}
-		}
-
-		static string ReceivePackFile(string command, string data)
-		{
-			using (NetAccess netAccess = new NetAccess())
-			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(data);
-
-				string result = netAccess.ReadStringFromNetwork();
-				ManageException(result);
-
-				var tempFile = Path.GetTempFileName();
-				netAccess.ReceiveFile(tempFile, null);
-				netAccess.CloseConnection();
-
-				return tempFile;
 			}
 		}
 
@@ -99,7 +54,7 @@ namespace DrameTia
 		{
 			try
 			{
-				var tempFile = ReceivePackFile("GetPickedOrdersCommand", Config.SalesmanId.ToString());
+				var tempFile = ReceiveCommandFile("GetPickedOrdersCommand", Config.SalesmanId.ToString());
 
 				PickedOrder.Clear();
 
@@ -192,7 +147,7 @@ namespace DrameTia
 				var data = Config.SalesmanId + "|" + site.Id + "|" + shipDate.Ticks + "|" + (shipVia != null ? shipVia.Id : 0) + "|" +
 					(uniqueId ?? string.Empty) + "|" + PackNumber(weight);
 
-				PackCommand("PackDetailsCommand", data, fileName);
+				SendCommand("PackDetailsCommand", data, fileName);
 			}
 			catch (Exception ex)
 			{
@@ -210,7 +165,7 @@ namespace DrameTia
 		{
 			try
 			{
-				PackCommand("CancelPickedItemsCommand", Config.SalesmanId.ToString(), fileName);
+				SendCommand("CancelPickedItemsCommand", Config.SalesmanId.ToString(), fileName);
 			}
 			catch (Exception ex)
 			{
@@ -230,7 +185,7 @@ namespace DrameTia
 
 			try
 			{
-				var tempFile = ReceivePackFile("GetShipmentsCommand", Config.SalesmanId.ToString());
+				var tempFile = ReceiveCommandFile("GetShipmentsCommand", Config.SalesmanId.ToString());
 
 				try
 				{
@@ -282,7 +237,7 @@ namespace DrameTia
 		{
 			try
 			{
-				var tempFile = ReceivePackFile("GetShipOrderHeadersCommand", Config.SalesmanId + "|" + shipmentId);
+				var tempFile = ReceiveCommandFile("GetShipOrderHeadersCommand", Config.SalesmanId + "|" + shipmentId);
 
 				ShipOrderHeader.List.Clear();
 
@@ -334,7 +289,7 @@ namespace DrameTia
 		{
 			try
 			{
-				var tempFile = ReceivePackFile("GetPackCommand", Config.SalesmanId + "|" + packId);
+				var tempFile = ReceiveCommandFile("GetPackCommand", Config.SalesmanId + "|" + packId);
 
 				ShipOrder.Clear();
 
@@ -434,7 +389,7 @@ namespace DrameTia
 					}
 				}
 
-				PackCommand("ShipOrdersCommand", Config.SalesmanId.ToString(), fileName);
+				SendCommand("ShipOrdersCommand", Config.SalesmanId.ToString(), fileName);
 			}
 			catch (Exception ex)
 			{
@@ -483,7 +438,7 @@ namespace DrameTia
 					PackNumber(order.Weight) + "|" + PackNumber(order.Height) + "|" + PackNumber(order.Length) + "|" + PackNumber(order.Width) + "|" +
 					(order.TranckingNumber ?? string.Empty);
 
-				PackCommand("UpdateShipOrderCommand", data, null);
+				SendCommand("UpdateShipOrderCommand", data, null);
 			}
 			catch (Exception ex)
 			{
@@ -497,7 +452,7 @@ namespace DrameTia
 		{
 			try
 			{
-				var newPackId = PackCommand("SplitPackedItemsCommand", Config.SalesmanId + "|" + order.PackId, fileName);
+				var newPackId = SendCommand("SplitPackedItemsCommand", Config.SalesmanId + "|" + order.PackId, fileName);
 
 				GetPack(Convert.ToInt32(newPackId));
 
@@ -521,7 +476,7 @@ namespace DrameTia
 
 			try
 			{
-				tempFile = ReceivePackFile("GetModificationPackCommand", Config.SalesmanId + "|" + order.PackId);
+				tempFile = ReceiveCommandFile("GetModificationPackCommand", Config.SalesmanId + "|" + order.PackId);
 
 				string header;
 				using (StreamReader sr = new StreamReader(tempFile))

@@ -315,20 +315,7 @@ namespace DrameTia
 
 		static void SendOrderDetailCommand(string command, OrderEx order, string masterUniqueId, string data)
 		{
-			using (NetAccess netAccess = new NetAccess())
-			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + order.UniqueId + "|" + masterUniqueId + "|" + data);
-
-				string result = netAccess.ReadStringFromNetwork();
-				netAccess.CloseConnection();
-
-				ManageException(result);
-			}
+			SendCommand(command, Config.SalesmanId + "|" + order.UniqueId + "|" + masterUniqueId + "|" + data, null);
 		}
 
 		public static void AddOrderDetail(OrderEx order, OrderDetailEx detail, string masterUniqueId)

@@ -14,7 +14,7 @@ namespace DrameTia
 
 			try
 			{
-				var tempFile = ReceiveReturnFile("GetCustomersForReturnCommand", Config.SalesmanId.ToString());
+				var tempFile = ReceiveCommandFile("GetCustomersForReturnCommand", Config.SalesmanId.ToString());
 
 				try
 				{
@@ -42,7 +42,7 @@ namespace DrameTia
 
 			try
 			{
-				var tempFile = ReceiveReturnFile("GetSalesOrderForReturnCommand", Config.SalesmanId.ToString());
+				var tempFile = ReceiveCommandFile("GetSalesOrderForReturnCommand", Config.SalesmanId.ToString());
 
 				try
 				{
@@ -70,7 +70,7 @@ namespace DrameTia
 
 			try
 			{
-				var tempFile = ReceiveReturnFile("GetShipmentsForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks);
+				var tempFile = ReceiveCommandFile("GetShipmentsForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks);
 
 				try
 				{
@@ -137,7 +137,7 @@ namespace DrameTia
 		{
 			try
 			{
-				var tempFile = ReceiveReturnFile("GetOrdersForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks + "|" + shipmentId + "|" + clientId + "|" + salesOrderId);
+				var tempFile = ReceiveCommandFile("GetOrdersForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks + "|" + shipmentId + "|" + clientId + "|" + salesOrderId);
 
 				ShipOrder.List = LoadPacksForOrder(tempFile);
 			}
@@ -175,50 +175,12 @@ namespace DrameTia
 		{
 			try
 			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork(command);
-					netAccess.WriteStringToNetwork(data);
-
-					if (!string.IsNullOrEmpty(file))
-						netAccess.SendFile(file);
-
-					string result = netAccess.ReadStringFromNetwork();
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
+				SendCommand(command, data, file);
 			}
 			catch (Exception ex)
 			{
 				Logger.CreateLog(ex);
 				throw;
-			}
-		}
-
-		static string ReceiveReturnFile(string command, string data)
-		{
-			using (NetAccess netAccess = new NetAccess())
-			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(data);
-
-				string result = netAccess.ReadStringFromNetwork();
-				ManageException(result);
-
-				string tempFile = Path.GetTempFileName();
-				netAccess.ReceiveFile(tempFile, null);
-				netAccess.CloseConnection();
-
-				return tempFile;
 			}
 		}
 

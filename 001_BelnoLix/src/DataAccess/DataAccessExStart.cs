@@ -6,6 +6,51 @@ namespace DrameTia
 {
 	public partial class DataAccessEx
 	{
+		static string SendCommand(string command, string data, string fileName)
+		{
+			using (NetAccess netAccess = new NetAccess())
+			{
+				netAccess.OpenConnection();
+				netAccess.WriteStringToNetwork("HELO");
+				netAccess.WriteStringToNetwork(Config.GetAuthString());
+
+				netAccess.WriteStringToNetwork(command);
+				netAccess.WriteStringToNetwork(data);
+
+				if (!string.IsNullOrEmpty(fileName))
+					netAccess.SendFile(fileName);
+
+				string result = netAccess.ReadStringFromNetwork();
+				netAccess.CloseConnection();
+
+				ManageException(result);
+
+				return result;
+			}
+		}
+
+		static string ReceiveCommandFile(string command, string data)
+		{
+			using (NetAccess netAccess = new NetAccess())
+			{
+				netAccess.OpenConnection();
+				netAccess.WriteStringToNetwork("HELO");
+				netAccess.WriteStringToNetwork(Config.GetAuthString());
+
+				netAccess.WriteStringToNetwork(command);
+				netAccess.WriteStringToNetwork(data);
+
+				string result = netAccess.ReadStringFromNetwork();
+				ManageException(result);
+
+				var tempFile = Path.GetTempFileName();
+				netAccess.ReceiveFile(tempFile, null);
+				netAccess.CloseConnection();
+
+				return tempFile;
+			}
+		}
+
 		public static void GetCompanyInfo()
 		{
 			try
@@ -53,21 +98,7 @@ namespace DrameTia
 			{
 				File.WriteAllText(infoFile, Config.SerializeConfig());
 
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("SalesmanDeviceInfoCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId.ToString());
-					netAccess.SendFile(infoFile);
-
-					string result = netAccess.ReadStringFromNetwork();
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
+				SendCommand("SalesmanDeviceInfoCommand", Config.SalesmanId.ToString(), infoFile);
 			}
 			catch (Exception ex)
 			{

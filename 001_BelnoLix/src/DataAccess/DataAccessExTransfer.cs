@@ -31,30 +31,12 @@ namespace DrameTia
 
 		public static void SendTransfer(string transferFile)
 		{
-			SendFileCommand("WarehouseTransferCommand", transferFile);
+			SendCommand("WarehouseTransferCommand", Config.SalesmanId.ToString(), transferFile);
 		}
 
 		public static void SendCheckIn(string checkInFile)
 		{
-			SendFileCommand("WarehouseCheckInCommand", checkInFile);
-		}
-
-		static void SendFileCommand(string command, string file)
-		{
-			using (NetAccess nc = new NetAccess())
-			{
-				nc.OpenConnection();
-				nc.WriteStringToNetwork("HELO");
-				nc.WriteStringToNetwork(Config.GetAuthString());
-				nc.WriteStringToNetwork(command);
-				nc.WriteStringToNetwork(Config.SalesmanId.ToString());
-				nc.SendFile(file);
-
-				string result = nc.ReadStringFromNetwork();
-				nc.CloseConnection();
-
-				ManageException(result);
-			}
+			SendCommand("WarehouseCheckInCommand", Config.SalesmanId.ToString(), checkInFile);
 		}
 
 		public static List<SiteInventoryEx> GetInventoryForSites(List<SiteEx> sites)

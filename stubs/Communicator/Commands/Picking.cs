@@ -128,6 +128,24 @@ namespace Communicator
 			return status == 0 || status == PickingOrderReady || status == PickingOrderInPicking;
 		}
 
+		// Answers LineNotFound for an unknown order and TransactionStatus for one that can't be picked any more
+		static bool CheckPickingOrderOpen(CommandContext c, Row order)
+		{
+			if (order == null)
+			{
+				c.WriteError(WarehouseExceptionType.LineNotFound);
+				return false;
+			}
+
+			if (!PickingOrderIsOpen(order))
+			{
+				c.WriteError(WarehouseExceptionType.TransactionStatus);
+				return false;
+			}
+
+			return true;
+		}
+
 		// Bins of the warehouse that hold the product, picking bins first
 		static List<Row> OrderPickableInventory(WarehouseState state, int warehouseId, int productId)
 		{
@@ -215,17 +233,8 @@ namespace Communicator
 			var order = FindPickingOrder(c.State, CommandContext.Field(f, 1));
 			int siteId = PickInt(CommandContext.Field(f, 2));
 
-			if (order == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
+			if (!CheckPickingOrderOpen(c, order))
 				return;
-			}
-
-			if (!PickingOrderIsOpen(order))
-			{
-				c.WriteError(WarehouseExceptionType.TransactionStatus);
-				return;
-			}
 
 			var site = Site(c.State, siteId);
 			if (site != null)
@@ -260,17 +269,8 @@ namespace Communicator
 			var f = c.ReadFields();
 			var order = FindPickingOrder(c.State, CommandContext.Field(f, 1));
 
-			if (order == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
+			if (!CheckPickingOrderOpen(c, order))
 				return;
-			}
-
-			if (!PickingOrderIsOpen(order))
-			{
-				c.WriteError(WarehouseExceptionType.TransactionStatus);
-				return;
-			}
 
 			c.WriteDone();
 			c.SendLines(FullOrderFile(c.State, order, true));
@@ -634,17 +634,8 @@ namespace Communicator
 			var f = c.ReadFields();
 			var order = FindPickingOrder(c.State, CommandContext.Field(f, 1));
 
-			if (order == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
+			if (!CheckPickingOrderOpen(c, order))
 				return;
-			}
-
-			if (!PickingOrderIsOpen(order))
-			{
-				c.WriteError(WarehouseExceptionType.TransactionStatus);
-				return;
-			}
 
 			foreach (var pick in c.State["orderpicks"].Where(x => x.Int("order") == order.Id))
 				ReturnOrderPick(c.State, pick);
@@ -676,17 +667,8 @@ namespace Communicator
 			var order = FindPickingOrder(c.State, CommandContext.Field(f, 1));
 			var lines = c.ReceiveFileLines();
 
-			if (order == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
+			if (!CheckPickingOrderOpen(c, order))
 				return;
-			}
-
-			if (!PickingOrderIsOpen(order))
-			{
-				c.WriteError(WarehouseExceptionType.TransactionStatus);
-				return;
-			}
 
 			if (lines.Count > 0)
 			{
@@ -839,17 +821,8 @@ namespace Communicator
 			var items = c.ReceiveFileLines().Select(x => x.Split(CommandContext.Separator)).ToList();
 			var order = FindPickingOrder(c.State, CommandContext.Field(f, 1));
 
-			if (order == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
+			if (!CheckPickingOrderOpen(c, order))
 				return;
-			}
-
-			if (!PickingOrderIsOpen(order))
-			{
-				c.WriteError(WarehouseExceptionType.TransactionStatus);
-				return;
-			}
 
 			foreach (var item in items)
 			{
