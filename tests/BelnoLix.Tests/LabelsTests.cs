@@ -118,6 +118,7 @@ namespace BelnoLix.Tests
 				foreach (var label in labels)
 				{
 					Assert.Contains("^FDOrange Juice 1L^FS", label);
+					Assert.Contains("^FDUPC: 012345678905^FS", label);
 					Assert.Contains("^FDQty: 6^FS", label);
 					Assert.Contains("^FDLot: LOT-OJ-7^FS", label);
 					Assert.Contains("^FDExpiration: " + expiration.ToShortDateString() + "^FS", label);

@@ -209,6 +209,8 @@ namespace DrameTia
                     output = output.Replace(fieldName, value);
                 }
 
+                output = output.Replace("[UPC]", labelDetail.UPC);
+
                 //qty
                 output = output.Replace("[QTY]", labelDetail.Qty.ToString());
 
