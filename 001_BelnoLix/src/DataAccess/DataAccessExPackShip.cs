@@ -407,21 +407,7 @@ namespace DrameTia
 		{
 			try
 			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("UnpackCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + siteId + "|" + reasonId + "|" + (comment ?? string.Empty));
-					netAccess.WriteStringToNetwork(packIds);
-
-					string result = netAccess.ReadStringFromNetwork();
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
+				SendCommand("UnpackCommand", Config.SalesmanId + "|" + siteId + "|" + reasonId + "|" + (comment ?? string.Empty), null, packIds);
 			}
 			catch (Exception ex)
 			{

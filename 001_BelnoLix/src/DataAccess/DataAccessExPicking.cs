@@ -115,34 +115,19 @@ namespace DrameTia
 			{
 				Logger.CreateLog("Downloading order " + orderId + " in DataAccessEx");
 
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+				string tempFile = ReceiveCommandFile("GetFullOrderCommand", Config.SalesmanId + "|" + orderId + "|" + siteId);
 
-					netAccess.WriteStringToNetwork("GetFullOrderCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + orderId + "|" + siteId);
+				var order = OrderEx.Find(orderId);
+				if (order != null)
+					order.Delete();
 
-					string result = netAccess.ReadStringFromNetwork();
-					ManageException(result);
+				order = new OrderEx() { UniqueId = orderId };
 
-					string tempFile = Path.GetTempFileName();
-					netAccess.ReceiveFile(tempFile, null);
-					netAccess.CloseConnection();
+				LoadOrderHeader(tempFile, order);
+				LoadOrderMasterDetails(tempFile, order);
+				LoadOrderInventories(order);
 
-					var order = OrderEx.Find(orderId);
-					if (order != null)
-						order.Delete();
-
-					order = new OrderEx() { UniqueId = orderId };
-
-					LoadOrderHeader(tempFile, order);
-					LoadOrderMasterDetails(tempFile, order);
-					LoadOrderInventories(order);
-
-					OrderEx.AddOrder(order);
-				}
+				OrderEx.AddOrder(order);
 			}
 			catch (Exception ex)
 			{
@@ -209,24 +194,7 @@ namespace DrameTia
 				if (master.OrderedQty - master.PickedQty <= 0)
 					continue;
 
-				using (NetAccess nc = new NetAccess())
-				{
-					nc.OpenConnection();
-					nc.WriteStringToNetwork("HELO");
-					nc.WriteStringToNetwork(Config.GetAuthString());
-					nc.WriteStringToNetwork("GetInventoriesForOrderMasterCommand");
-					nc.WriteStringToNetwork(Config.SalesmanId.ToString() + "|" + master.UniqueId);
-
-					string result = nc.ReadStringFromNetwork();
-					ManageException(result);
-
-					string tempFile = Path.GetTempFileName();
-					nc.ReceiveFile(tempFile);
-
-					nc.CloseConnection();
-
-					master.Inventories.AddRange(LoadInventoriesFromFile(tempFile));
-				}
+				master.Inventories.AddRange(LoadInventoriesFromFile(ReceiveCommandFile("GetInventoriesForOrderMasterCommand", Config.SalesmanId.ToString() + "|" + master.UniqueId)));
 			}
 		}
 
@@ -240,21 +208,7 @@ namespace DrameTia
 				if (string.IsNullOrEmpty(sites))
 					sites = siteId.ToString();
 
-				using (NetAccess nc = new NetAccess())
-				{
-					nc.OpenConnection();
-					nc.WriteStringToNetwork("HELO");
-					nc.WriteStringToNetwork(Config.GetAuthString());
-					nc.WriteStringToNetwork("WarehouseGetInventoryForSiteProductCommand");
-					nc.WriteStringToNetwork(sites + "|" + productIds);
-
-					string tempFile = Path.GetTempFileName();
-					nc.ReceiveFile(tempFile);
-
-					nc.CloseConnection();
-
-					return LoadInventoriesFromFile(tempFile);
-				}
+				return LoadInventoriesFromFile(ReceiveCommandFile("WarehouseGetInventoryForSiteProductCommand", sites + "|" + productIds, answersResult: false));
 			}
 			catch (Exception ex)
 			{
@@ -267,29 +221,14 @@ namespace DrameTia
 		{
 			try
 			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+				string tempFile = ReceiveCommandFile("GetOrderMasterDetailsCommand", Config.SalesmanId + "|" + order.UniqueId);
 
-					netAccess.WriteStringToNetwork("GetOrderMasterDetailsCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + order.UniqueId);
+				var site = order.Site;
+				LoadOrderHeader(tempFile, order);
+				if (site != null)
+					order.Site = site;
 
-					string result = netAccess.ReadStringFromNetwork();
-					ManageException(result);
-
-					string tempFile = Path.GetTempFileName();
-					netAccess.ReceiveFile(tempFile, null);
-					netAccess.CloseConnection();
-
-					var site = order.Site;
-					LoadOrderHeader(tempFile, order);
-					if (site != null)
-						order.Site = site;
-
-					LoadOrderMasterDetails(tempFile, order);
-				}
+				LoadOrderMasterDetails(tempFile, order);
 			}
 			catch (Exception ex)
 			{
@@ -315,72 +254,40 @@ namespace DrameTia
 
 		static void SendOrderDetailCommand(string command, OrderEx order, string masterUniqueId, string data)
 		{
-			SendCommand(command, Config.SalesmanId + "|" + order.UniqueId + "|" + masterUniqueId + "|" + data, null);
+			try
+			{
+				SendCommand(command, Config.SalesmanId + "|" + order.UniqueId + "|" + masterUniqueId + "|" + data, null);
+			}
+			catch (Exception ex)
+			{
+				Logger.CreateLog(ex);
+				throw;
+			}
 		}
 
 		public static void AddOrderDetail(OrderEx order, OrderDetailEx detail, string masterUniqueId)
 		{
-			try
-			{
-				SendOrderDetailCommand("AddOrderDetailCommand", order, masterUniqueId, SerializeOrderDetail(detail));
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
+			SendOrderDetailCommand("AddOrderDetailCommand", order, masterUniqueId, SerializeOrderDetail(detail));
 		}
 
 		public static void EditOrderDetail(OrderEx order, OrderDetailEx detail, OrderDetailEx newDetail, string masterUniqueId)
 		{
-			try
-			{
-				SendOrderDetailCommand("EditOrderDetailCommand", order, masterUniqueId, detail.UniqueId + "|" + SerializeOrderDetail(newDetail));
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
+			SendOrderDetailCommand("EditOrderDetailCommand", order, masterUniqueId, detail.UniqueId + "|" + SerializeOrderDetail(newDetail));
 		}
 
 		public static void DeleteOrderDetail(OrderEx order, OrderDetailEx detail, string masterUniqueId)
 		{
-			try
-			{
-				SendOrderDetailCommand("DeleteOrderDetailCommand", order, masterUniqueId, detail.UniqueId);
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
+			SendOrderDetailCommand("DeleteOrderDetailCommand", order, masterUniqueId, detail.UniqueId);
 		}
 
 		public static void AddOrderDetailAdjustment(OrderEx order, OrderDetailEx detail, string masterUniqueId)
 		{
-			try
-			{
-				SendOrderDetailCommand("AddOrderDetailAdjustmentCommand", order, masterUniqueId, SerializeOrderDetail(detail));
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
+			SendOrderDetailCommand("AddOrderDetailAdjustmentCommand", order, masterUniqueId, SerializeOrderDetail(detail));
 		}
 
 		public static void DeleteOrderDetailAdjustment(OrderEx order, OrderDetailEx detail, string masterUniqueId)
 		{
-			try
-			{
-				SendOrderDetailCommand("DeleteOrderDetailAdjustmentCommand", order, masterUniqueId, detail.UniqueId);
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
+			SendOrderDetailCommand("DeleteOrderDetailAdjustmentCommand", order, masterUniqueId, detail.UniqueId);
 		}
 
 		public static void SendOrder(OrderEx order)
@@ -394,21 +301,7 @@ namespace DrameTia
 				using (StreamWriter sw = new StreamWriter(orderFile))
 					order.SerializeOrderEx(sw);
 
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("SendOrderCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + order.UniqueId + "|" + (order.Allocated ? 1 : 0));
-					netAccess.SendFile(orderFile);
-
-					string result = netAccess.ReadStringFromNetwork();
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
+				SendCommand("SendOrderCommand", Config.SalesmanId + "|" + order.UniqueId + "|" + (order.Allocated ? 1 : 0), orderFile);
 			}
 			catch (Exception ex)
 			{

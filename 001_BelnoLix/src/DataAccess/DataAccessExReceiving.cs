@@ -16,29 +16,9 @@ namespace DrameTia
 		{
 			int vendorId = Convert.ToInt32(args[0]);
 
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			string file = ReceiveCommandFile("WarehouseIRHeadersForVendorCommand", string.Format("{0}|{1}", Config.SalesmanId, vendorId), answersResult: false);
 
-					string file = Path.GetTempFileName();
-
-					netAccess.WriteStringToNetwork("WarehouseIRHeadersForVendorCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, vendorId));
-					netAccess.ReceiveFile(file, null);
-
-					netAccess.CloseConnection();
-
-					LoadIRHeadersForVendor(file, vendorId);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			LoadIRHeadersForVendor(file, vendorId);
 		}
 
 		static void LoadIRHeadersForVendor(string file, int vendorId)
@@ -82,32 +62,9 @@ namespace DrameTia
 
 		public static void GetPOMasterDetails(ItemReceiptEx po)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			string file = ReceiveCommandFile("WarehousePOMasterDetailsCommand", string.Format("{0}|{1}", Config.SalesmanId, po.UniqueId));
 
-					string file = Path.GetTempFileName();
-
-					netAccess.WriteStringToNetwork("WarehousePOMasterDetailsCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, po.UniqueId));
-					string result = netAccess.ReadStringFromNetwork();
-
-					ManageException(result);
-
-					netAccess.ReceiveFile(file, null);
-					netAccess.CloseConnection();
-
-					LoadPOMasterDetails(file, po);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			LoadPOMasterDetails(file, po);
 		}
 
 		static void LoadPOMasterDetails(string file, ItemReceiptEx po)
@@ -182,32 +139,9 @@ namespace DrameTia
 
 		public static void GetPODetails(ItemReceiptEx po, ItemReceiptMasterDetailEx master)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			string file = ReceiveCommandFile("WarehousePODetailsCommand", string.Format("{0}|{1}|{2}", Config.SalesmanId, po.UniqueId, master.UniqueId));
 
-					string file = Path.GetTempFileName();
-
-					netAccess.WriteStringToNetwork("WarehousePODetailsCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}|{2}", Config.SalesmanId, po.UniqueId, master.UniqueId));
-					string result = netAccess.ReadStringFromNetwork();
-
-					ManageException(result);
-
-					netAccess.ReceiveFile(file, null);
-					netAccess.CloseConnection();
-
-					LoadPODetails(file, master);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			LoadPODetails(file, master);
 		}
 
 		static void LoadPODetails(string file, ItemReceiptMasterDetailEx master)
@@ -266,58 +200,17 @@ namespace DrameTia
 
 		public static void AddPOMasterDetail(ItemReceiptEx po, ItemReceiptMasterDetailEx master)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			SendCommand("WarehouseAddPOMasterDetailCommand", string.Format("{0}|{1}|{2}|{3}|{4}", Config.SalesmanId, po.UniqueId, master.UniqueId, master.Product.Id, master.UoM != null ? master.UoM.Id : 0), null, master.ItemDescription ?? "");
 
-					netAccess.WriteStringToNetwork("WarehouseAddPOMasterDetailCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}|{2}|{3}|{4}", Config.SalesmanId, po.UniqueId, master.UniqueId, master.Product.Id, master.UoM != null ? master.UoM.Id : 0));
-					netAccess.WriteStringToNetwork(master.ItemDescription ?? "");
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-
-					if (!po.Details.Contains(master))
-						po.Details.Add(master);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			if (!po.Details.Contains(master))
+				po.Details.Add(master);
 		}
 
 		public static void DeletePOMasterDetail(ItemReceiptEx po, ItemReceiptMasterDetailEx master)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			SendCommand("WarehouseDeletePOMasterDetailCommand", string.Format("{0}|{1}|{2}", Config.SalesmanId, po.UniqueId, master.UniqueId), null);
 
-					netAccess.WriteStringToNetwork("WarehouseDeletePOMasterDetailCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}|{2}", Config.SalesmanId, po.UniqueId, master.UniqueId));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-
-					po.Details.Remove(master);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			po.Details.Remove(master);
 		}
 
 		static string SerializeReceivedDetail(ItemReceiptDetailEx detail)
@@ -328,100 +221,38 @@ namespace DrameTia
 
 		static void SendDetailCommand(ItemReceiptMasterDetailEx master, string command, string args, string detailLine)
 		{
-			using (NetAccess netAccess = new NetAccess())
-			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
+			string file = ReceiveCommandFile(command, args, detailLine);
 
-				string file = Path.GetTempFileName();
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(args);
-
-				if (detailLine != null)
-					netAccess.WriteStringToNetwork(detailLine);
-
-				string result = netAccess.ReadStringFromNetwork();
-
-				ManageException(result);
-
-				netAccess.ReceiveFile(file, null);
-				netAccess.CloseConnection();
-
-				if (master != null)
-					LoadPODetails(file, master);
-				else
-					File.Delete(file);
-			}
+			if (master != null)
+				LoadPODetails(file, master);
+			else
+				File.Delete(file);
 		}
 
 		public static void AddPODetail(ItemReceiptEx po, ItemReceiptDetailEx detail, string masterUniqueId)
 		{
 			var master = po.Details.FirstOrDefault(x => x.UniqueId == masterUniqueId);
 
-			try
-			{
-				SendDetailCommand(master, "WarehouseAddPODetailCommand", string.Format("{0}|{1}|{2}", Config.SalesmanId, po.UniqueId, masterUniqueId), SerializeReceivedDetail(detail));
-			}
-			catch
-			{
-				throw;
-			}
+			SendDetailCommand(master, "WarehouseAddPODetailCommand", string.Format("{0}|{1}|{2}", Config.SalesmanId, po.UniqueId, masterUniqueId), SerializeReceivedDetail(detail));
 		}
 
 		public static void EditPODetail(ItemReceiptEx po, ItemReceiptDetailEx detail, ItemReceiptDetailEx newDetail, string masterUniqueId)
 		{
 			var master = po.Details.FirstOrDefault(x => x.UniqueId == masterUniqueId);
 
-			try
-			{
-				SendDetailCommand(master, "WarehouseEditPODetailCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, masterUniqueId, detail.UniqueId), SerializeReceivedDetail(newDetail));
-			}
-			catch
-			{
-				throw;
-			}
+			SendDetailCommand(master, "WarehouseEditPODetailCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, masterUniqueId, detail.UniqueId), SerializeReceivedDetail(newDetail));
 		}
 
 		public static void DeletePODetail(ItemReceiptEx po, ItemReceiptDetailEx detail, string masterUniqueId)
 		{
 			var master = po.Details.FirstOrDefault(x => x.UniqueId == masterUniqueId);
 
-			try
-			{
-				SendDetailCommand(master, "WarehouseDeletePODetailCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, masterUniqueId, detail.UniqueId), null);
-			}
-			catch
-			{
-				throw;
-			}
+			SendDetailCommand(master, "WarehouseDeletePODetailCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, masterUniqueId, detail.UniqueId), null);
 		}
 
 		public static void SetReasonForNotReceivedDetails(ItemReceiptEx po, List<ItemReceiptMasterDetailEx> masters)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("WarehouseSetNotReceivedReasonCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, po.UniqueId));
-					netAccess.WriteStringToNetwork(string.Join("\n", masters.Select(x => x.UniqueId + ReceivingSplitter + x.NotReceivedReasonId.ToString(CultureInfo.InvariantCulture) + ReceivingSplitter + (x.NotReceivedComment ?? ""))));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			SendCommand("WarehouseSetNotReceivedReasonCommand", string.Format("{0}|{1}", Config.SalesmanId, po.UniqueId), null, string.Join("\n", masters.Select(x => x.UniqueId + ReceivingSplitter + x.NotReceivedReasonId.ToString(CultureInfo.InvariantCulture) + ReceivingSplitter + (x.NotReceivedComment ?? ""))));
 		}
 
 		public static void SetReceivedLabelPrinted(List<ItemReceiptDetailEx> details)
@@ -429,27 +260,7 @@ namespace DrameTia
 			if (details.Count == 0)
 				return;
 
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("WarehouseSetReceivedLabelPrintedCommand");
-					netAccess.WriteStringToNetwork(string.Join("|", details.Select(x => x.UniqueId)));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			SendCommand("WarehouseSetReceivedLabelPrintedCommand", string.Join("|", details.Select(x => x.UniqueId)), null);
 		}
 
 		#endregion
@@ -458,57 +269,16 @@ namespace DrameTia
 
 		public static void GenerateItemReceiptNumber(ItemReceiptEx po)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			string result = SendCommand("WarehouseGenerateItemReceiptNumberCommand", string.Format("{0}|{1}", Config.SalesmanId, po.UniqueId), null);
 
-					netAccess.WriteStringToNetwork("WarehouseGenerateItemReceiptNumberCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, po.UniqueId));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-
-					po.ItemReceiptNumber = result;
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			po.ItemReceiptNumber = result;
 		}
 
 		public static void SendPO(ItemReceiptEx po)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			string result = SendCommand("WarehouseSendPOCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, po.ClockIn.Ticks, po.ClockOut.Ticks), null, (po.Comment ?? "").Replace('\n', ' ').Replace('\r', ' '));
 
-					netAccess.WriteStringToNetwork("WarehouseSendPOCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, po.ClockIn.Ticks, po.ClockOut.Ticks));
-					netAccess.WriteStringToNetwork((po.Comment ?? "").Replace('\n', ' ').Replace('\r', ' '));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-
-					po.ItemReceiptNumber = result;
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			po.ItemReceiptNumber = result;
 		}
 
 		public static void UndoPO(List<object> args)
@@ -517,33 +287,13 @@ namespace DrameTia
 			int type = Convert.ToInt32(args[1]);
 			int vendorId = Convert.ToInt32(args[2]);
 
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
+			SendCommand("WarehouseUndoPOCommand", string.Format("{0}|{1}", Config.SalesmanId, poId), null);
 
-					netAccess.WriteStringToNetwork("WarehouseUndoPOCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, poId));
-					string result = netAccess.ReadStringFromNetwork();
+			var old = ItemReceiptEx.Find(poId);
+			if (old != null)
+				old.Delete();
 
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
-
-				var old = ItemReceiptEx.Find(poId);
-				if (old != null)
-					old.Delete();
-
-				GetFullItemReceipt(poId, (EntityTypeEx)type, vendorId);
-			}
-			catch
-			{
-				throw;
-			}
+			GetFullItemReceipt(poId, (EntityTypeEx)type, vendorId);
 		}
 
 		#endregion
@@ -587,113 +337,39 @@ namespace DrameTia
 
 		public static InventoryPallet PalletizeCreate()
 		{
-			try
-			{
-				return CreatePalletFromString(ReadPallet("WarehousePalletizeCreateCommand", Config.SalesmanId.ToString()));
-			}
-			catch
-			{
-				throw;
-			}
+			return CreatePalletFromString(ReadPallet("WarehousePalletizeCreateCommand", Config.SalesmanId.ToString()));
 		}
 
 		public static InventoryPallet GetPallet(int palletId)
 		{
-			try
-			{
-				return CreatePalletFromString(ReadPallet("WarehouseGetPalletCommand", string.Format("{0}|{1}", Config.SalesmanId, palletId)));
-			}
-			catch
-			{
-				throw;
-			}
+			return CreatePalletFromString(ReadPallet("WarehouseGetPalletCommand", string.Format("{0}|{1}", Config.SalesmanId, palletId)));
 		}
 
 		public static List<InventoryPallet> GetPallets(string poUniqueId)
 		{
 			var result = new List<InventoryPallet>();
 
-			try
+			string file = ReceiveCommandFile("WarehouseGetPalletsCommand", string.Format("{0}|{1}", Config.SalesmanId, poUniqueId), answersResult: false);
+
+			foreach (var line in File.ReadAllLines(file))
 			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					string file = Path.GetTempFileName();
-
-					netAccess.WriteStringToNetwork("WarehouseGetPalletsCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, poUniqueId));
-					netAccess.ReceiveFile(file, null);
-
-					netAccess.CloseConnection();
-
-					foreach (var line in File.ReadAllLines(file))
-					{
-						if (!string.IsNullOrEmpty(line))
-							result.Add(CreatePalletFromString(line));
-					}
-
-					File.Delete(file);
-				}
+				if (!string.IsNullOrEmpty(line))
+					result.Add(CreatePalletFromString(line));
 			}
-			catch
-			{
-				throw;
-			}
+
+			File.Delete(file);
 
 			return result;
 		}
 
 		public static void DeletePallet(int palletId)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("WarehouseDeletePalletCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}", Config.SalesmanId, palletId));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			SendCommand("WarehouseDeletePalletCommand", string.Format("{0}|{1}", Config.SalesmanId, palletId), null);
 		}
 
 		public static void StorePallet(int palletId, string poUniqueId, int siteId)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("WarehouseStorePalletCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, palletId, poUniqueId, siteId));
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			SendCommand("WarehouseStorePalletCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, palletId, poUniqueId, siteId), null);
 		}
 
 		#endregion
@@ -702,62 +378,21 @@ namespace DrameTia
 
 		public static void GetTransferOrders(int shipViaId, DateTime shipDateFrom, DateTime shipDateTo, int shipmentId, int clientId, int salesOrderId)
 		{
-			try
+			string file = ReceiveCommandFile("WarehouseGetTransferOrdersCommand", string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}", Config.SalesmanId, shipViaId, shipDateFrom.Ticks, shipDateTo.Ticks, shipmentId, clientId, salesOrderId), answersResult: false);
+
+			var packs = LoadPacksForOrder(file);
+
+			ShipOrder.Clear();
+			foreach (var pack in packs)
 			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					string file = Path.GetTempFileName();
-
-					netAccess.WriteStringToNetwork("WarehouseGetTransferOrdersCommand");
-					netAccess.WriteStringToNetwork(string.Format("{0}|{1}|{2}|{3}|{4}|{5}|{6}", Config.SalesmanId, shipViaId, shipDateFrom.Ticks, shipDateTo.Ticks, shipmentId, clientId, salesOrderId));
-					netAccess.ReceiveFile(file, null);
-
-					netAccess.CloseConnection();
-
-					var packs = LoadPacksForOrder(file);
-
-					ShipOrder.Clear();
-					foreach (var pack in packs)
-					{
-						pack.IsTransfer = true;
-						ShipOrder.Add(pack);
-					}
-				}
-			}
-			catch
-			{
-				throw;
+				pack.IsTransfer = true;
+				ShipOrder.Add(pack);
 			}
 		}
 
 		public static void CompleteTransferOrders(string packIds)
 		{
-			try
-			{
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("WarehouseCompleteTransferOrdersCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId.ToString());
-					netAccess.WriteStringToNetwork(packIds);
-					string result = netAccess.ReadStringFromNetwork();
-
-					netAccess.CloseConnection();
-
-					ManageException(result);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			SendCommand("WarehouseCompleteTransferOrdersCommand", Config.SalesmanId.ToString(), null, packIds);
 		}
 
 		#endregion

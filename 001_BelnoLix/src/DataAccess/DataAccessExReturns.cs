@@ -10,94 +10,26 @@ namespace DrameTia
 		// file lines: customerId^name
 		public static List<Customer> GetCustomersForReturn()
 		{
-			var ret = new List<Customer>();
-
-			try
-			{
-				var tempFile = ReceiveCommandFile("GetCustomersForReturnCommand", Config.SalesmanId.ToString());
-
-				try
-				{
-					foreach (var fields in ReadReturnLines(tempFile))
-						ret.Add(new Customer() { Id = Convert.ToInt32(fields[0]), Name = fields[1] });
-				}
-				finally
-				{
-					File.Delete(tempFile);
-				}
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
-
-			return ret;
+			return ReceiveReturnList("GetCustomersForReturnCommand", Config.SalesmanId.ToString(), fields => new Customer() { Id = Convert.ToInt32(fields[0]), Name = fields[1] });
 		}
 
 		// file lines: salesOrderId^number
 		public static List<SalesOrder> GetSalesOrderForReturn()
 		{
-			var ret = new List<SalesOrder>();
-
-			try
-			{
-				var tempFile = ReceiveCommandFile("GetSalesOrderForReturnCommand", Config.SalesmanId.ToString());
-
-				try
-				{
-					foreach (var fields in ReadReturnLines(tempFile))
-						ret.Add(new SalesOrder() { Id = Convert.ToInt32(fields[0]), Number = fields[1] });
-				}
-				finally
-				{
-					File.Delete(tempFile);
-				}
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
-
-			return ret;
+			return ReceiveReturnList("GetSalesOrderForReturnCommand", Config.SalesmanId.ToString(), fields => new SalesOrder() { Id = Convert.ToInt32(fields[0]), Number = fields[1] });
 		}
 
 		// file lines: shipmentId^refNumber^shipViaId^shipDate ticks^sales orders
 		public static List<ShipmentReturn> GetShipmentsForReturn(int shipViaId, DateTime shipDateFrom, DateTime shipDateTo)
 		{
-			var ret = new List<ShipmentReturn>();
-
-			try
+			return ReceiveReturnList("GetShipmentsForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks, fields => new ShipmentReturn()
 			{
-				var tempFile = ReceiveCommandFile("GetShipmentsForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks);
-
-				try
-				{
-					foreach (var fields in ReadReturnLines(tempFile))
-					{
-						ret.Add(new ShipmentReturn()
-						{
-							Id = Convert.ToInt32(fields[0]),
-							RefNumber = fields[1],
-							ShipVia = ShipVia.Find(Convert.ToInt32(fields[2])),
-							ShipDate = new DateTime(Convert.ToInt64(fields[3])),
-							SalesOrders = fields.Length > 4 ? fields[4] : ""
-						});
-					}
-				}
-				finally
-				{
-					File.Delete(tempFile);
-				}
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
-
-			return ret;
+				Id = Convert.ToInt32(fields[0]),
+				RefNumber = fields[1],
+				ShipVia = ShipVia.Find(Convert.ToInt32(fields[2])),
+				ShipDate = new DateTime(Convert.ToInt64(fields[3])),
+				SalesOrders = fields.Length > 4 ? fields[4] : ""
+			});
 		}
 
 		// Reloads the packs of PacksReturnActivity with the filters it saved in its state.
@@ -184,19 +116,36 @@ namespace DrameTia
 			}
 		}
 
-		static List<string[]> ReadReturnLines(string file)
+		static List<T> ReceiveReturnList<T>(string command, string data, Func<string[], T> create)
 		{
-			var ret = new List<string[]>();
+			var ret = new List<T>();
 
-			using (StreamReader sr = new StreamReader(file))
+			try
 			{
-				string line;
+				var tempFile = ReceiveCommandFile(command, data);
 
-				while ((line = sr.ReadLine()) != null)
+				try
 				{
-					if (!string.IsNullOrEmpty(line))
-						ret.Add(line.Split('\u0014'));
+					using (StreamReader sr = new StreamReader(tempFile))
+					{
+						string line;
+
+						while ((line = sr.ReadLine()) != null)
+						{
+							if (!string.IsNullOrEmpty(line))
+								ret.Add(create(line.Split('\u0014')));
+						}
+					}
 				}
+				finally
+				{
+					File.Delete(tempFile);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.CreateLog(ex);
+				throw;
 			}
 
 			return ret;

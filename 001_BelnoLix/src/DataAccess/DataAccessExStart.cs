@@ -6,7 +6,7 @@ namespace DrameTia
 {
 	public partial class DataAccessEx
 	{
-		static string SendCommand(string command, string data, string fileName)
+		static string SendCommand(string command, string data, string fileName, string text = null)
 		{
 			using (NetAccess netAccess = new NetAccess())
 			{
@@ -16,6 +16,9 @@ namespace DrameTia
 
 				netAccess.WriteStringToNetwork(command);
 				netAccess.WriteStringToNetwork(data);
+
+				if (text != null)
+					netAccess.WriteStringToNetwork(text);
 
 				if (!string.IsNullOrEmpty(fileName))
 					netAccess.SendFile(fileName);
@@ -29,7 +32,7 @@ namespace DrameTia
 			}
 		}
 
-		static string ReceiveCommandFile(string command, string data)
+		static string ReceiveCommandFile(string command, string data, string text = null, bool answersResult = true)
 		{
 			using (NetAccess netAccess = new NetAccess())
 			{
@@ -40,8 +43,11 @@ namespace DrameTia
 				netAccess.WriteStringToNetwork(command);
 				netAccess.WriteStringToNetwork(data);
 
-				string result = netAccess.ReadStringFromNetwork();
-				ManageException(result);
+				if (text != null)
+					netAccess.WriteStringToNetwork(text);
+
+				if (answersResult)
+					ManageException(netAccess.ReadStringFromNetwork());
 
 				var tempFile = Path.GetTempFileName();
 				netAccess.ReceiveFile(tempFile, null);
@@ -118,30 +124,9 @@ namespace DrameTia
 
 		static void GetTotes()
 		{
-			try
-			{
-				Logger.CreateLog("Downloading totes in DataAccessEx");
+			Logger.CreateLog("Downloading totes in DataAccessEx");
 
-				using (NetAccess netAccess = new NetAccess())
-				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					string file = Path.GetTempFileName();
-
-					netAccess.WriteStringToNetwork("WarehouseGetTotesCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId.ToString());
-					netAccess.ReceiveFile(file, null);
-					netAccess.CloseConnection();
-
-					LoadTotes(file);
-				}
-			}
-			catch
-			{
-				throw;
-			}
+			LoadTotes(ReceiveCommandFile("WarehouseGetTotesCommand", Config.SalesmanId.ToString(), answersResult: false));
 		}
 
 		static void LoadTotes(string totesFile)

@@ -12,21 +12,9 @@ namespace DrameTia
 		{
 			string parameters = parameterValues == null ? string.Empty : string.Join(",", parameterValues.Select(x => x.ProductParameterId + "=" + x.Value));
 
-			using (NetAccess nc = new NetAccess())
-			{
-				nc.OpenConnection();
-				nc.WriteStringToNetwork("HELO");
-				nc.WriteStringToNetwork(Config.GetAuthString());
-				nc.WriteStringToNetwork("GetTargetSiteToTransferStatusCommand");
-				nc.WriteStringToNetwork(site.Id + "|" + product.Id + "|" + qty.ToString(CultureInfo.InvariantCulture) + "|" + parameters);
+			string result = SendCommand("GetTargetSiteToTransferStatusCommand", site.Id + "|" + product.Id + "|" + qty.ToString(CultureInfo.InvariantCulture) + "|" + parameters, null);
 
-				string result = nc.ReadStringFromNetwork();
-				nc.CloseConnection();
-
-				ManageException(result);
-
-				return (TargetSiteToTransferStatus)Convert.ToInt32(result);
-			}
+			return (TargetSiteToTransferStatus)Convert.ToInt32(result);
 		}
 
 		public static void SendTransfer(string transferFile)
@@ -41,21 +29,7 @@ namespace DrameTia
 
 		public static List<SiteInventoryEx> GetInventoryForSites(List<SiteEx> sites)
 		{
-			using (NetAccess nc = new NetAccess())
-			{
-				nc.OpenConnection();
-				nc.WriteStringToNetwork("HELO");
-				nc.WriteStringToNetwork(Config.GetAuthString());
-				nc.WriteStringToNetwork("WarehouseGetInventoryForSiteCommand");
-				nc.WriteStringToNetwork(string.Join(",", sites.Select(x => x.Id)));
-
-				string tempFile = Path.GetTempFileName();
-				nc.ReceiveFile(tempFile);
-
-				nc.CloseConnection();
-
-				return LoadInventoriesFromFile(tempFile);
-			}
+			return LoadInventoriesFromFile(ReceiveCommandFile("WarehouseGetInventoryForSiteCommand", string.Join(",", sites.Select(x => x.Id)), answersResult: false));
 		}
 
 		public static List<SiteInventoryEx> CheckInventory(ref int count, int qtyToShow, int index, string searchCriteria, string searchBy)

@@ -100,6 +100,20 @@ namespace Communicator
 			return po;
 		}
 
+		// Finds the PO and its line of a "salesmanId|poUniqueId|masterUniqueId" command, answering the error the client checks when either cannot be worked on.
+		static Row ReceivingLine(CommandContext c, string[] fields, out Row po)
+		{
+			po = ReceivingPo(c, CommandContext.Field(fields, 1), CommandContext.Int(CommandContext.Field(fields, 0)));
+			if (po == null)
+				return null;
+
+			var line = IrPoLine(c.State, po, CommandContext.Field(fields, 2));
+			if (line == null)
+				c.WriteError(WarehouseExceptionType.LineNotFound);
+
+			return line;
+		}
+
 		// Master line: uniqueId^product^uom^ordered^received^damaged^reason^reasonComment^productOH^soli^description^parameters^extrafields
 		static string IrMasterLine(WarehouseState state, Row po, Row line)
 		{
@@ -235,16 +249,9 @@ namespace Communicator
 		public void WarehousePODetails(CommandContext c)
 		{
 			var fields = c.ReadFields();
-			var po = ReceivingPo(c, CommandContext.Field(fields, 1), CommandContext.Int(CommandContext.Field(fields, 0)));
-			if (po == null)
-				return;
-
-			var line = IrPoLine(c.State, po, CommandContext.Field(fields, 2));
+			var line = ReceivingLine(c, fields, out Row po);
 			if (line == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
 				return;
-			}
 
 			c.WriteDone();
 			IrSendLineDetails(c, po, line);
@@ -302,16 +309,9 @@ namespace Communicator
 		{
 			var fields = c.ReadFields();
 			string detailText = c.ReadString();
-			var po = ReceivingPo(c, CommandContext.Field(fields, 1), CommandContext.Int(CommandContext.Field(fields, 0)));
-			if (po == null)
-				return;
-
-			var line = IrPoLine(c.State, po, CommandContext.Field(fields, 2));
+			var line = ReceivingLine(c, fields, out Row po);
 			if (line == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
 				return;
-			}
 
 			var detail = IrReadDetail(c.State, detailText, po, line);
 
@@ -339,16 +339,9 @@ namespace Communicator
 		{
 			var fields = c.ReadFields();
 			string detailText = c.ReadString();
-			var po = ReceivingPo(c, CommandContext.Field(fields, 1), CommandContext.Int(CommandContext.Field(fields, 0)));
-			if (po == null)
-				return;
-
-			var line = IrPoLine(c.State, po, CommandContext.Field(fields, 2));
+			var line = ReceivingLine(c, fields, out Row po);
 			if (line == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
 				return;
-			}
 
 			var old = IrOpenDetailsOfLine(c.State, line).FirstOrDefault(x => x["uniqueid"] == CommandContext.Field(fields, 3));
 			if (old == null)
@@ -397,16 +390,9 @@ namespace Communicator
 		public void WarehouseDeletePODetail(CommandContext c)
 		{
 			var fields = c.ReadFields();
-			var po = ReceivingPo(c, CommandContext.Field(fields, 1), CommandContext.Int(CommandContext.Field(fields, 0)));
-			if (po == null)
-				return;
-
-			var line = IrPoLine(c.State, po, CommandContext.Field(fields, 2));
+			var line = ReceivingLine(c, fields, out Row po);
 			if (line == null)
-			{
-				c.WriteError(WarehouseExceptionType.LineNotFound);
 				return;
-			}
 
 			var detail = IrOpenDetailsOfLine(c.State, line).FirstOrDefault(x => x["uniqueid"] == CommandContext.Field(fields, 3));
 			if (detail == null)
