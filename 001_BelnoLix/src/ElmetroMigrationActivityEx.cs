@@ -35,8 +35,8 @@ namespace DrameTia
 			Vendors = 0x200,
 			Parameters = 0x400,
 			QR = 0x800,
-			ProductParameters = 0x1000,
-			ParameterProduct = 0x2000
+			ProductParameters = Parameters,
+			ParameterProduct = Parameters
 		}
 
 		public static bool loguedOut = true;

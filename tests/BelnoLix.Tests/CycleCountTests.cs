@@ -15,8 +15,7 @@ namespace BelnoLix.Tests
 		const int BinA0102 = 5;
 		const int BinB0101 = 7;
 
-		// Past the refused licence check the session goes on as a signed-in one; the data load asks for the
-		// product parameters and inventory details too, as lot-tracked products need them to be counted.
+		// Past the refused licence check the session goes on as a signed-in one.
 		static void OpenMainMenu(AppFixture app)
 		{
 			app.SignIn("admin", "admin123");
@@ -24,7 +23,7 @@ namespace BelnoLix.Tests
 			ActivityState.States.Clear();
 			ActivityState.Save();
 			ElmetroActivityEx.loguedOut = false;
-			app.Do("start LoadingForMain DataToUpdate=16383");
+			app.Do("start LoadingForMain");
 			for (int i = 0; i < 50 && !(Host.Top is NewMainActivity); i++)
 				app.Do("screen");
 			Assert.IsType<NewMainActivity>(Host.Top);

@@ -40,14 +40,13 @@ namespace BelnoLix.Tests
 			return Path.Combine(app.DataDir, "printer-" + LabelPrinter.Split('|')[0] + ".zpl");
 		}
 
-		// Signed in past the refused licence check, with the product parameters downloaded too (lot and expiration of
-		// the orange juice), and the paired label printer set up as a 4 inches ZPL printer.
+		// Signed in past the refused licence check, and the paired label printer set up as a 4 inches ZPL printer.
 		static string OpenMainMenuWithPrinter(AppFixture app)
 		{
 			app.SignIn("admin", "admin123");
 			app.Do("dialog positive");
 			File.WriteAllLines(Path.Combine(app.DataDir, Android.Bluetooth.BluetoothAdapter.PairedDevicesFileName), new[] { LabelPrinter });
-			var screen = app.Do("start LoadingForMain DataToUpdate=16383");
+			var screen = app.Do("start LoadingForMain");
 			Assert.True(Host.Top is NewMainActivity, screen);
 
 			app.Do("start SetupPrinterActivity");

@@ -172,13 +172,14 @@ namespace BelnoLix.Tests
 				TapIn(app, "details_lv", 0, "actionButton");
 				var swap = app.Do("dialog 0");
 				Assert.Contains("== SwapActivity", swap);
-				Assert.Contains("row 1: Orange Juice 1L | Original Qty: 120", swap);
+				Assert.Contains("row 1: Orange Juice 1L | Lot: LOT-OJ-2402", swap);
 
 				TapIn(app, "listView", 1, "qtyToTake");
 				app.Do("type qtyTV 2");
 				app.Do("dialog positive");
 				var summary = app.Do("tap saveBtn");
-				Assert.Contains("row 0: Orange Juice 1L | Qty To Swap: 2", summary);
+				Assert.Contains("row 0: Orange Juice 1L | Lot: LOT-OJ-2402", summary);
+				Assert.Contains("| Qty To Swap: 2", summary);
 
 				var order = app.Do("tap saveButton");
 				Assert.Contains("== PickOrderConfirmationActivity", order);
