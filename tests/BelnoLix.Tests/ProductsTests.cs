@@ -177,6 +177,28 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void CheckInventory_TypedSearch_NarrowsTheList()
+		{
+			using (var app = new AppFixture())
+			{
+				app.OpenMainMenu();
+				app.Do("tap invLayout");
+
+				app.Do("tap searchLayout");
+				app.Do("type searchBar juice");
+				var screen = app.Do("ime searchBar");
+				Assert.Contains("searchedText \"juice\"", screen);
+				Assert.Contains("row 0: Orange Juice 1L", screen);
+				Assert.DoesNotContain("row 1:", screen);
+
+				app.Do("tap searchLayout");
+				app.Do("type searchBar zzzz");
+				screen = app.Do("ime searchBar");
+				Assert.DoesNotContain("row 0:", screen);
+			}
+		}
+
+		[Fact]
 		public void CheckInventory_UnknownUpc_SaysThereIsNoInventory()
 		{
 			using (var app = new AppFixture())
