@@ -73,6 +73,19 @@ namespace BelnoLix.Tests
 			return app.Do("item list2 0");
 		}
 
+		// POs 1002 and 1003 of CleanCo received as one group.
+		static string OpenGroup(AppFixture app)
+		{
+			OpenCleanCoPos(app);
+			app.Do("type searchView 1002");
+			app.Do("tap cb");
+			app.Do("type searchView 1003");
+			app.Do("tap cb");
+			app.Do("type searchView ");
+			app.Do("tap btnGroup");
+			return app.Do("dialog positive");
+		}
+
 		// The scan reaches the screen on top the way the scanner SDK's event does.
 		static string Scan(AppFixture app, string upc)
 		{
@@ -172,14 +185,7 @@ namespace BelnoLix.Tests
 		{
 			using (var app = new AppFixture())
 			{
-				OpenCleanCoPos(app);
-				app.Do("type searchView 1002");
-				app.Do("tap cb");
-				app.Do("type searchView 1003");
-				app.Do("tap cb");
-				app.Do("type searchView ");
-				app.Do("tap btnGroup");
-				var screen = app.Do("dialog positive");
+				var screen = OpenGroup(app);
 				Assert.Contains("NewMultItemReceiptsActivity", screen);
 
 				Scan(app, GlassCleanerUpc);
@@ -196,6 +202,37 @@ namespace BelnoLix.Tests
 
 				Assert.Equal(12, Received(app, "POD-UID-5"));
 				Assert.Equal(0, Received(app, "POD-UID-3"));
+			}
+		}
+
+		[Fact]
+		public void SeveralReceipts_ReasonOfAShortLineClosesItsPo()
+		{
+			using (var app = new AppFixture())
+			{
+				OpenGroup(app);
+
+				Scan(app, GlassCleanerUpc);
+				app.Do("dialog 0");
+				app.Do("type qtyET 20");
+				app.Do("tap saveButton");
+				Scan(app, FloorSoapUpc);
+				app.Do("dialog 0");
+				app.Do("type qtyET 8");
+				app.Do("tap saveButton");
+
+				app.Do("tap sendButton");
+				var screen = app.Do("dialog positive");
+				Assert.Contains("ItemReceiptMultReasonActivity", screen);
+				app.Do("tap notReceivedReasonText");
+				app.Do("dialog 2");
+				app.Do("dialog positive");
+				app.Do("tap sendButton");
+				Assert.Equal("Item Receipt sent successfully", TopAlert().Message);
+
+				Assert.Equal(5, PoLine(app, "POD-UID-3").Int("reason"));
+				Assert.Equal(2, app.Server.State["pos"].Find("uniqueid", "PO-UID-1002").Int("status"));
+				Assert.Equal(0, app.Server.State["pos"].Find("uniqueid", "PO-UID-1003").Int("status"));
 			}
 		}
 

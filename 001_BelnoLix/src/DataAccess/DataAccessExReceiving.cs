@@ -101,7 +101,7 @@ namespace DrameTia
 			File.Delete(file);
 		}
 
-		static bool FillMasterDetail(ItemReceiptMasterDetailEx master, string[] currentrow)
+		static bool FillMasterDetail(ItemReceiptMasterDetailEx master, string[] currentrow, bool withReason = true)
 		{
 			int productId = Convert.ToInt32(currentrow[1], CultureInfo.InvariantCulture);
 
@@ -118,8 +118,11 @@ namespace DrameTia
 			master.TotalOrdered = Convert.ToDouble(currentrow[3], CultureInfo.InvariantCulture);
 			master.TotalReceived = Convert.ToDouble(currentrow[4], CultureInfo.InvariantCulture);
 			master.DamagedQty = Convert.ToDouble(currentrow[5], CultureInfo.InvariantCulture);
-			master.NotReceivedReasonId = Convert.ToInt32(currentrow[6], CultureInfo.InvariantCulture);
-			master.NotReceivedComment = currentrow[7];
+			if (withReason)
+			{
+				master.NotReceivedReasonId = Convert.ToInt32(currentrow[6], CultureInfo.InvariantCulture);
+				master.NotReceivedComment = currentrow[7];
+			}
 			master.ProductOH = Convert.ToDouble(currentrow[8], CultureInfo.InvariantCulture);
 			master.Soli = Convert.ToInt32(currentrow[9], CultureInfo.InvariantCulture);
 			master.ItemDescription = currentrow[10];
@@ -155,7 +158,7 @@ namespace DrameTia
 					string tempString = sr.ReadLine();
 
 					if (tempString != null)
-						FillMasterDetail(master, tempString.Split(ReceivingSplitter));
+						FillMasterDetail(master, tempString.Split(ReceivingSplitter), false);
 
 					while ((tempString = sr.ReadLine()) != null)
 					{
@@ -276,6 +279,8 @@ namespace DrameTia
 
 		public static void SendPO(ItemReceiptEx po)
 		{
+			SetReasonForNotReceivedDetails(po, po.Details);
+
 			string result = SendCommand("WarehouseSendPOCommand", string.Format("{0}|{1}|{2}|{3}", Config.SalesmanId, po.UniqueId, po.ClockIn.Ticks, po.ClockOut.Ticks), null, (po.Comment ?? "").Replace('\n', ' ').Replace('\r', ' '));
 
 			po.ItemReceiptNumber = result;
