@@ -1,6 +1,7 @@
-// Stand-in of Socket Mobile's Capture SDK (SocketMobile.Capture.CaptureHelper): a paired Socket Mobile scanner arrives when Capture opens; the device feeds scans in through CaptureHelper.SimulateScan.
+// Stand-in of Socket Mobile's Capture SDK (SocketMobile.Capture.CaptureHelper): the Socket Mobile scanner paired with the device (bluetooth.txt) arrives when Capture opens or when it scans; the device feeds scans in through CaptureHelper.SimulateScan.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace SocketMobile.Capture
@@ -66,9 +67,6 @@ namespace SocketMobile.Capture
 			public DecodedData DecodedData { get; private set; }
 		}
 
-		// The scanner the device pretends is paired and switched on, or null; set by the device before a scan.
-		public static string ConnectedScannerName { get; set; } = "Socket CHS";
-
 		static readonly List<CaptureHelper> openHelpers = new List<CaptureHelper>();
 
 		readonly List<CaptureHelperDevice> devices = new List<CaptureHelperDevice>();
@@ -95,15 +93,20 @@ namespace SocketMobile.Capture
 			IsOpen = true;
 			lock (openHelpers)
 				openHelpers.Add(this);
-			var name = ConnectedScannerName;
-			if (!string.IsNullOrEmpty(name))
-			{
-				var device = new CaptureHelperDevice(name, System.Guid.NewGuid().ToString());
-				lock (devices)
-					devices.Add(device);
-				DeviceArrival?.Invoke(this, new DeviceArgs(device));
-			}
+			ConnectPairedScanner();
 			return Task.FromResult(SktErrors.ESKT_NOERROR);
+		}
+
+		// A Socket Mobile scanner paired with the device connects to an open Capture that has none.
+		void ConnectPairedScanner()
+		{
+			var paired = Android.Bluetooth.BluetoothAdapter.DefaultAdapter.BondedDevices.FirstOrDefault(x => x.Name.StartsWith("Socket"));
+			if (paired == null || GetDevicesList().Count > 0)
+				return;
+			var device = new CaptureHelperDevice(paired.Name, System.Guid.NewGuid().ToString());
+			lock (devices)
+				devices.Add(device);
+			DeviceArrival?.Invoke(this, new DeviceArgs(device));
 		}
 
 		public Task<long> CloseAsync()
@@ -132,6 +135,7 @@ namespace SocketMobile.Capture
 				helpers = openHelpers.ToArray();
 			foreach (var helper in helpers)
 			{
+				helper.ConnectPairedScanner();
 				var list = helper.GetDevicesList();
 				if (list.Count == 0)
 					continue;

@@ -53,6 +53,7 @@ namespace BelnoLix.Tests
 
 		public string OpenMainMenu(string user = "admin", string password = "admin123")
 		{
+			File.WriteAllLines(Path.Combine(DataDir, Android.Bluetooth.BluetoothAdapter.PairedDevicesFileName), new[] { "Socket CHS 7Ci|00:06:66:71:33:44" });
 			SignIn(user, password);
 			Do("dialog positive");
 			return Do("start LoadingForMain");

@@ -60,7 +60,7 @@ namespace BelnoLix.Tests
 			using (var app = new AppFixture())
 			{
 				app.Launch();
-				Paired(app, ZebraScanner);
+				Paired(app, ZebraScanner, SocketScanner);
 				File.WriteAllLines(Config.CurrentScannerPath, new[] { "CS4070 Zebra", "1" });
 				UseScanner(scanner);
 

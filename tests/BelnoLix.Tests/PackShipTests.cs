@@ -41,7 +41,7 @@ namespace BelnoLix.Tests
 				Pick(state, 3, "SOD-UID-6", FloorSoap, 2, 7, ToteRed, "", 6);
 				state["orders"].ById(1).Set("status", 4);
 				state["orders"].ById(3).Set("status", 4);
-				state["settings"].Find("key", "W_SystemWorkFlowKey").Set("value", workFlow);
+				state["warehouses"].ById(1).Set("workflow", workFlow);
 			}
 		}
 

@@ -111,6 +111,7 @@ namespace BelnoLix.Tests
 		{
 			using (var app = new AppFixture())
 			{
+				State(app)["warehouses"].ById(1).Set("workflow", "");
 				OpenFirstOrder(app);
 
 				app.Do("scan " + OrangeJuiceUpc);
@@ -220,6 +221,7 @@ namespace BelnoLix.Tests
 		{
 			using (var app = new AppFixture())
 			{
+				State(app)["warehouses"].ById(1).Set("workflow", "");
 				OpenFirstOrder(app, 1);
 				Assert.Equal("SO-UID-5001", State(app)["totes"].ById(2)["order"]);
 

@@ -36,6 +36,13 @@ namespace Communicator
 			return WarehouseOf(context.State, userId != 0 ? userId : context.SalesmanId);
 		}
 
+		// The warehouse's work flow, the app's W_SystemWorkFlowKey: "Pick,Pack", or empty when the server packs the picked orders itself
+		public static string WorkFlowOf(WarehouseState state, int warehouseId)
+		{
+			var warehouse = state["warehouses"].ById(warehouseId);
+			return warehouse != null ? warehouse["workflow"] : string.Empty;
+		}
+
 		public static List<Row> SitesOfWarehouse(WarehouseState state, int warehouseId)
 		{
 			return state["sites"].Where("warehouse", warehouseId);

@@ -287,22 +287,22 @@ namespace Communicator
 		}
 
 		// in: order unique ids separated by '|'; file: the packs holding those orders (see PackFileLines).
-		// Outside a "Pack" work flow the goods still in the order's totes are packed first, at the first shipping bin.
+		// Outside a "Pack" work flow the goods still in the order's totes are packed first, where the app located the tote (else at the first shipping bin).
 		[Command("GetPacksForOrderCommand")]
 		public void GetPacksForOrder(CommandContext c)
 		{
 			var keys = c.ReadString().Split(new[] { '|', ',' }, StringSplitOptions.RemoveEmptyEntries);
 			var orders = keys.Select(x => FindPickingOrder(c.State, x)).Where(x => x != null).ToList();
 
-			var workFlow = c.State["settings"].Find("key", "W_SystemWorkFlowKey");
-			bool packWorkFlow = workFlow != null && workFlow["value"].IndexOf("Pack", StringComparison.OrdinalIgnoreCase) >= 0;
+			bool packWorkFlow = orders.Any(x => WorkFlowOf(c.State, x.Int("warehouse")).IndexOf("Pack", StringComparison.OrdinalIgnoreCase) >= 0);
 
 			if (!packWorkFlow)
 			{
 				foreach (var order in orders)
 				{
 					var picks = c.State["orderpicks"].Where(x => x.Int("order") == order.Id && PickWaitsInTote(c.State, x));
-					var bin = ShippingBins(c.State, order.Int("warehouse")).FirstOrDefault();
+					var tote = c.State["totes"].Find("site", picks.Select(x => x.Int("target")).FirstOrDefault());
+					var bin = tote != null && tote.Int("currentlocation") != 0 ? Site(c.State, tote.Int("currentlocation")) : ShippingBins(c.State, order.Int("warehouse")).FirstOrDefault();
 
 					if (picks.Count == 0 || bin == null)
 						continue;

@@ -1,6 +1,7 @@
 // Stand-in of the communicator's sign-in and start-up downloads: user, settings, warehouses, company and the master data.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace Communicator
@@ -69,6 +70,7 @@ namespace Communicator
 
 			foreach (var row in c.State["settings"].Rows)
 				settings.Add(row["key"] + "=" + row["value"]);
+			settings.Add("W_SystemWorkFlowKey=" + WorkFlowOf(c.State, WarehouseOf(c.State, userId)));
 
 			var permissions = user.List("permissions");
 			bool all = permissions.Any(x => string.Equals(x, "all", StringComparison.OrdinalIgnoreCase));
@@ -209,11 +211,11 @@ namespace Communicator
 			c.WriteString(c.State.LoadedOn.Ticks.ToString());
 		}
 
-		// file: productId|image file name, for each product that has an image
+		// file: productId|image file, for each product that has an image (beside the data file, by its full path: the device runs on this machine)
 		[Command("ProductImages")]
 		public void ProductImages(CommandContext c)
 		{
-			var lines = c.State["products"].Rows.Where(x => x["image"].Length > 0).Select(x => CommandContext.Join(x.Id, x["image"]));
+			var lines = c.State["products"].Rows.Where(x => x["image"].Length > 0).Select(x => CommandContext.Join(x.Id, Path.Combine(Path.GetDirectoryName(c.State.DataFile), x["image"])));
 
 			c.SendLines(lines);
 		}
