@@ -6,6 +6,8 @@ using System.Text;
 using Android.App;
 using Android.Views;
 using Android.Widget;
+using Lsjwzh.Widget.MaterialLoadingProgressBar;
+using NetOpen.HotBitmapGG.Library;
 
 namespace Device
 {
@@ -62,17 +64,17 @@ namespace Device
 				case "screen":
 					return Run(() => { });
 				case "tap":
-					return Run(() => Tap(Find(arg)));
+					return Run(() => Tap(Reach(arg)));
 				case "type":
-					return Run(() => Type(Find(arg), rest));
+					return Run(() => Type(Reach(arg), rest));
 				case "check":
-					return Run(() => Check(Find(arg)));
+					return Run(() => Check(Reach(arg)));
 				case "ime":
 					return Run(() => ImeAction(Find(arg)));
 				case "item":
-					return Run(() => Item(Find(arg), int.Parse(rest), false));
+					return Run(() => Item(Reach(arg), int.Parse(rest), false));
 				case "longitem":
-					return Run(() => Item(Find(arg), int.Parse(rest), true));
+					return Run(() => Item(Reach(arg), int.Parse(rest), true));
 				case "key":
 					return Run(() => Host.PressKey((Keycode)Enum.Parse(typeof(Keycode), arg, true)));
 				case "menu":
@@ -131,6 +133,15 @@ namespace Device
 				view = Host.Top.FindViewById(id);
 			if (view == null)
 				throw new InvalidOperationException("no view " + idName + " on the screen");
+			return view;
+		}
+
+		// A finger reaches only a view that is shown and enabled.
+		static View Reach(string idName)
+		{
+			var view = Find(idName);
+			if (!view.IsShown || !view.Enabled)
+				throw new InvalidOperationException(idName + (view.IsShown ? " is disabled" : " is hidden"));
 			return view;
 		}
 
@@ -284,6 +295,15 @@ namespace Device
 					sb.Append(" \"" + tv.Text + "\"");
 				if (view is CompoundButton cb)
 					sb.Append((string.IsNullOrEmpty(cb.Text) ? "" : " \"" + cb.Text + "\"") + (cb.Checked ? " [x]" : " [ ]"));
+				var progress = view switch
+				{
+					ProgressBar p => p.Progress + "/" + p.Max,
+					CircleProgressBar c => c.Progress + "/" + c.Max,
+					RingProgressBar r => r.Progress + "/" + r.Max,
+					_ => null
+				};
+				if (progress != null)
+					sb.Append(" [" + progress + "]");
 				if (view.Visibility != ViewStates.Visible)
 					sb.Append(" (" + view.Visibility.ToString().ToLowerInvariant() + ")");
 				else if (!view.Enabled)
