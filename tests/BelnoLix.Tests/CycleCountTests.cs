@@ -18,12 +18,10 @@ namespace BelnoLix.Tests
 		// Past the refused licence check the session goes on as a signed-in one.
 		static void OpenMainMenu(AppFixture app)
 		{
-			app.SignIn("admin", "admin123");
-			app.Do("dialog positive");
 			ActivityState.States.Clear();
 			ActivityState.Save();
+			app.OpenMainMenu();
 			ElmetroActivityEx.loguedOut = false;
-			app.Do("start LoadingForMain");
 			for (int i = 0; i < 50 && !(Host.Top is NewMainActivity); i++)
 				app.Do("screen");
 			Assert.IsType<NewMainActivity>(Host.Top);
