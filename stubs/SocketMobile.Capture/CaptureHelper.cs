@@ -1,4 +1,4 @@
-// Stand-in of Socket Mobile's Capture SDK (SocketMobile.Capture.CaptureHelper): the Socket Mobile scanner paired with the device (bluetooth.txt) arrives when Capture opens or when it scans; the device feeds scans in through CaptureHelper.SimulateScan.
+// Stand-in of Socket Mobile's Capture SDK (SocketMobile.Capture.CaptureHelper): the Socket Mobile scanner paired with the device (bluetooth.txt) arrives when Capture opens or when it scans and leaves when it is unpaired; the device feeds scans in through CaptureHelper.SimulateScan.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +24,8 @@ namespace SocketMobile.Capture
 		public string FriendlyName { get; private set; }
 
 		public string Guid { get; private set; }
+
+		internal string Address { get; set; }
 	}
 
 	public partial class DecodedData
@@ -79,6 +81,19 @@ namespace SocketMobile.Capture
 
 		public bool IsOpen { get; private set; }
 
+		// An unpaired scanner drops its link: each open Capture that has it reports its removal.
+		static CaptureHelper()
+		{
+			Android.Bluetooth.BluetoothAdapter.DeviceUnpaired += address =>
+			{
+				CaptureHelper[] helpers;
+				lock (openHelpers)
+					helpers = openHelpers.ToArray();
+				foreach (var helper in helpers)
+					helper.RemoveDevices(x => string.Equals(x.Address, address, StringComparison.OrdinalIgnoreCase));
+			};
+		}
+
 		public IList<CaptureHelperDevice> GetDevicesList()
 		{
 			lock (devices) return devices.ToArray();
@@ -103,7 +118,7 @@ namespace SocketMobile.Capture
 			var paired = Android.Bluetooth.BluetoothAdapter.DefaultAdapter.BondedDevices.FirstOrDefault(x => x.Name.StartsWith("Socket"));
 			if (paired == null || GetDevicesList().Count > 0)
 				return;
-			var device = new CaptureHelperDevice(paired.Name, System.Guid.NewGuid().ToString());
+			var device = new CaptureHelperDevice(paired.Name, System.Guid.NewGuid().ToString()) { Address = paired.Address };
 			lock (devices)
 				devices.Add(device);
 			DeviceArrival?.Invoke(this, new DeviceArgs(device));
@@ -116,15 +131,20 @@ namespace SocketMobile.Capture
 			IsOpen = false;
 			lock (openHelpers)
 				openHelpers.Remove(this);
+			RemoveDevices(x => true);
+			return Task.FromResult(SktErrors.ESKT_NOERROR);
+		}
+
+		void RemoveDevices(Func<CaptureHelperDevice, bool> which)
+		{
 			CaptureHelperDevice[] gone;
 			lock (devices)
 			{
-				gone = devices.ToArray();
-				devices.Clear();
+				gone = devices.Where(which).ToArray();
+				devices.RemoveAll(x => which(x));
 			}
 			foreach (var device in gone)
 				DeviceRemoval?.Invoke(this, new DeviceArgs(device));
-			return Task.FromResult(SktErrors.ESKT_NOERROR);
 		}
 
 		// The connected scanner read a barcode: each open Capture with a device reports it.

@@ -51,6 +51,11 @@ namespace Android.Bluetooth
 
 		public static bool CheckBluetoothAddress(string address) => address != null && addressPattern.IsMatch(address);
 
+		// Raised with the address of a device that was unpaired: its links drop, as a real device's do.
+		public static event Action<string> DeviceUnpaired;
+
+		internal static void OnUnpaired(string address) => DeviceUnpaired?.Invoke(address);
+
 		internal static string PairedDevicesFile => Path.Combine(Android.App.Host.DataDir, PairedDevicesFileName);
 
 		public ICollection<BluetoothDevice> BondedDevices

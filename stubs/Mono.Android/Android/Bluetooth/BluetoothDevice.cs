@@ -34,7 +34,10 @@ namespace Android.Bluetooth
 		{
 			bool removed = BluetoothAdapter.RemovePaired(Address);
 			if (removed)
+			{
 				Name = null;
+				BluetoothAdapter.OnUnpaired(Address);
+			}
 			return removed;
 		}
 
