@@ -78,6 +78,8 @@ namespace Device
 				case "key":
 					return Run(() => Host.PressKey((Keycode)Enum.Parse(typeof(Keycode), arg, true)));
 				case "menu":
+					if (arg == null)
+						return OpenMenu();
 					return Run(() => { if (!Host.SelectMenu(Host.IdOf(arg))) throw new InvalidOperationException("no menu item " + arg); });
 				case "dialog":
 					return Run(() => Dialog(arg));
@@ -88,6 +90,18 @@ namespace Device
 				default:
 					return "error: unknown action " + verb;
 			}
+		}
+
+		// The options menu opened: the screen, then each visible item's id and title.
+		string OpenMenu()
+		{
+			var items = new List<string>();
+			var screen = Run(() =>
+			{
+				if (Host.Top?.OptionsMenu is Android.Views.Menu menu)
+					items.AddRange(menu.Items.Where(i => i.IsVisible).Select(i => "[menu] " + (Host.NameOfId(i.ItemId) ?? i.ItemId.ToString()) + " \"" + i.Title + "\""));
+			});
+			return string.Join(Environment.NewLine, new[] { screen }.Concat(items));
 		}
 
 		// Past sign-in: once a sign-in has stored the user, starting the main flow continues the session as LoginActivity.ContinueSignIn does.
