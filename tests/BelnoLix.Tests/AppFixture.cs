@@ -26,6 +26,8 @@ namespace BelnoLix.Tests
 			typeof(Config).GetField("codebase", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
 				.SetValue(null, System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments));
 			ElmetroActivityEx.loguedOut = true;
+			// The screens' saved states are static in the app and outlive a fixture: each test starts without them.
+			ActivityState.States.Clear();
 		}
 
 		public string Do(string action) => Phone.Do(action);

@@ -18,8 +18,6 @@ namespace BelnoLix.Tests
 		// Past the refused licence check the session goes on as a signed-in one.
 		static void OpenMainMenu(AppFixture app)
 		{
-			ActivityState.States.Clear();
-			ActivityState.Save();
 			app.OpenMainMenu();
 			ElmetroActivityEx.loguedOut = false;
 			for (int i = 0; i < 50 && !(Host.Top is NewMainActivity); i++)

@@ -8,27 +8,9 @@ using Xunit;
 
 namespace BelnoLix.Tests
 {
-	public class LabelsTests : IDisposable
+	public class LabelsTests
 	{
 		const string LabelPrinter = "ZQ520 Labels|AC:3F:A4:52:00:01";
-
-		// The app keeps its screen states in a file of the process' data folder: each test starts and ends without them.
-		public LabelsTests()
-		{
-			ClearActivityStates();
-		}
-
-		public void Dispose()
-		{
-			ClearActivityStates();
-		}
-
-		static void ClearActivityStates()
-		{
-			if (File.Exists(Config.ActivitiesStatePath))
-				File.Delete(Config.ActivitiesStatePath);
-			ActivityState.States.Clear();
-		}
 
 		static AlertDialog TopAlert()
 		{

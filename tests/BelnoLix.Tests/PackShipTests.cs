@@ -56,13 +56,9 @@ namespace BelnoLix.Tests
 			state["orderdetails"].Find("uniqueid", line).Set("picked", qty).Set("pickstatus", 6);
 		}
 
-		// The screens' saved states are static in the app and outlive a fixture; each test starts from the main menu alone.
 		// Past the licence check that refuses the stand-in, the app's "logged out" flag stays set; screens that refresh in OnResume check it.
 		static string OpenMainMenu(AppFixture app)
 		{
-			ActivityState.States.Clear();
-			if (System.IO.File.Exists(Config.ActivitiesStatePath))
-				System.IO.File.Delete(Config.ActivitiesStatePath);
 			var screen = app.OpenMainMenu();
 			ElmetroActivityEx.loguedOut = false;
 			return screen;

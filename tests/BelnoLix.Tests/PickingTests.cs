@@ -10,26 +10,8 @@ using Xunit;
 
 namespace BelnoLix.Tests
 {
-	public class PickingTests : IDisposable
+	public class PickingTests
 	{
-		public PickingTests()
-		{
-			ForgetSavedActivities();
-		}
-
-		public void Dispose()
-		{
-			ForgetSavedActivities();
-		}
-
-		// The saved activity chain of one test would be replayed by the next one's LoadingForMain and LoadNextActivity.
-		static void ForgetSavedActivities()
-		{
-			ActivityState.States.Clear();
-			if (File.Exists(Config.ActivitiesStatePath))
-				File.Delete(Config.ActivitiesStatePath);
-		}
-
 		const int BinA0101 = 4;
 		const int BinA0102 = 5;
 		const int BinB0101 = 7;

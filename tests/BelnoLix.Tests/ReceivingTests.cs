@@ -7,15 +7,8 @@ using Xunit;
 
 namespace BelnoLix.Tests
 {
-	public class ReceivingTests : System.IDisposable
+	public class ReceivingTests
 	{
-		// The screens remember where the user was (ActivityState); the next test starts from the main menu.
-		public void Dispose()
-		{
-			DrameTia.ActivityState.States.Clear();
-			DrameTia.ActivityState.Save();
-		}
-
 		const string GlassCleanerUpc = "012345678943";
 		const string FloorSoapUpc = "012345678950";
 		const int ReceivingSite = 2;
