@@ -181,107 +181,47 @@ namespace DrameTia
 		// Shipment line: id^refNumber^shipDate^shipViaId^packIds^pendingPicks (id 0: a pack outside any shipment)
 		public static List<Shipment> GetShipments()
 		{
-			var list = new List<Shipment>();
-
-			try
+			return ReceiveList("GetShipmentsCommand", Config.SalesmanId.ToString(), fields =>
 			{
-				var tempFile = ReceiveCommandFile("GetShipmentsCommand", Config.SalesmanId.ToString());
-
-				try
+				var shipment = new Shipment()
 				{
-					using (StreamReader sr = new StreamReader(tempFile))
-					{
-						string line;
-						while ((line = sr.ReadLine()) != null)
-						{
-							if (string.IsNullOrEmpty(line))
-								continue;
+					Id = Convert.ToInt32(fields[0]),
+					RefNumber = fields[1],
+					ShipDate = new DateTime(Convert.ToInt64(fields[2])),
+					ShipVia = ShipVia.Find(Convert.ToInt32(fields[3])),
+					PicksCount = Convert.ToInt32(fields[5])
+				};
 
-							var fields = line.Split('\u0014');
-
-							var shipment = new Shipment()
-							{
-								Id = Convert.ToInt32(fields[0]),
-								RefNumber = fields[1],
-								ShipDate = new DateTime(Convert.ToInt64(fields[2])),
-								ShipVia = ShipVia.Find(Convert.ToInt32(fields[3])),
-								PicksCount = Convert.ToInt32(fields[5])
-							};
-
-							foreach (var id in fields[4].Split(','))
-							{
-								if (!string.IsNullOrEmpty(id))
-									shipment.PackIds.Add(Convert.ToInt32(id));
-							}
-
-							list.Add(shipment);
-						}
-					}
-				}
-				finally
+				foreach (var id in fields[4].Split(','))
 				{
-					File.Delete(tempFile);
+					if (!string.IsNullOrEmpty(id))
+						shipment.PackIds.Add(Convert.ToInt32(id));
 				}
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
 
-			return list;
+				return shipment;
+			});
 		}
 
 		// Pack header line: id^refNumber^salesOrders^locationId^shipViaId^shipDate^shipmentNumber^weight^height^width^length^tracking^status
 		public static void GetShipOrderHedares(int shipmentId)
 		{
-			try
+			ShipOrderHeader.List.Clear();
+			ShipOrderHeader.List.AddRange(ReceiveList("GetShipOrderHeadersCommand", Config.SalesmanId + "|" + shipmentId, fields => new ShipOrderHeader()
 			{
-				var tempFile = ReceiveCommandFile("GetShipOrderHeadersCommand", Config.SalesmanId + "|" + shipmentId);
-
-				ShipOrderHeader.List.Clear();
-
-				try
-				{
-					using (StreamReader sr = new StreamReader(tempFile))
-					{
-						string line;
-						while ((line = sr.ReadLine()) != null)
-						{
-							if (string.IsNullOrEmpty(line))
-								continue;
-
-							var fields = line.Split('\u0014');
-
-							ShipOrderHeader.List.Add(new ShipOrderHeader()
-							{
-								Id = Convert.ToInt32(fields[0]),
-								RefNumber = fields[1],
-								SalesOrders = fields[2],
-								Location = SiteEx.Find(Convert.ToInt32(fields[3])),
-								ShipVia = ShipVia.Find(Convert.ToInt32(fields[4])),
-								ShipDate = new DateTime(Convert.ToInt64(fields[5])),
-								ShipmentNumber = fields[6],
-								Weight = PackDouble(fields[7]),
-								Height = PackDouble(fields[8]),
-								Width = PackDouble(fields[9]),
-								Length = PackDouble(fields[10]),
-								TranckingNumber = fields[11],
-								PackStatus = (PackStatus)Convert.ToInt32(fields[12])
-							});
-						}
-					}
-				}
-				finally
-				{
-					File.Delete(tempFile);
-				}
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
+				Id = Convert.ToInt32(fields[0]),
+				RefNumber = fields[1],
+				SalesOrders = fields[2],
+				Location = SiteEx.Find(Convert.ToInt32(fields[3])),
+				ShipVia = ShipVia.Find(Convert.ToInt32(fields[4])),
+				ShipDate = new DateTime(Convert.ToInt64(fields[5])),
+				ShipmentNumber = fields[6],
+				Weight = PackDouble(fields[7]),
+				Height = PackDouble(fields[8]),
+				Width = PackDouble(fields[9]),
+				Length = PackDouble(fields[10]),
+				TranckingNumber = fields[11],
+				PackStatus = (PackStatus)Convert.ToInt32(fields[12])
+			}));
 		}
 
 		// Same file as GetPacksForOrderCommand; the pack line goes on with status^isTransfer^pickUniqueId^pickNumber
@@ -291,80 +231,7 @@ namespace DrameTia
 			{
 				var tempFile = ReceiveCommandFile("GetPackCommand", Config.SalesmanId + "|" + packId);
 
-				ShipOrder.Clear();
-
-				try
-				{
-					using (StreamReader sr = new StreamReader(tempFile))
-					{
-						string line;
-						ShipOrder current = null;
-
-						while ((line = sr.ReadLine()) != null)
-						{
-							if (string.IsNullOrEmpty(line))
-								continue;
-
-							if (line == "PACKAGE")
-							{
-								var fields = sr.ReadLine().Split('\u0014');
-
-								current = new ShipOrder()
-								{
-									PackId = Convert.ToInt32(fields[0]),
-									RefNumber = fields[1],
-									TranckingNumber = fields[2],
-									Location = SiteEx.Find(Convert.ToInt32(fields[4])),
-									ShipDate = new DateTime(Convert.ToInt64(fields[5])),
-									ShipVia = ShipVia.Find(Convert.ToInt32(fields[6])),
-									Weight = PackDouble(fields[7]),
-									Length = PackDouble(fields[8]),
-									Height = PackDouble(fields[9]),
-									Width = PackDouble(fields[10]),
-									ShipmentNumber = fields[12],
-									SalesOrders = fields[13],
-									Extrafields = fields[14],
-									ShipmentId = Convert.ToInt32(fields[15]),
-									ShippedDate = new DateTime(Convert.ToInt64(fields[16])),
-									Status = (PackStatus)Convert.ToInt32(fields[17]),
-									IsTransfer = fields[18] == "1",
-									PickUniqueId = fields[19],
-									PickNumber = fields[20]
-								};
-
-								ShipOrder.Add(current);
-								continue;
-							}
-
-							if (current == null)
-								continue;
-
-							var detailFields = line.Split('\u0014');
-
-							var product = PackProduct(Convert.ToInt32(detailFields[1]));
-							if (product == null)
-								continue;
-
-							var detail = new ShipOrderDetail()
-							{
-								DetailId = Convert.ToInt32(detailFields[0]),
-								Product = product,
-								Qty = PackDouble(detailFields[2]),
-								UoM = UnitOfMeasure.Find(Convert.ToInt32(detailFields[3])),
-								QrUniqueId = detailFields[4],
-								SalesOrder = detailFields[5],
-								ClientName = detailFields[6]
-							};
-
-							detail.ParameterValues = DatabaseEx.GetParameterValue(detail.QrUniqueId);
-							current.Details.Add(detail);
-						}
-					}
-				}
-				finally
-				{
-					File.Delete(tempFile);
-				}
+				ShipOrder.List = LoadPacksForOrder(tempFile);
 			}
 			catch (Exception ex)
 			{

@@ -13,12 +13,7 @@ namespace DrameTia
 			{
 				using (NetAccess netAccess = new NetAccess())
 				{
-					netAccess.OpenConnection();
-					netAccess.WriteStringToNetwork("HELO");
-					netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-					netAccess.WriteStringToNetwork("GetOrderHeadersCommand");
-					netAccess.WriteStringToNetwork(Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom + "|" + shipDateTo + "|" + searchBy + "|" + (searchCriteria ?? string.Empty) + "|" + index + "|" + qtyToShow);
+					StartCommand(netAccess, "GetOrderHeadersCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom + "|" + shipDateTo + "|" + searchBy + "|" + (searchCriteria ?? string.Empty) + "|" + index + "|" + qtyToShow);
 
 					string result = netAccess.ReadStringFromNetwork();
 					ManageException(result);

@@ -323,12 +323,7 @@ namespace DrameTia
 		{
 			using (NetAccess netAccess = new NetAccess())
 			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(args);
+				StartCommand(netAccess, command, args);
 				string result = netAccess.ReadStringFromNetwork();
 
 				ManageException(result);

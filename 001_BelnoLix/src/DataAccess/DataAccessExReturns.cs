@@ -10,19 +10,19 @@ namespace DrameTia
 		// file lines: customerId^name
 		public static List<Customer> GetCustomersForReturn()
 		{
-			return ReceiveReturnList("GetCustomersForReturnCommand", Config.SalesmanId.ToString(), fields => new Customer() { Id = Convert.ToInt32(fields[0]), Name = fields[1] });
+			return ReceiveList("GetCustomersForReturnCommand", Config.SalesmanId.ToString(), fields => new Customer() { Id = Convert.ToInt32(fields[0]), Name = fields[1] });
 		}
 
 		// file lines: salesOrderId^number
 		public static List<SalesOrder> GetSalesOrderForReturn()
 		{
-			return ReceiveReturnList("GetSalesOrderForReturnCommand", Config.SalesmanId.ToString(), fields => new SalesOrder() { Id = Convert.ToInt32(fields[0]), Number = fields[1] });
+			return ReceiveList("GetSalesOrderForReturnCommand", Config.SalesmanId.ToString(), fields => new SalesOrder() { Id = Convert.ToInt32(fields[0]), Number = fields[1] });
 		}
 
 		// file lines: shipmentId^refNumber^shipViaId^shipDate ticks^sales orders
 		public static List<ShipmentReturn> GetShipmentsForReturn(int shipViaId, DateTime shipDateFrom, DateTime shipDateTo)
 		{
-			return ReceiveReturnList("GetShipmentsForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks, fields => new ShipmentReturn()
+			return ReceiveList("GetShipmentsForReturnCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom.Ticks + "|" + shipDateTo.Ticks, fields => new ShipmentReturn()
 			{
 				Id = Convert.ToInt32(fields[0]),
 				RefNumber = fields[1],
@@ -114,41 +114,6 @@ namespace DrameTia
 				Logger.CreateLog(ex);
 				throw;
 			}
-		}
-
-		static List<T> ReceiveReturnList<T>(string command, string data, Func<string[], T> create)
-		{
-			var ret = new List<T>();
-
-			try
-			{
-				var tempFile = ReceiveCommandFile(command, data);
-
-				try
-				{
-					using (StreamReader sr = new StreamReader(tempFile))
-					{
-						string line;
-
-						while ((line = sr.ReadLine()) != null)
-						{
-							if (!string.IsNullOrEmpty(line))
-								ret.Add(create(line.Split('\u0014')));
-						}
-					}
-				}
-				finally
-				{
-					File.Delete(tempFile);
-				}
-			}
-			catch (Exception ex)
-			{
-				Logger.CreateLog(ex);
-				throw;
-			}
-
-			return ret;
 		}
 	}
 }

@@ -6,19 +6,25 @@ namespace DrameTia
 {
 	public partial class DataAccessEx
 	{
+		// Connects, signs in and sends the command with its data line (and an extra line, if any)
+		static void StartCommand(NetAccess netAccess, string command, string data, string text = null)
+		{
+			netAccess.OpenConnection();
+			netAccess.WriteStringToNetwork("HELO");
+			netAccess.WriteStringToNetwork(Config.GetAuthString());
+
+			netAccess.WriteStringToNetwork(command);
+			netAccess.WriteStringToNetwork(data);
+
+			if (text != null)
+				netAccess.WriteStringToNetwork(text);
+		}
+
 		static string SendCommand(string command, string data, string fileName, string text = null)
 		{
 			using (NetAccess netAccess = new NetAccess())
 			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(data);
-
-				if (text != null)
-					netAccess.WriteStringToNetwork(text);
+				StartCommand(netAccess, command, data, text);
 
 				if (!string.IsNullOrEmpty(fileName))
 					netAccess.SendFile(fileName);
@@ -36,15 +42,7 @@ namespace DrameTia
 		{
 			using (NetAccess netAccess = new NetAccess())
 			{
-				netAccess.OpenConnection();
-				netAccess.WriteStringToNetwork("HELO");
-				netAccess.WriteStringToNetwork(Config.GetAuthString());
-
-				netAccess.WriteStringToNetwork(command);
-				netAccess.WriteStringToNetwork(data);
-
-				if (text != null)
-					netAccess.WriteStringToNetwork(text);
+				StartCommand(netAccess, command, data, text);
 
 				if (answersResult)
 					ManageException(netAccess.ReadStringFromNetwork());
@@ -55,6 +53,42 @@ namespace DrameTia
 
 				return tempFile;
 			}
+		}
+
+		// A file of lines, each split into its fields and made into an item
+		static List<T> ReceiveList<T>(string command, string data, Func<string[], T> create)
+		{
+			var ret = new List<T>();
+
+			try
+			{
+				var tempFile = ReceiveCommandFile(command, data);
+
+				try
+				{
+					using (StreamReader sr = new StreamReader(tempFile))
+					{
+						string line;
+
+						while ((line = sr.ReadLine()) != null)
+						{
+							if (!string.IsNullOrEmpty(line))
+								ret.Add(create(line.Split('\u0014')));
+						}
+					}
+				}
+				finally
+				{
+					File.Delete(tempFile);
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.CreateLog(ex);
+				throw;
+			}
+
+			return ret;
 		}
 
 		public static void GetCompanyInfo()

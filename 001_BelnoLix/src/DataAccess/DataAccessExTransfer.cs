@@ -36,11 +36,7 @@ namespace DrameTia
 		{
 			using (NetAccess nc = new NetAccess())
 			{
-				nc.OpenConnection();
-				nc.WriteStringToNetwork("HELO");
-				nc.WriteStringToNetwork(Config.GetAuthString());
-				nc.WriteStringToNetwork("WarehouseCheckInventoryCommand");
-				nc.WriteStringToNetwork(Config.SalesmanId.ToString() + "|" + qtyToShow.ToString() + "|" + index.ToString() + "|" + searchCriteria + "|" + searchBy);
+				StartCommand(nc, "WarehouseCheckInventoryCommand", Config.SalesmanId.ToString() + "|" + qtyToShow.ToString() + "|" + index.ToString() + "|" + searchCriteria + "|" + searchBy);
 
 				count = Convert.ToInt32(nc.ReadStringFromNetwork());
 

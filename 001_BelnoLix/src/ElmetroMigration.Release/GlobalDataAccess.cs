@@ -769,6 +769,14 @@ namespace DrameTia
 
 							if (fields.Length > 16)
 								current.ShippedDate = new DateTime(Convert.ToInt64(fields[16]));
+
+							if (fields.Length > 20)
+							{
+								current.Status = (PackStatus)Convert.ToInt32(fields[17]);
+								current.IsTransfer = fields[18] == "1";
+								current.PickUniqueId = fields[19];
+								current.PickNumber = fields[20];
+							}
 						}
 						else
 						{
