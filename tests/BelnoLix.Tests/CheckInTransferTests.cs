@@ -201,6 +201,37 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void Transfer_AfterAProcessRestart_ComesBackOnTransferSiteAndSends()
+		{
+			using (var app = new AppFixture())
+			{
+				OpenOrangeJuiceInA0101(app);
+
+				// The process ends: its statics are gone, its files stay.
+				Host.Reset();
+				DrameTia.ActivityState.States.Clear();
+				DrameTia.TransferEx.CurrentTransfer = null;
+				DrameTia.Config.Initialized = false;
+				app.OpenMainMenu();
+				DrameTia.ElmetroActivityEx.loguedOut = false;
+				for (int i = 0; i < 50 && !(Host.Top is TransferDetailsActivity); i++)
+					app.Do("screen");
+
+				var screen = app.Do("screen");
+				Assert.Contains("Orange Juice 1L", screen);
+				Assert.Contains("Lot: LOT-OJ-2401", screen);
+				Assert.Contains("Button qtyButton \"36\"", screen);
+				Assert.Contains("Backstock | B-01-01 | Back-stock | Product OH: 120", screen);
+
+				TapTargetSite(app, "A-01-02");
+				app.Do("dialog positive");
+				app.Do("tap sendButton");
+				Assert.Equal("Transfer sent successfully", TopAlert().Message);
+				Assert.Equal(36, OnHand(app, A0102, OrangeJuice, "QR-0001"));
+			}
+		}
+
+		[Fact]
 		public void Transfer_MoreThanThere_ShowsTheMessageAndMovesNothing()
 		{
 			using (var app = new AppFixture())

@@ -1,7 +1,6 @@
 // Stand-in of the communicator's check-inventory command and the lot/expiration of an inventory QR.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Communicator
@@ -33,13 +32,7 @@ namespace Communicator
 
 		public static long ExpirationTicksOf(WarehouseState state, string qr)
 		{
-			string value = QrValue(state, qr, p => string.Equals(p["type"], "date", StringComparison.OrdinalIgnoreCase));
-
-			DateTime date;
-			if (DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-				return date.Ticks;
-
-			return 0;
+			return ParseExpiration(QrValue(state, qr, p => string.Equals(p["type"], "date", StringComparison.OrdinalIgnoreCase)));
 		}
 
 		// in: "salesmanId|qtyToShow|index|criteria|searchBy" (index: page number; searchBy: Product, Location or Inventory Parameter);

@@ -77,7 +77,7 @@ namespace DrameTia
 				{
 					string line = reader.ReadLine();
 
-					var fields = line.Split(DataAccessEx.DataLineSplitter);
+					var fields = line.Split(DataAccess.DataLineSplitter);
 
 					TransferEx transfer = new TransferEx();
 					transfer.DateCreated = new DateTime(Convert.ToInt64(fields[0]));
@@ -103,7 +103,7 @@ namespace DrameTia
 
 					while((line = reader.ReadLine()) != null)
 					{
-						fields = line.Split(DataAccessEx.DataLineSplitter);
+						fields = line.Split(DataAccess.DataLineSplitter);
 
 						var site = SiteEx.Find(Convert.ToInt32(fields[0]));
 						var qty = Convert.ToDouble(fields[1]);
