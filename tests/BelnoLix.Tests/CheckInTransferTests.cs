@@ -46,11 +46,16 @@ namespace BelnoLix.Tests
 		static void OpenMainMenu(AppFixture app)
 		{
 			ForgetSavedActivities();
+			ContinueSessionOn<NewMainActivity>(app);
+		}
+
+		static void ContinueSessionOn<T>(AppFixture app) where T : Activity
+		{
 			app.OpenMainMenu();
 			DrameTia.ElmetroActivityEx.loguedOut = false;
-			for (int i = 0; i < 50 && !(Host.Top is NewMainActivity); i++)
+			for (int i = 0; i < 50 && !(Host.Top is T); i++)
 				app.Do("screen");
-			Assert.IsType<NewMainActivity>(Host.Top);
+			Assert.IsType<T>(Host.Top);
 		}
 
 		// A QR label scanned: it reaches the screen on top the way the scanner SDK's event does.
@@ -212,10 +217,7 @@ namespace BelnoLix.Tests
 				DrameTia.ActivityState.States.Clear();
 				DrameTia.TransferEx.CurrentTransfer = null;
 				DrameTia.Config.Initialized = false;
-				app.OpenMainMenu();
-				DrameTia.ElmetroActivityEx.loguedOut = false;
-				for (int i = 0; i < 50 && !(Host.Top is TransferDetailsActivity); i++)
-					app.Do("screen");
+				ContinueSessionOn<TransferDetailsActivity>(app);
 
 				var screen = app.Do("screen");
 				Assert.Contains("Orange Juice 1L", screen);

@@ -365,19 +365,13 @@ namespace Communicator
 			order = FindPickingOrder(c.State, CommandContext.Field(f, 1));
 			line = c.State["orderdetails"].Find("uniqueid", CommandContext.Field(f, 2));
 
-			if (order == null || line == null || line.Int("order") != order.Id || line.Int("status") == PickingLineDeleted)
+			if (order != null && (line == null || line.Int("order") != order.Id || line.Int("status") == PickingLineDeleted))
 			{
 				c.WriteError(WarehouseExceptionType.LineNotFound);
 				return false;
 			}
 
-			if (!PickingOrderIsOpen(order))
-			{
-				c.WriteError(WarehouseExceptionType.TransactionStatus);
-				return false;
-			}
-
-			return true;
+			return CheckPickingOrderOpen(c, order);
 		}
 
 		static double OrderPickConversion(WarehouseState state, Row pick)
