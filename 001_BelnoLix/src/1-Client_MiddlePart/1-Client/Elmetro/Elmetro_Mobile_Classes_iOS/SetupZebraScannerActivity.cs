@@ -138,7 +138,7 @@ namespace BelnoLix
 
 		public void EnableBluetooth()
 		{
-			if (!bluetoothAdapter.IsEnabled)
+			if (bluetoothAdapter != null && !bluetoothAdapter.IsEnabled)
 			{
 				bluetoothAdapter.Enable();
 			}
@@ -303,7 +303,9 @@ namespace BelnoLix
 
 		private void Finish_Click(object sender, EventArgs e)
 		{
-			var device = adapter.SelectedDevice;
+			var device = adapter.SelectedDevice ?? customScannerList.Find(x => x.Id == BarcodeSannerApp.API.Globals.ConnectedId);
+			if (device == null)
+				return;
 
 			if (System.IO.File.Exists(Config.CurrentScannerPath))
 				System.IO.File.Delete(Config.CurrentScannerPath);
@@ -360,6 +362,8 @@ namespace BelnoLix
 								//Disconnect previously connected device 
 								BarcodeSannerApp.API.Globals.ConnectedScanner.Disconnect();
 								BarcodeSannerApp.API.Globals.ConnectedScanner = null;
+								BarcodeSannerApp.API.Globals.ConnectedId = "-1";
+								BarcodeSannerApp.API.Globals.ConnectedRow = -1;
 
 								customScanner.ScannerObject.Connect();
 								BarcodeSannerApp.API.Globals.ConnectedScanner = customScanner.ScannerObject;
