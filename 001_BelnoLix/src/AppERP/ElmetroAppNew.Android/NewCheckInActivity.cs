@@ -643,6 +643,9 @@ namespace BelnoLix
                                         qty = inv.Qty;
                                         checkInDetail.QtyToTransfer = qty;
                                         qtyButton.Text = checkInDetail.QtyToTransfer.ToString();
+                                        activity.checkInDetails.Remove(checkInDetailId);
+                                        activity.checkInDetails.Add(checkInDetailId, checkInDetail);
+                                        activity.continueBtn.Enabled = activity.checkInDetails.Count > 0;
                                     },
                                     (object sender2, DialogClickEventArgs e2) => { }
                                     );
