@@ -54,6 +54,8 @@ namespace BelnoLix
 			filterButton = FindViewById<Button>(Resource.Id.filterButton);
 			filterButton.Click += FilterButton_Click;
 
+			list = FindViewById<ListView>(Resource.Id.vendorsList);
+
 			Intent.Dispose();
 		}
 
