@@ -180,7 +180,21 @@ namespace BelnoLix
 				{
 					if (wex.Type == WarehouseExceptionType.UserPasswordReset)
 					{
-						string email = DataAccessEx.RequestVerificationCode(login);
+						string email;
+						try
+						{
+							email = DataAccessEx.RequestVerificationCode(login);
+						}
+						catch (Exception rex)
+						{
+							Logger.CreateLog(rex);
+							RunOnUiThread(() =>
+							{
+								progress.Dismiss();
+								this.DisplayDialog(GetString(Resource.String.error), rex.Message);
+							});
+							return;
+						}
 						RunOnUiThread(() =>
 						{
 							progress.Dismiss();
@@ -189,6 +203,15 @@ namespace BelnoLix
 							intent.PutExtra("Username", login);
 							intent.PutExtra("Email", email);
 							StartActivity(intent);
+						});
+					}
+					else
+					{
+						Logger.CreateLog(wex);
+						RunOnUiThread(() =>
+						{
+							progress.Dismiss();
+							this.DisplayDialog(GetString(Resource.String.error), wex.Message);
 						});
 					}
 
