@@ -164,6 +164,8 @@ namespace BelnoLix
 			using (var stream = new StreamReader(file))
 			{
 				string line = stream.ReadLine();
+				if (line == null || line.Trim() != order.PackId.ToString())
+					return;
 				while ((line = stream.ReadLine()) != null)
 				{
 					if (!string.IsNullOrEmpty(line))
@@ -421,13 +423,17 @@ namespace BelnoLix
 					{
 						var rQty = string.IsNullOrEmpty(returnedQty.Text) ? 0 : Convert.ToDouble(returnedQty.Text);
 						var dQty = string.IsNullOrEmpty(damagedQty.Text) ? 0 : Convert.ToDouble(damagedQty.Text);
-						var rSite = returnSiteButton.Tag as SiteEx;
+						var rSite = returnSiteButton.Tag as SiteEx ?? line.ReturnSite;
 						var dSite = Warehouse.MyWarehouse.DamagedArea.Site;
 
 						if (rQty + dQty > line.Qty)
 						{
 							this.DisplayDialog(GetString(Resource.String.information), "You cannot return more than the qty in the line");
 
+						}
+						else if (rQty > 0 && rSite == null)
+						{
+							this.DisplayDialog(GetString(Resource.String.information), "You must select a return site");
 						}
 						else
 						{
