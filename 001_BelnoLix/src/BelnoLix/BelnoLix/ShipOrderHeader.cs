@@ -31,6 +31,11 @@ namespace DrameTia
         public ShipOrderHeader(ShipOrder order)
         {
             Id = order.PackId;
+            RefNumber = order.RefNumber;
+            SalesOrders = order.SalesOrders;
+            ShipmentNumber = order.ShipmentNumber;
+            Location = order.Location;
+            PackStatus = order.Status;
             Weight = order.Weight;
             ShipDate = order.ShipDate;
             ShipVia = order.ShipVia;
