@@ -869,6 +869,10 @@ namespace DrameTia
 			catch (Exception err)
 			{
 				Logger.CreateLog(err);
+
+				File.Delete(productsFile);
+
+				return;
 			}
 
 			File.Delete(productsFile);
