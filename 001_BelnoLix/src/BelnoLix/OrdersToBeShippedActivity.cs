@@ -149,7 +149,7 @@ namespace BelnoLix
 
 		void RefreshUI()
 		{
-			packs = ShipOrder.List.OrderBy(x => x.ShippedDate).Select(x => new Header() { Order = x, Selected = false }).ToList();
+			packs = ShipOrder.List.OrderBy(x => x.ShippedDate).Select(x => new Header() { Order = x, Selected = packs.Any(p => p.Selected && p.Order.PackId == x.PackId) }).ToList();
 
 			var list = packs;
 
