@@ -240,7 +240,7 @@ namespace BelnoLix
                 foreach (var pp in master.ParameterValue)
                 {
                     var pValue = item.ParameterValues.FirstOrDefault(x => x.Parameter.Name.ToLower() == pp.Key.ToLower());
-                    if (pValue.Value != pp.Value)
+                    if (pValue?.Value != pp.Value)
                     {
                         inventories.RemoveAt(i);
                         --i;
@@ -344,6 +344,7 @@ namespace BelnoLix
                     SelectItem(inventories, (selected) =>
                     {
                         inv1 = selected;
+                        item1Button.Text = inv1.ParameterValueToString();
                     });
                 };
             }
@@ -437,6 +438,7 @@ namespace BelnoLix
                     SelectItem(inventories, (selected) =>
                     {
                         inv1 = selected;
+                        item1Button.Text = inv1.ParameterValueToString();
                         var inQty = inv1.Qty;
                         if (inQty > master.OrderedQty - master.PickedQty)
                         {
@@ -638,7 +640,7 @@ namespace BelnoLix
                         return;
                     }
 
-                    var newDetail = new OrderDetailEx { Product = master.Product, ExpectedQty = qty, Qty = qty, UoM = master.UoM, SourceSite = line.Site, TargetSite = order.Location, QrUniqueId = inv1.QRUniqueId, ParameterValues = inv1.ParameterValues, Type = detail.Type ,Soli = inv1.Soli};
+                    var newDetail = new OrderDetailEx { Product = master.Product, ExpectedQty = qty, Qty = qty, UoM = master.UoM, SourceSite = line.Site, TargetSite = detail.TargetSite, QrUniqueId = inv1.QRUniqueId, ParameterValues = inv1.ParameterValues, Type = detail.Type ,Soli = inv1.Soli};
 
 
                     ContinueEditing(detail, newDetail);
