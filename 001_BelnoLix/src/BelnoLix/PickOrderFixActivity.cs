@@ -426,10 +426,7 @@ namespace BelnoLix
                         return;
                     }
 
-                    Intent intent3 = new Intent(this, typeof(SwapActivity));
-                    intent3.PutExtra("OrderIdIntent", order.UniqueId);
-                    intent3.PutExtra("MasterDetId", (item as Item).Master.UniqueId);
-                    StartActivityForResult(intent3, 123);
+                    Swap(item as Item);
                 }
                 catch (Exception ex)
                 {
@@ -491,10 +488,7 @@ namespace BelnoLix
                             return;
                         }
 
-                        Intent intent3 = new Intent(this, typeof(SwapActivity));
-                        intent3.PutExtra("OrderIdIntent", order.UniqueId);
-                        intent3.PutExtra("MasterDetId", (item as Item).Master.UniqueId);
-                        StartActivityForResult(intent3, 123);
+                        Swap(item as Item);
                     }
                 }
                 catch (Exception ex)
