@@ -232,7 +232,8 @@ namespace BelnoLix
 
 					if (qr.IsBin) {
 						ScanBin (qr);
-					}
+					} else
+						ReleaseScanner ();
 				} catch (Exception ex) {
 					ActivityExtensionMethods.ManageException (ex);
 					ReleaseScanner ();

@@ -67,6 +67,7 @@ namespace BelnoLix
 		ItemReceiptDetailEx detail;
 		UnitOfMeasure currentUoM;
 		TargetSiteToTransfer currentSite;
+		TargetSiteToTransfer siteBeforeDamaged;
 		List<TargetSiteToTransfer> allSites = new List<TargetSiteToTransfer>();
 
 		class GroupT : Java.Lang.Object
@@ -577,12 +578,12 @@ namespace BelnoLix
 							yearSpinner.Adapter = yearSpinnerAdapter;
 							yearSpinner.SetSelection(yearItems.FindIndex(x => x == pView.yearSelected.ToString()));
 
-							monthSpinner.ItemSelected += delegate (object a, AdapterView.ItemSelectedEventArgs b)
+							EventHandler<AdapterView.ItemSelectedEventArgs> rebuildDays = delegate (object a, AdapterView.ItemSelectedEventArgs b)
 							{
 								var position = monthSpinner.SelectedItemId;
 								pView.monthSelected = (int)position + 1;
 
-								var days = DateTime.DaysInMonth(DateTime.Now.Year, pView.monthSelected);
+								var days = DateTime.DaysInMonth(pView.yearSelected, pView.monthSelected);
 
 								if (days == 0)
 									return;
@@ -602,10 +603,12 @@ namespace BelnoLix
 								daySpinner.Adapter = daySpinnerAdapter;
 								daySpinner.SetSelection(pView.daySelected - 1);
 							};
+							monthSpinner.ItemSelected += rebuildDays;
 
 							yearSpinner.ItemSelected += delegate (object a, AdapterView.ItemSelectedEventArgs b)
 							{
 								pView.yearSelected = Convert.ToInt32(yearSpinner.SelectedItem.ToString().Trim());
+								rebuildDays(a, b);
 							};
 
 							daySpinner.ItemSelected += delegate (object a, AdapterView.ItemSelectedEventArgs b)
@@ -946,8 +949,8 @@ namespace BelnoLix
 
 						break;
 					case ParameterType.Numeric:
-						int num;
-						int.TryParse(((EditText)pv.View).Text, out num);
+						double num;
+						double.TryParse(((EditText)pv.View).Text, out num);
 
 						if (num == 0 && pv.ProdPrm.Parameter.IsMandatory)
 						{
@@ -979,6 +982,7 @@ namespace BelnoLix
 		{
 			if (damagedCB.Checked)
 			{
+				siteBeforeDamaged = currentSite;
 				currentSite = new TargetSiteToTransfer(Warehouse.MyWarehouse.DamagedArea.Site);
 				binsLayout.Visibility = ViewStates.Gone;
 			}
@@ -993,7 +997,10 @@ namespace BelnoLix
 					if (allSites.Count == 1)
 						currentSite = allSites[0];
 					else
+					{
+						currentSite = siteBeforeDamaged;
 						binsLayout.Visibility = ViewStates.Visible;
+					}
 				}
 
 			}
@@ -1068,6 +1075,8 @@ namespace BelnoLix
 
 					if (qr.IsBin)
 						ScanBin(qr);
+					else
+						ReleaseScanner();
 				}
 				catch (Exception ex)
 				{

@@ -317,6 +317,8 @@ namespace BelnoLix
 
 					if (qr.IsBin)
 						ScanBin(qr);
+					else
+						ReleaseScanner();
 				}
 				catch (Exception ex)
 				{

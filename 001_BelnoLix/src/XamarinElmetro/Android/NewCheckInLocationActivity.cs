@@ -291,6 +291,8 @@ namespace BelnoLix
                         {
                             ScanBin(qr);
                         }
+                        else
+                            ReleaseScanner();
                     }
                     catch (Exception ex)
                     {
