@@ -135,6 +135,8 @@ namespace BelnoLix
 			using (StreamReader sr = new StreamReader(file))
 			{
 				string line = sr.ReadLine();
+				if (line != order.PackId.ToString())
+					return;
 				while ((line = sr.ReadLine()) != null)
 				{
 					if (!string.IsNullOrEmpty(line))
@@ -350,12 +352,18 @@ namespace BelnoLix
 
 						double dQty = string.IsNullOrEmpty(damagedQty.Text) ? 0 : Convert.ToDouble(damagedQty.Text);
 
-						SiteEx returnSite = returnSiteButton.Tag as SiteEx;
+						SiteEx returnSite = returnSiteButton.Tag as SiteEx ?? line.ReturnSite;
 						SiteEx damagedSite = Warehouse.MyWarehouse.DamagedArea.Site;
 
 						if ((rQty + dQty) > line.Qty)
 						{
 							this.DisplayDialog (GetString (Resource.String.empty), "You cannot return more than the qty in the line");
+							return;
+						}
+
+						if (rQty > 0 && returnSite == null)
+						{
+							this.DisplayDialog (GetString (Resource.String.empty), "You must select a return location");
 							return;
 						}
 
