@@ -74,7 +74,7 @@ namespace BelnoLix
 
 		public void EnableBluetooth ()
 		{
-			if (!bluetoothAdapter.IsEnabled)
+			if (bluetoothAdapter != null && !bluetoothAdapter.IsEnabled)
 			{
 				bluetoothAdapter.Enable();
 			}
