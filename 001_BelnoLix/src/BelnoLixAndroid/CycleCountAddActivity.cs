@@ -563,7 +563,7 @@ namespace BelnoLix
 						long currentlyItem = monthSpinner.SelectedItemId;
 						pView.monthSelected = (int) (currentlyItem + 1);
 
-						int daysInMonth = DateTime.DaysInMonth(DateTime.Now.Year, pView.monthSelected);
+						int daysInMonth = DateTime.DaysInMonth(pView.yearSelected, pView.monthSelected);
 						if (daysInMonth == 0)
 							return;
 
@@ -587,6 +587,25 @@ namespace BelnoLix
 					{
 						var yearstr = yearSpinner.SelectedItem.ToString().Trim();
 						pView.yearSelected = Convert.ToInt32(yearstr);
+
+						int daysInYearMonth = DateTime.DaysInMonth(pView.yearSelected, pView.monthSelected);
+						if (daysInYearMonth == dayItems.Count)
+							return;
+
+						dayItems.Clear();
+						for (int i = 1; i <= daysInYearMonth; i++)
+						{
+							dayItems.Add(i.ToString());
+						}
+
+						if (daysInYearMonth < pView.daySelected)
+							pView.daySelected = daysInYearMonth;
+
+						var yearDays = dayItems.Select(x => "  " + x + "  ").ToList();
+						var yearDayAdapter = new ArrayAdapter<string>(this, Resource.Layout.simple_spinner_dropdown_item, yearDays);
+						yearDayAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
+						daySpinner.Adapter = yearDayAdapter;
+						daySpinner.SetSelection(pView.daySelected - 1);
 					};
 
 					daySpinner.ItemSelected += (a, b) => 
@@ -630,8 +649,8 @@ namespace BelnoLix
 					values.Add(new ParameterValue { ProductParameterId = item.ProdPrm.Id, Value = val });
 					break;
 				case ParameterType.Numeric:
-					int numVal;
-					int.TryParse((item.View as EditText).Text, out numVal);
+					double numVal;
+					double.TryParse((item.View as EditText).Text, out numVal);
 					if (numVal == 0 && item.ProdPrm.Parameter.IsMandatory)
 					{
 						this.DisplayDialog(GetString(Resource.String.Attention), "The " + item.ProdPrm.Parameter.Name + " is mandatory");
