@@ -859,6 +859,7 @@ namespace BelnoLix
 			lock (lockObject) {
 				var progress = ProgressDialog.Show (this, "", "Please Wait", true);
 				ThreadPool.QueueUserWorkItem (o => {
+					try {
 					DataAccessEx.GetOrderDetails (order.UniqueId, master);
 
 					List<SiteInventoryEx> sites = DataAccessEx.GetInventoriesForOrderMaster (master).Where (x => x.Site.UsedForPicking).ToList ();
@@ -882,7 +883,7 @@ namespace BelnoLix
 
 						foreach (var pair in master.ParameterValue) {
 							ParameterValue appPar = sites [i].ParameterValues.FirstOrDefault (x => x.Parameter.Name.ToLower () == pair.Key.ToLower ());
-							if (appPar.Value != pair.Value) {
+							if (appPar == null || appPar.Value != pair.Value) {
 								sites.RemoveAt (i);
 								i--;
 								break;
@@ -891,23 +892,29 @@ namespace BelnoLix
 					}
 
 
-					RunOnUiThread (() => {
-						progress.Dismiss ();
-
 						int count = sites.Select (x => x.Siteid).Distinct ().Count ();
 						if (count != 1) {
+							RunOnUiThread (() => {
+								progress.Dismiss ();
 
-							var intent = new Intent (this, typeof(PickConfirmationProductActivity));
-							intent.PutExtra ("OrderIdIntent", order.UniqueId);
-							intent.PutExtra ("MasterDetId", master.UniqueId);
-							StartActivityForResult (intent, 727);
+								var intent = new Intent (this, typeof(PickConfirmationProductActivity));
+								intent.PutExtra ("OrderIdIntent", order.UniqueId);
+								intent.PutExtra ("MasterDetId", master.UniqueId);
+								StartActivityForResult (intent, 727);
+							});
 							return;
 						} 
 
 						var inv = sites [0];
 						lastBinSelected = inv.Siteid;
 						ContinueAdding (master, sites.Where (x => x.Siteid == inv.Siteid).ToList (), progress);
-					});
+					} catch (Exception ex) {
+						Logger.CreateLog (ex);
+						RunOnUiThread (() => {
+							progress.Dismiss ();
+							this.DisplayDialog (GetString (Resource.String.Warning), "Error getting sites for picking");
+						});
+					}
 				});
 			}
 		}
@@ -980,7 +987,7 @@ namespace BelnoLix
 
 							foreach (var pair in mast.ParameterValue) {
 								ParameterValue appPar = sites [i].ParameterValues.FirstOrDefault (x => x.Parameter.Name.ToLower () == pair.Key.ToLower ());
-								if (appPar.Value != pair.Value) {
+								if (appPar == null || appPar.Value != pair.Value) {
 									sites.RemoveAt (i);
 									i--;
 									break;
@@ -1001,6 +1008,7 @@ namespace BelnoLix
 						}
 
 						ContinueAdding (mast, sites, progress);
+						return;
 					}
 
 					RunOnUiThread (() => {
@@ -1052,7 +1060,7 @@ namespace BelnoLix
 
 							foreach (var pair in master.ParameterValue) {
 								ParameterValue appPar = sites [i].ParameterValues.FirstOrDefault (x => x.Parameter.Name.ToLower () == pair.Key.ToLower ());
-								if (appPar.Value != pair.Value) {
+								if (appPar == null || appPar.Value != pair.Value) {
 									sites.RemoveAt (i);
 									i--;
 									break;
