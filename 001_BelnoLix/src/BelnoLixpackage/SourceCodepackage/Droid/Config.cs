@@ -509,6 +509,8 @@ namespace DrameTia
             ReceiveMoreThanOrdered = false;
             PickLessThanOrdered = false;
             PickMoreThanOrdered = false;
+            BlindReceiving = false;
+            Palletize = false;
 
             var list = configSettings.Split('|');
             foreach (var item in list)
