@@ -185,7 +185,7 @@ namespace BelnoLix
 				foreach (var pp in master.ParameterValue)
 				{
 					var param = item.ParameterValues.FirstOrDefault(x => x.Parameter.Name.ToLower() == pp.Key.ToLower());
-					if (param.Value != pp.Value)
+					if (param == null || param.Value != pp.Value)
 					{
 						inventories.RemoveAt(i);
 						i--;
