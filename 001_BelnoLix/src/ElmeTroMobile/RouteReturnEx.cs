@@ -116,7 +116,7 @@ namespace DrameTia
 
 						rdd.Visited = true;
 
-						if (rdd.Qty > 0)
+						if (detail.Qty > 0)
 							rdd.Details.Add(detail);
 					}
 				}
