@@ -295,7 +295,7 @@ namespace BelnoLix
 
             public override View GetView(int position, View convertView, ViewGroup parent)
             {
-                bool recycled = convertView == null;
+                bool recycled = convertView != null;
                 var view = convertView ?? activity.LayoutInflater.Inflate(Resource.Layout.CycleCountByLocationRowItem, parent, false);
 
                 var line = list[position];
@@ -369,7 +369,7 @@ namespace BelnoLix
 
             public override View GetView(int position, View convertView, ViewGroup parent)
             {
-                bool recycled = convertView == null;
+                bool recycled = convertView != null;
                 var view = convertView ?? activity.LayoutInflater.Inflate(Resource.Layout.CcForLocationMasterItem, parent, false);
 
                 var line = details[position];
@@ -461,11 +461,16 @@ namespace BelnoLix
                     else if(Config.BrarenoCustomization)
                     {
                         CountProduct(product.Id, text);
+                    }
+                    else
+                    {
+                        ReleaseScanner();
                     }                    
                 }
                 catch (Exception ex)
                 {
                     ActivityExtensionMethods.ManageException(ex);
+                    ReleaseScanner();
                 }
             });
         }
