@@ -180,12 +180,12 @@ namespace BelnoLix
                         yearSpinner.Adapter = yearAdapter;
                         yearSpinner.SetSelection(year.FindIndex(x => x == pView.yearSelected.ToString()));
 
-                        monthSpinner.ItemSelected += (a, b) =>
+                        EventHandler<AdapterView.ItemSelectedEventArgs> rebuildDays = (a, b) =>
                         {
                             long id = monthSpinner.SelectedItemId;
 
                             pView.monthSelected = (int)id + 1;
-                            int days = DateTime.DaysInMonth(DateTime.Now.Year, pView.monthSelected);
+                            int days = DateTime.DaysInMonth(pView.yearSelected, pView.monthSelected);
 
                             if (days == 0)
                                 return;
@@ -203,10 +203,12 @@ namespace BelnoLix
                             daySpinner.Adapter = adapter2;
                             daySpinner.SetSelection(pView.daySelected - 1);
                         };
+                        monthSpinner.ItemSelected += rebuildDays;
 
                         yearSpinner.ItemSelected += (a, b) =>
                         {
                             pView.yearSelected = Convert.ToInt32(yearSpinner.SelectedItem.ToString().Trim());
+                            rebuildDays(a, b);
                         };
 
                         daySpinner.ItemSelected += (a, b) =>
@@ -274,9 +276,9 @@ namespace BelnoLix
                         });
                         break;
                     case ParameterType.Numeric:
-                        int intValue;
-                        int.TryParse((p.View as EditText).Text, out intValue);
-                        if (intValue == 0)
+                        double intValue;
+                        double.TryParse((p.View as EditText).Text, out intValue);
+                        if (p.Parameter.Parameter.IsMandatory && intValue == 0)
                             return "The " + p.Parameter.Parameter.Name + " is mandatory";
 
                         parameterValueList.Add(new ParameterValue()
