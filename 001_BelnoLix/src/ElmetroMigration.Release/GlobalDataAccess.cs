@@ -76,7 +76,6 @@ namespace DrameTia
 									if (modet != null)
 									{
 										order.Details.Remove(modet);
-										type = -1;
 									}
 								}
 								else
