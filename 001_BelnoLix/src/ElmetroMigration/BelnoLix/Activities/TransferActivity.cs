@@ -303,10 +303,10 @@ namespace BelnoLix
 							searchBy = 0;
 							searchView.SetQueryHint(searchOptions[searchBy]);
 							
-							searchView.SetQuery(p.Name, true);
+							searchView.SetQuery(transferOfProduct ? "" : p.Name, true);
 							searchView.Iconified = false;
 						} else if(Config.BrarenoCustomization) {
-							searchBy = 3;
+							searchBy = 1;
 							searchView.SetQueryHint(searchOptions[searchBy]);
 							
 							searchView.SetQuery(data, true);
@@ -367,7 +367,7 @@ namespace BelnoLix
 						searchBy = 0;
 						searchView.SetQueryHint(searchOptions[searchBy]);
 
-						searchView.SetQuery(p.Name, true);
+						searchView.SetQuery(transferOfProduct ? "" : p.Name, true);
 						searchView.Iconified = false;
 					}
 					else {
