@@ -149,7 +149,7 @@ namespace BelnoLix
 
 					foreach (var par in master.ParameterValue) {
 						var value = inv.ParameterValues.FirstOrDefault (x => x.Parameter.Name.ToLower () == par.Key.ToLower ());
-						if (value.Value != par.Value) {
+						if (value == null || value.Value != par.Value) {
 							inventories.RemoveAt (i);
 							--i;
 							break;
