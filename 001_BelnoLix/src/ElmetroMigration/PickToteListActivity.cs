@@ -263,8 +263,16 @@ namespace BelnoLix
 			void View_Click(object sender, EventArgs e)
 			{
 				RadioButton radioButton = sender as RadioButton;
+				var t = radioButton.Tag as T;
 
-				activity.Select(radioButton.Tag as T);
+				if (t.Tote.CurrentLocationId != 0)
+				{
+					radioButton.Checked = t.Selected;
+					activity.DisplayDialog(activity.GetString(Resource.String.error), "This tote is not available. Please select another");
+					return;
+				}
+
+				activity.Select(t);
 			}
 		}
 	}
