@@ -279,7 +279,7 @@ namespace DrameTia
 		{			
 			if (item.ItemId == Android.Resource.Id.Home) 
 			{								
-				return OnKeyDown(Keycode.Back, null);				
+				return OnKeyDown(Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back));				
 			}
 
 			if (item.ItemId == Resource.Id.menu_bugreport) 
