@@ -328,11 +328,13 @@ namespace DrameTia
 
 
                 int qrComp = 6;
-                if (labelDetail.QR.Length > 30 && labelDetail.QR.Length < 60)
+                if (labelDetail.QR.Length <= 30)
+                    qrComp = 6;
+                else if (labelDetail.QR.Length > 30 && labelDetail.QR.Length <= 60)
                     qrComp = 5;
-                else if (labelDetail.QR.Length > 60 && labelDetail.QR.Length < 100)
+                else if (labelDetail.QR.Length > 60 && labelDetail.QR.Length <= 100)
                     qrComp = 4;
-                else if (labelDetail.QR.Length > 100 && labelDetail.QR.Length < 140)
+                else if (labelDetail.QR.Length > 100 && labelDetail.QR.Length <= 140)
                     qrComp = 3;
                 else if (labelDetail.QR.Length > 140 && labelDetail.QR.Length < 260)
                     qrComp = 2;
