@@ -211,6 +211,7 @@ namespace BelnoLix
 				isRunning = true;
 
 				sites.Clear();
+				(sitesLV.Adapter as ListAdapter).NotifyDataSetChanged();
 
 				var progress = ProgressDialog.Show(this, "", "Loading", true);
 

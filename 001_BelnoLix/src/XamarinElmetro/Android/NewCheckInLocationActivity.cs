@@ -178,6 +178,7 @@ namespace BelnoLix
 
                 sites.Clear();
                 allSites.Clear();
+                (sitesLV.Adapter as ListAdapter).NotifyDataSetChanged();
 
                 ProgressDialog progress = ProgressDialog.Show(this, "", "Loading", true);
 

@@ -261,6 +261,7 @@ namespace BelnoLix
 				isRunning = true;
 
 				sites.Clear();
+				(sitesLV.Adapter as ListAdapter).NotifyDataSetChanged();
 
 				var progressDialog = ProgressDialog.Show(this, "", "Loading", true);
 
