@@ -691,7 +691,7 @@ namespace BelnoLix
 						progress.Dismiss ();
 
 						if (localEx != null || pallet == null) {
-							this.DisplayDialog (GetString (Resource.String.errormessage), localEx.Message, GetString (Resource.String.ok), (a, b) => {});
+							this.DisplayDialog (GetString (Resource.String.errormessage), localEx != null ? localEx.Message : "Pallet could not be created", GetString (Resource.String.ok), (a, b) => {});
 						} else
 							StartPalletActivity (pallet.Id, pallet.RefNumber);
 					});
