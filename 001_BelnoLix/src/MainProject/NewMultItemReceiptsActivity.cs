@@ -694,7 +694,7 @@ namespace BelnoLix
 
 			var pos = lls.Select (x => x.PO).Distinct ().ToList ();
 			if (pos.Count == 1) {
-				SelectSoli (line.Lines, fromScanning);
+				SelectSoli (lls, fromScanning);
 				return;
 			}
 
