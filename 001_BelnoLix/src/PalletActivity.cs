@@ -187,6 +187,8 @@ namespace BelnoLix
 					if (activityState.State.ContainsKey("PoIdIntent"))
 					{
 						_poUniqueId = Convert.ToString(activityState.State["PoIdIntent"]);
+						_palletId = Convert.ToInt32(activityState.State["PalletId"]);
+						_palletRefNumber = Convert.ToString(activityState.State["RefNumber"]);
 					}
 				}
 			}
