@@ -95,6 +95,8 @@ namespace BelnoLix
 				try
 				{
 					double qty = Convert.ToDouble(qtyTV.Text);
+					checkIn.Details[0].QtyToTransfer = qty;
+					qtyButton.Text = qty.ToString();
 					checkIn.Save();
 				}
 				catch (Exception ex)
