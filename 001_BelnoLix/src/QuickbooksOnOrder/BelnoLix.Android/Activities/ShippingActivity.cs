@@ -322,6 +322,15 @@ namespace BelnoLix
                             return;
                         }
 
+                        if (shipment.Id == 0)
+                        {
+                            Intent i = new Intent(this, typeof(ShipOrderActivity));
+                            i.PutExtra("PackId", result.PackId);
+                            StartActivity(i);
+                            ReleaseScanner();
+                            return;
+                        }
+
                         Intent intent = new Intent(this, typeof(ShipActivity));
                         intent.PutExtra("ShipmentId", shipment.Id);
                         intent.PutExtra("ScannedPack", result.PackId);
