@@ -481,6 +481,7 @@ namespace BelnoLix
 						}
 
 						searchBy = 0;
+						index = 0;
 						searchCriteria = product.Name.ToLower();
 						Search();
 					}
