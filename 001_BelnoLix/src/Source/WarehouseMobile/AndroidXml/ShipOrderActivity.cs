@@ -320,13 +320,21 @@ namespace BelnoLix
 				return;
 			}
 
+			double weightValue, heightValue, lengthValue, widthValue;
+			if (!TryParseDouble (packageWeightET.Text, out weightValue) || !TryParseDouble (height.Text, out heightValue) ||
+				!TryParseDouble (length.Text, out lengthValue) || !TryParseDouble (width.Text, out widthValue))
+			{
+				this.DisplayDialog (GetString (Resource.String.error), "Please enter valid numeric values");
+				return;
+			}
+
 			order.ShipDate = shipDate;
 			order.ShipVia = shipVia;
 			order.TranckingNumber = trackingNumber.Text;
-			order.Weight = string.IsNullOrEmpty (packageWeightET.Text) ? 0 : double.Parse (packageWeightET.Text);
-			order.Height = string.IsNullOrEmpty (height.Text) ? 0 : double.Parse (height.Text);
-			order.Length = string.IsNullOrEmpty (length.Text) ? 0 : double.Parse (length.Text);
-			order.Width = string.IsNullOrEmpty (width.Text) ? 0 : double.Parse (width.Text);
+			order.Weight = weightValue;
+			order.Height = heightValue;
+			order.Length = lengthValue;
+			order.Width = widthValue;
 
 			var bar = ProgressDialog.Show(this, "", "Loading", true);
 			ThreadPool.QueueUserWorkItem (o => {
@@ -355,6 +363,12 @@ namespace BelnoLix
 					});
 				}
 			});
+		}
+
+		static bool TryParseDouble (string text, out double value)
+		{
+			value = 0;
+			return string.IsNullOrEmpty (text) || double.TryParse (text, out value);
 		}
 
 		void PrintLabelButton_Click (object sender, EventArgs e)
@@ -442,11 +456,21 @@ namespace BelnoLix
 		{
 			if (keyCode == Keycode.Back)
 			{
+				if (order == null)
+				{
+					ActivityState.RemoveStatesOnTop ();
+					Finish ();
+					return true;
+				}
+
 				string tracking = trackingNumber.Text;
-				double weight = string.IsNullOrEmpty (packageWeightET.Text) ? 0 : double.Parse (packageWeightET.Text);
-				double heightValue = string.IsNullOrEmpty (height.Text) ? 0 : double.Parse (height.Text);
-				double lengthValue = string.IsNullOrEmpty (length.Text) ? 0 : double.Parse (length.Text);
-				double widthValue = string.IsNullOrEmpty (width.Text) ? 0 : double.Parse (width.Text);
+				double weight, heightValue, lengthValue, widthValue;
+				if (!TryParseDouble (packageWeightET.Text, out weight) || !TryParseDouble (height.Text, out heightValue) ||
+					!TryParseDouble (length.Text, out lengthValue) || !TryParseDouble (width.Text, out widthValue))
+				{
+					this.DisplayDialog (GetString (Resource.String.error), "Please enter valid numeric values");
+					return true;
+				}
 
 				if (order.ShipDate != shipDate || order.ShipVia != shipVia || order.Weight != weight || order.Height != heightValue ||
 					order.Length != lengthValue || order.Width != widthValue || order.TranckingNumber != tracking)
