@@ -98,6 +98,8 @@ namespace DrameTia
 			catch (Exception exc)
 			{
 				Logger.CreateLog(exc);
+				File.Delete(vendorsFile);
+				return;
 			}
 
 			File.Delete(vendorsFile);
