@@ -43,7 +43,7 @@ namespace BelnoLix
 				double _weight = string.IsNullOrEmpty(weight.Text) ? 0 : Convert.ToDouble(weight.Text);
 				int _palletCapacity = string.IsNullOrEmpty(palletCapacity.Text) ? 0 : Convert.ToInt32(palletCapacity.Text);
 
-				return product.AverageWeight != _weight || product.UPC != upc.Text || product.SKU != sku.Text || product.PalletSize != _palletCapacity;
+				return product != null && (product.AverageWeight != _weight || product.UPC != upc.Text || product.SKU != sku.Text || product.PalletSize != _palletCapacity);
 			}
 		}
 
