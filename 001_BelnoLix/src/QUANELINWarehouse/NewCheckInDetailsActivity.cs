@@ -509,6 +509,7 @@ namespace BelnoLix
 			ThreadPool.QueueUserWorkItem(state =>
 			{
 				WarehouseException error = null;
+				Exception other = null;
 				var tempFile = System.IO.Path.GetTempFileName();
 				try
 				{
@@ -522,6 +523,11 @@ namespace BelnoLix
 					Logger.CreateLog(ex);
 					error = ex;
 				}
+				catch (Exception ex)
+				{
+					Logger.CreateLog(ex);
+					other = ex;
+				}
 				finally
 				{
 					if (System.IO.File.Exists(tempFile))
@@ -530,7 +536,9 @@ namespace BelnoLix
 					RunOnUiThread(() =>
 					{
 						progress.Dismiss();
-						if (error != null)
+						if (other != null)
+							this.DisplayDialog(GetString(Resource.String.error), other.Message);
+						else if (error != null)
 						{
 							this.DisplayDialog(GetString(Resource.String.error), error.Message, GetString(Resource.String.ok), (a, b) =>
 							{

@@ -218,6 +218,8 @@ namespace BelnoLix
                         {
                             progress.Dismiss();
 
+                            lock (lockedObject) { isRunning = false; }
+
                             if (error)
                             {
                                 this.DisplayDialog(GetString(Resource.String.error), "Error getting available site to transfer the product");
@@ -231,8 +233,6 @@ namespace BelnoLix
                 });
 
             }
-
-            isRunning = false;
         }
 
         public override bool OnKeyDown([GeneratedEnum] Keycode keyCode, KeyEvent e)
@@ -382,6 +382,7 @@ namespace BelnoLix
             ThreadPool.QueueUserWorkItem((state) =>
             {
                 WarehouseException ex = null;
+                Exception other = null;
 
                 // Save in temp file
                 string path = System.IO.Path.GetTempFileName();
@@ -404,6 +405,11 @@ namespace BelnoLix
                     Logger.CreateLog(wex);
                     ex = wex;
                 }
+                catch (Exception oex)
+                {
+                    Logger.CreateLog(oex);
+                    other = oex;
+                }
                 finally
                 {
                     // Delete file
@@ -414,7 +420,11 @@ namespace BelnoLix
                     {
                         progress.Dismiss();
 
-                        if (ex != null)
+                        if (other != null)
+                        {
+                            this.DisplayDialog(GetString(Resource.String.error), other.Message);
+                        }
+                        else if (ex != null)
                         {
                             this.DisplayDialog(GetString(Resource.String.error), ex.Message, GetString(Resource.String.ok), (a, b) =>
                             {

@@ -729,6 +729,7 @@ namespace BelnoLix
 
 
 				WarehouseException exc = null;
+				Exception other = null;
 				string tempFilePath = Path.GetTempFileName();
 
 				try
@@ -745,6 +746,11 @@ namespace BelnoLix
 					Logger.CreateLog(ex);
 					exc = ex;
 				}
+				catch (Exception ex)
+				{
+					Logger.CreateLog(ex);
+					other = ex;
+				}
 				finally
 				{
 					if (File.Exists(tempFilePath))
@@ -754,7 +760,11 @@ namespace BelnoLix
 					{
 						progressDialog.Dismiss();
 
-						if (exc != null)
+						if (other != null)
+						{
+							this.DisplayDialog(GetString(Resource.String.error), other.Message);
+						}
+						else if (exc != null)
 						{
 							this.DisplayDialog(GetString(Resource.String.error), exc.Message, GetString(Resource.String.ok), (a, b) =>
 							{
