@@ -86,12 +86,19 @@ namespace BelnoLix
 
             List<List<LabelEx>> listPerCopy = new List<List<LabelEx>>();
 
+            var sourceLabels = labels;
+            labels = new List<LabelEx>();
+
             for (int i = 0; i < copies; i++)
             {
-                if (labels.Count > Config.MaxLabelToPrint)
+                foreach (var label in sourceLabels)
                 {
-                    listPerCopy.Add(labels);
-                    labels = new List<LabelEx>();
+                    if (labels.Count >= Config.MaxLabelToPrint)
+                    {
+                        listPerCopy.Add(labels);
+                        labels = new List<LabelEx>();
+                    }
+                    labels.Add(label);
                 }
             }
 
@@ -247,6 +254,7 @@ namespace BelnoLix
 					{
 						qtyButton.Text = "+";
 						activity.checkIn.Details.Remove(checkIn);
+						NotifyDataSetChanged();
 					}
 
 				}
