@@ -381,6 +381,8 @@ namespace BelnoLix
 				} catch (WarehouseException e) {
 					DrameTia.Logger.CreateLog (e);
 					transactionException = e;
+				} catch (Exception e) {
+					DrameTia.Logger.CreateLog (e);
 				} finally {
 					RunOnUiThread (() => {
 						// if destroyed, leave
