@@ -60,7 +60,7 @@ namespace BelnoLix
 					var last = lines.FirstOrDefault(x => x.Product.Id == det.Product.Id && (x.UoM != null ? x.UoM.Id : 0) == (det.UoM != null ? det.UoM.Id : 0));
 					if (last == null)
 					{
-						last = new ProductLine { Product = det.Product, Lines = new List<Line>() };
+						last = new ProductLine { Product = det.Product, UoM = det.UoM, Lines = new List<Line>() };
 						lines.Add(last);
 					}
 					last.Lines.Add(line);
