@@ -108,6 +108,18 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void ByLocation_CountButtonOfARow_OpensTheCount()
+		{
+			using (var app = new AppFixture())
+			{
+				OpenMainMenu(app);
+				app.Do("start CycleCountByLocationActivity SiteIdIntent=" + BinA0102);
+
+				WaitFor<CycleCountAddActivity>(app, app.Do("tap addButton"));
+			}
+		}
+
+		[Fact]
 		public void ByProduct_CountsEachSite_AndDeletesACountedLine()
 		{
 			using (var app = new AppFixture())

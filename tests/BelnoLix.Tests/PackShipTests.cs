@@ -230,6 +230,28 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void ShipOrder_UnreadableWeight_IsRefused()
+		{
+			using (var app = new AppFixture())
+			{
+				SeedPickedOrders(app, "Pick,Pack");
+				OpenMainMenu(app);
+
+				app.Do("tap packLayout");
+				PackFirstOrder(app);
+				app.Do("key Back");
+				app.Do("tap shipLayout");
+				app.Do("item shipping_listview 0");
+				app.Do("tap detailLayout");
+				app.Do("type packageweightET .");
+
+				var screen = app.Do("tap ship_button");
+				Assert.Contains("Please enter valid numeric values", screen);
+				Assert.Contains("ShipOrderActivity", screen);
+			}
+		}
+
+		[Fact]
 		public void Split_ThenUnpackTheNewPack()
 		{
 			using (var app = new AppFixture())

@@ -129,6 +129,20 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void ScanningAProductWithoutTheLinesParameter_OpensTheProductScreen()
+		{
+			using (var app = new AppFixture())
+			{
+				Line(app, "SOD-UID-1").Set("parameters", "Grade=A");
+				OpenFirstOrder(app);
+
+				var screen = app.Do("scan " + OrangeJuiceUpc);
+				Assert.Contains("== PickConfirmationProductActivity", screen);
+				Assert.Empty(Picks(app, "SOD-UID-1"));
+			}
+		}
+
+		[Fact]
 		public void PickingMoreThanOrderedIsRefused()
 		{
 			using (var app = new AppFixture())

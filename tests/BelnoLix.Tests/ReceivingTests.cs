@@ -151,6 +151,37 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void DamagedCheckedAndUnchecked_ReceivesIntoReceiving()
+		{
+			using (var app = new AppFixture())
+			{
+				OpenPo1002(app);
+				Scan(app, GlassCleanerUpc);
+				app.Do("tap damagedCB");
+				app.Do("tap damagedCB");
+				app.Do("type qtyET 10");
+				var screen = app.Do("tap saveButton");
+				Assert.Contains("NewItemReceiptActivity", screen);
+
+				var detail = DrameTia.ItemReceiptEx.Find("PO-UID-1002").Details.SelectMany(x => x.Details).Single();
+				Assert.Equal(ReceivingSite, detail.SiteId);
+			}
+		}
+
+		[Fact]
+		public void PoDownloadWithTheServerDown_ShowsTheRetryPage()
+		{
+			using (var app = new AppFixture())
+			{
+				OpenCleanCoPos(app);
+				app.Server.Stop();
+
+				var screen = app.Do("item list2 0");
+				Assert.Contains("Error Downloading PO", screen);
+			}
+		}
+
+		[Fact]
 		public void Undo_TakesTheReceiptBack()
 		{
 			using (var app = new AppFixture())

@@ -129,6 +129,20 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void ByCustomer_FileLeftByAnotherPack_IsNotReadIntoThisOne()
+		{
+			using (var app = new AppFixture())
+			{
+				OpenCornerMarketPacks(app);
+				System.IO.File.WriteAllLines(System.IO.Path.Combine(DrameTia.Config.DataPath, "currentRouteReturnByOrder.txt"), new[] { "99", "999\u00142\u001413\u00140\u00140" });
+
+				var screen = app.Do("tap descriptionLayout");
+				Assert.Contains("ReturnPackActivity", screen);
+				Assert.Contains("Orange Juice 1L | Qty Shipped: 6 Each", screen);
+			}
+		}
+
+		[Fact]
 		public void BySalesOrder_CompletedPackIsDeliveredAndLeavesTheList()
 		{
 			using (var app = new AppFixture())
