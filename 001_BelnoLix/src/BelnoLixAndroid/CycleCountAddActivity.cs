@@ -558,7 +558,7 @@ namespace BelnoLix
 					yearAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
 					yearSpinner.Adapter = yearAdapter;
 					yearSpinner.SetSelection (yearItems.FindIndex (x => x == pView.yearSelected.ToString ()));
-					monthSpinner.ItemSelected += (a, b) => 
+					EventHandler<AdapterView.ItemSelectedEventArgs> rebuildDays = (a, b) => 
 					{
 						long currentlyItem = monthSpinner.SelectedItemId;
 						pView.monthSelected = (int) (currentlyItem + 1);
@@ -582,30 +582,13 @@ namespace BelnoLix
 						daySpinner.Adapter = adapter;
 						daySpinner.SetSelection(pView.daySelected - 1);
 					};
+					monthSpinner.ItemSelected += rebuildDays;
 
 					yearSpinner.ItemSelected += (a, b) => 
 					{
 						var yearstr = yearSpinner.SelectedItem.ToString().Trim();
 						pView.yearSelected = Convert.ToInt32(yearstr);
-
-						int daysInYearMonth = DateTime.DaysInMonth(pView.yearSelected, pView.monthSelected);
-						if (daysInYearMonth == dayItems.Count)
-							return;
-
-						dayItems.Clear();
-						for (int i = 1; i <= daysInYearMonth; i++)
-						{
-							dayItems.Add(i.ToString());
-						}
-
-						if (daysInYearMonth < pView.daySelected)
-							pView.daySelected = daysInYearMonth;
-
-						var yearDays = dayItems.Select(x => "  " + x + "  ").ToList();
-						var yearDayAdapter = new ArrayAdapter<string>(this, Resource.Layout.simple_spinner_dropdown_item, yearDays);
-						yearDayAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-						daySpinner.Adapter = yearDayAdapter;
-						daySpinner.SetSelection(pView.daySelected - 1);
+						rebuildDays(a, b);
 					};
 
 					daySpinner.ItemSelected += (a, b) => 
