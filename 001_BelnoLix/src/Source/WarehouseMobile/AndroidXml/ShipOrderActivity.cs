@@ -321,12 +321,8 @@ namespace BelnoLix
 			}
 
 			double weightValue, heightValue, lengthValue, widthValue;
-			if (!TryParseDouble (packageWeightET.Text, out weightValue) || !TryParseDouble (height.Text, out heightValue) ||
-				!TryParseDouble (length.Text, out lengthValue) || !TryParseDouble (width.Text, out widthValue))
-			{
-				this.DisplayDialog (GetString (Resource.String.error), "Please enter valid numeric values");
+			if (!TryReadSizes (out weightValue, out heightValue, out lengthValue, out widthValue))
 				return;
-			}
 
 			order.ShipDate = shipDate;
 			order.ShipVia = shipVia;
@@ -369,6 +365,17 @@ namespace BelnoLix
 		{
 			value = 0;
 			return string.IsNullOrEmpty (text) || double.TryParse (text, out value);
+		}
+
+		bool TryReadSizes (out double weightValue, out double heightValue, out double lengthValue, out double widthValue)
+		{
+			heightValue = lengthValue = widthValue = 0;
+			if (TryParseDouble (packageWeightET.Text, out weightValue) && TryParseDouble (height.Text, out heightValue) &&
+				TryParseDouble (length.Text, out lengthValue) && TryParseDouble (width.Text, out widthValue))
+				return true;
+
+			this.DisplayDialog (GetString (Resource.String.error), "Please enter valid numeric values");
+			return false;
 		}
 
 		void PrintLabelButton_Click (object sender, EventArgs e)
@@ -465,12 +472,8 @@ namespace BelnoLix
 
 				string tracking = trackingNumber.Text;
 				double weight, heightValue, lengthValue, widthValue;
-				if (!TryParseDouble (packageWeightET.Text, out weight) || !TryParseDouble (height.Text, out heightValue) ||
-					!TryParseDouble (length.Text, out lengthValue) || !TryParseDouble (width.Text, out widthValue))
-				{
-					this.DisplayDialog (GetString (Resource.String.error), "Please enter valid numeric values");
+				if (!TryReadSizes (out weight, out heightValue, out lengthValue, out widthValue))
 					return true;
-				}
 
 				if (order.ShipDate != shipDate || order.ShipVia != shipVia || order.Weight != weight || order.Height != heightValue ||
 					order.Length != lengthValue || order.Width != widthValue || order.TranckingNumber != tracking)
