@@ -264,8 +264,8 @@ namespace BelnoLix
 				uomTV.Text = detail.UoM != null ? "UoM: " + detail.UoM.Name : "";
 
 				var qtyET = view.FindViewById<EditText>(Resource.Id.qtyET);
-				qtyET.Text = detail.QtyToPack.ToString();
 				qtyET.Tag = detail;
+				qtyET.Text = detail.QtyToPack.ToString();
 
 				if (firstTime)
 				{
