@@ -265,6 +265,7 @@ namespace BelnoLix.Tests
 		{
 			using (var app = new AppFixture())
 			{
+				System.IO.File.WriteAllLines(System.IO.Path.Combine(app.DataDir, Android.Bluetooth.BluetoothAdapter.PairedDevicesFileName), new[] { "Socket CHS 7Ci|00:06:66:71:33:44" });
 				OpenPo1002(app);
 
 				var screen = app.Do("menu createPallet");
@@ -284,6 +285,8 @@ namespace BelnoLix.Tests
 
 				screen = app.Do("tap btnSave");
 				Assert.Contains("PalletLocationActivity", screen);
+				app.Do("start PalletLocationActivity");
+				Assert.DoesNotContain("B-01-01", app.Do("scan bin=A0101|siteid=4|"));
 				app.Do("type searchView A-01");
 				screen = app.Do("item listView 0");
 				Assert.Contains("NewItemReceiptActivity", screen);

@@ -57,9 +57,9 @@ namespace DrameTia
         {
         }
 
-        protected override void OnStart()
+        protected override void OnResume()
         {
-            base.OnStart();
+            base.OnResume();
             if (Config.ScannerToUse == (int)ScannerToUse.ZebraSPP && zebraScanners != null)
             {
                 zebraScanners.HandleData += new EventHandler(this.OnDecodeData);
@@ -77,16 +77,16 @@ namespace DrameTia
                 emdkWorker.HandleData += new EventHandler(this.OnDecodeData);
                 emdkWorker.HandleDataQR += new EventHandler(this.OnDecodeDataQR);
             }
-            else if (Config.ScannerToUse == (int)ScannerToUse.SocketMobile && socketScanner != null)
+            else if ((errorScanner || Config.ScannerToUse == (int)ScannerToUse.SocketMobile) && socketScanner != null)
             {
                 socketScanner.DecodeData += OnDecodeData;
                 socketScanner.DecodeDataQR += OnDecodeDataQR;
             }
         }
 
-        protected override void OnResume()
+        protected override void OnStart()
         {
-            base.OnResume();
+            base.OnStart();
         }
 
         protected override void OnPause()
