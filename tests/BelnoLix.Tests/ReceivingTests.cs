@@ -285,6 +285,7 @@ namespace BelnoLix.Tests
 
 				screen = app.Do("tap btnSave");
 				Assert.Contains("PalletLocationActivity", screen);
+				Assert.Contains("A-01-01 | Picking | QTY on Stock: 84", screen);
 				app.Do("start PalletLocationActivity");
 				Assert.DoesNotContain("B-01-01", app.Do("scan bin=A0101|siteid=4|"));
 				app.Do("type searchView A-01");

@@ -159,6 +159,9 @@ namespace BelnoLix
 						}
 					}
 
+					var inventoryForSites = DataAccessEx.GetInventoryForSites(allSites.Select(x => x.Sites).ToList());
+					allSites.ForEach(item => item.OutOfStok = inventoryForSites.FindAll(x => item.Sites.Id == x.Siteid).Sum(y => y.Qty));
+
 					currentSite = allSites[0];
 
 				}catch(Exception exc){
