@@ -129,6 +129,22 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void ByCustomer_AddedProductWithoutUnit_JoinsThePack()
+		{
+			using (var app = new AppFixture())
+			{
+				app.Server.State["products"].ById(6).Set("uomfamily", "");
+				OpenCornerMarketPacks(app);
+
+				app.Do("start AddProductsActivity PackId=1");
+				var screen = app.Do("item listView 0");
+
+				Assert.Contains("PacksReturnActivity", screen);
+				Assert.Contains(app.Server.State["packdetails"].Rows, x => x.Int("pack") == 1 && x.Int("product") == 6 && x.Int("uom") == 0);
+			}
+		}
+
+		[Fact]
 		public void ByCustomer_FileLeftByAnotherPack_IsNotReadIntoThisOne()
 		{
 			using (var app = new AppFixture())

@@ -849,7 +849,7 @@ namespace BelnoLix
 
 						try
 						{
-							DataAccessEx.AddProductToPackReturn(packId, product.Id, uom.Id);
+							DataAccessEx.AddProductToPackReturn(packId, product.Id, uom != null ? uom.Id : 0);
 						}
 						catch (Exception ex)
 						{
