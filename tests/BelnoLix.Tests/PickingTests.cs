@@ -159,6 +159,26 @@ namespace BelnoLix.Tests
 		}
 
 		[Fact]
+		public void OutOfStockFilter_ListsOnlyOrdersShortInTheBins()
+		{
+			using (var app = new AppFixture())
+			{
+				State(app)["inventory"].Rows.Single(x => x.Int("site") == BinA0102 && x.Int("product") == MixedNuts).Set("qty", 2);
+				app.OpenMainMenu();
+				ElmetroActivityEx.loguedOut = false;
+				app.Do("start NewOrderHeaderActivity");
+
+				app.Do("tap filterButton");
+				app.Do("check showOutOfStockRb");
+				var screen = app.Do("tap applyButton");
+
+				Assert.Contains("Pick #: PK-0002", screen);
+				Assert.DoesNotContain("PK-0001", screen);
+				Assert.DoesNotContain("PK-0003", screen);
+			}
+		}
+
+		[Fact]
 		public void SwapTakesAnotherProduct()
 		{
 			using (var app = new AppFixture())

@@ -7,13 +7,13 @@ namespace DrameTia
 {
 	public partial class DataAccessEx
 	{
-		public static int GetOrderHeaders(int shipViaId, long shipDateFrom, long shipDateTo, int searchBy, string searchCriteria, int index, int qtyToShow)
+		public static int GetOrderHeaders(int shipViaId, long shipDateFrom, long shipDateTo, int searchBy, string searchCriteria, int index, int qtyToShow, int filterByInventory)
 		{
 			try
 			{
 				using (NetAccess netAccess = new NetAccess())
 				{
-					StartCommand(netAccess, "GetOrderHeadersCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom + "|" + shipDateTo + "|" + searchBy + "|" + (searchCriteria ?? string.Empty) + "|" + index + "|" + qtyToShow);
+					StartCommand(netAccess, "GetOrderHeadersCommand", Config.SalesmanId + "|" + shipViaId + "|" + shipDateFrom + "|" + shipDateTo + "|" + searchBy + "|" + (searchCriteria ?? string.Empty) + "|" + index + "|" + qtyToShow + "|" + filterByInventory);
 
 					string result = netAccess.ReadStringFromNetwork();
 					ManageException(result);

@@ -161,7 +161,8 @@ namespace Communicator
 
 		// ---- headers and full orders
 
-		// in: "salesmanId|shipVia|dateFrom|dateTo|searchBy|criteria|index|qtyToShow"; out: count; file: order headers
+		// in: "salesmanId|shipVia|dateFrom|dateTo|searchBy|criteria|index|qtyToShow|filterByInventory"; out: count; file: order headers
+		// filterByInventory: 0 all, 1 orders whose lines left to pick are all on hand in the warehouse's bins, 2 the others
 		// header: uniqueId^client^shipVia^created^shipDate^pickingDate^pickNumber^orderNumber^percent^address1^address2^comment^pickUp^locked^lockedBy^site^status^extrafields^shipment^orderType
 		[Command("GetOrderHeadersCommand")]
 		public void GetOrderHeaders(CommandContext c)
@@ -175,11 +176,16 @@ namespace Communicator
 			string criteria = CommandContext.Field(f, 5).Trim();
 			int index = PickInt(CommandContext.Field(f, 6));
 			int qtyToShow = PickInt(CommandContext.Field(f, 7));
+			int filterByInventory = PickInt(CommandContext.Field(f, 8));
 			int warehouseId = WarehouseOf(c, userId);
 
 			var orders = c.State["orders"].Where(x => x.Int("warehouse") == warehouseId && PickingOrderIsOpen(x)).Where(x =>
 			{
 				if (shipVia != 0 && x.Int("shipvia") != shipVia)
+					return false;
+
+				if (filterByInventory != 0 && (filterByInventory == 1) != PickingOrderLines(c.State, x).All(l =>
+					(l.Double("ordered") - OrderLinePicked(c.State, l)) * Conversion(c.State, l.Int("uom")) <= OrderPickableInventory(c.State, warehouseId, l.Int("product")).Sum(i => i.Double("qty"))))
 					return false;
 
 				long shipDate = x.Date("shipdate").Ticks;

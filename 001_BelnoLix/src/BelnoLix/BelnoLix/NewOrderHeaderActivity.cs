@@ -275,7 +275,7 @@ namespace BelnoLix
 
                 try
                 {
-                    count = DataAccessEx.GetOrderHeaders(shipViaId, shipDateFrom.Ticks, shipDateTo.Ticks, (int)searchBy, searchCriteria, index, qtyToShow);
+                    count = DataAccessEx.GetOrderHeaders(shipViaId, shipDateFrom.Ticks, shipDateTo.Ticks, (int)searchBy, searchCriteria, index, qtyToShow, (int)currentFilter);
                 }
                 catch(Exception ex)
                 {
