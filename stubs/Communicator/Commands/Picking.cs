@@ -184,10 +184,6 @@ namespace Communicator
 				if (shipVia != 0 && x.Int("shipvia") != shipVia)
 					return false;
 
-				if (filterByInventory != 0 && (filterByInventory == 1) != PickingOrderLines(c.State, x).All(l =>
-					(l.Double("ordered") - OrderLinePicked(c.State, l)) * Conversion(c.State, l.Int("uom")) <= OrderPickableInventory(c.State, warehouseId, l.Int("product")).Sum(i => i.Double("qty"))))
-					return false;
-
 				long shipDate = x.Date("shipdate").Ticks;
 				if (from > 0 && shipDate < from)
 					return false;
@@ -208,7 +204,9 @@ namespace Communicator
 				}
 
 				return text.IndexOf(criteria, StringComparison.OrdinalIgnoreCase) >= 0;
-			}).OrderBy(x => x.Id).ToList();
+			}).Where(x => filterByInventory == 0 || (filterByInventory == 1) == PickingOrderLines(c.State, x).All(l =>
+				(l.Double("ordered") - OrderLinePicked(c.State, l)) * Conversion(c.State, l.Int("uom")) <= OrderPickableInventory(c.State, warehouseId, l.Int("product")).Sum(i => i.Double("qty"))))
+			.OrderBy(x => x.Id).ToList();
 
 			var page = orders.Skip(Math.Max(0, index));
 			if (qtyToShow > 0)
